@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+using Scaffolding;
+
+public class DraggedObject
+{
+    public Shape BuiltShape;
+	public InputTracker Input;
+}

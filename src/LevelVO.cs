@@ -1,0 +1,6 @@
+public class LevelVO
+{
+	public Difficulty difficulty;
+	public float bestRange;
+	public int maxCombo;
+}
