@@ -8,7 +8,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Scaffolding.Signals;
 using Holoville.HOTween;
 using Scaffolding;
 

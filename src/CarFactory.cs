@@ -2,11 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using MiniJSON;
 using System;
-using Com.DrareNo.Pbo;
-using WindowsPhoneCoreHLSL;
-using Pbo2;
-using SmartFoxClientAPI.Data;
-using SmartFoxClientAPI;
 
 public class CarFactory : MonoBehaviour
 {	

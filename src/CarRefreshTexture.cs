@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Game;
 public class CarRefreshTexture : MonoBehaviour 
 {
     static Dictionary<int, Texture> _blurTex;

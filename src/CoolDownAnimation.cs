@@ -1,4 +1,3 @@
-using Game;
 using Holoville.HOTween;
 using Scaffolding;
 using System;

@@ -10,7 +10,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Scaffolding.Signals;
 using Scaffolding;
 using Holoville.HOTween;
 

@@ -4,7 +4,6 @@
  */
 using UnityEngine;
 using Scaffolding;
-using Scaffolding.Signals;
 
 
 public class DebugNotification : AbstractView {

@@ -3,8 +3,6 @@ using System.Collections;
 using Scaffolding;
 using System.Collections.Generic;
 using MiniJSON;
-using Com.DrareNo.Pbo;
-using Scaffolding.Commanding;
 using System;
 
 public class DrawingModel : MonoBehaviour

@@ -258,7 +258,7 @@ public class SoundProxy : MonoBehaviour
         string s = (evt.parms as object[])[0] as string;
         StopSFX(s);
     }
-    public static void FadeOutSFX(string name, float volume){
+    public static void FadeOutSFX(string name, float volume = 0.0f){
         for(int i = 0, ii = _SFXSources.Length; i < ii; i ++){
             
             AudioSource source = _SFXSources[i];

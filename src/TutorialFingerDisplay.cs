@@ -1,9 +1,7 @@
 using Holoville.HOTween;
 using Holoville.HOTween.Plugins;
 using System.Collections.Generic;
-using Mode = Scaffolding.Mode;
 using UnityEngine;
-using Device = Device;
 
 /// <summary>
 /// Tutorial finger display.

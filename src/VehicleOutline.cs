@@ -10,7 +10,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using Utils = Scaffolding.Utils;
 
 public class VehicleOutline : MonoBehaviour
 {
@@ -369,13 +368,13 @@ public class VehicleOutline : MonoBehaviour
 
         // Every band is built from the same _points, so the solid, outer and glow layers stay
         // aligned; each call targets its own mesh.
-        Scaffolding.Utils.BuildLineMesh(_points, color, _mesh, 0, width, false, false, true, false, false);
-        Scaffolding.Utils.BuildLineMesh(_points, color, _lineMesh2, width, 0, false, false, true, false, false);
+        Utils.BuildLineMesh(_points, color, _mesh, 0, width, false, false, true, false, false);
+        Utils.BuildLineMesh(_points, color, _lineMesh2, width, 0, false, false, true, false, false);
 
         if(alias)
         {
-            Scaffolding.Utils.BuildLineMesh(_points, color, _outerLineMesh1, -width, width/0.9f, true, false, true, false, false);
-            Scaffolding.Utils.BuildLineMesh(_points, color, _outerLineMesh2, width/0.9f, -width, true, true, true, false, false);
+            Utils.BuildLineMesh(_points, color, _outerLineMesh1, -width, width/0.9f, true, false, true, false, false);
+            Utils.BuildLineMesh(_points, color, _outerLineMesh2, width/0.9f, -width, true, true, true, false, false);
 
             // Glow meshes are built only when PlatformProxy.IsSlowPlatform() is false, with alpha
             // forced to 1; otherwise they stay as Setup left them.
@@ -383,8 +382,8 @@ public class VehicleOutline : MonoBehaviour
             {
                 Color c =color;
                 c.a = 1;
-                Scaffolding.Utils.BuildLineMesh(_points, c, _fadeMesh1, 0, glowWidth, true, false, true, false, false);
-                Scaffolding.Utils.BuildLineMesh(_points, c, _fadeMesh2, glowWidth, 0, true, true, true, false, false);
+                Utils.BuildLineMesh(_points, c, _fadeMesh1, 0, glowWidth, true, false, true, false, false);
+                Utils.BuildLineMesh(_points, c, _fadeMesh2, glowWidth, 0, true, true, true, false, false);
             }
         }
     }

@@ -1,0 +1,205 @@
+// Stand-in Unity player's part (host/): options, scene loading, the frame loop, the web page's answers and the command script.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Scaffolding;
+using UnityEngine;
+
+static class Program
+{
+    static int _answered;
+
+    static void Main(string[] args)
+    {
+        string mode = Option(args, "--mode"), script = Option(args, "--script");
+        TextReader input = script != null ? new StreamReader(script) : Console.In;
+        Engine.LevelLoaders["SceneMain"] = () =>
+        {
+            Scenes.Main();
+            // Wake the scene here (Engine ends the build again after the loader) so the start runs after the Awakes.
+            Engine.EndScene();
+            if (mode != null)
+            {
+                PlatformProxy.SetMode(Enum.Parse<Mode>(mode));
+            }
+            UnityEngine.Object.FindObjectOfType<SmartFoxConnection>().Setup();
+            Engine.BeginScene();
+        };
+        Scenes.Splash();
+        string line;
+        while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+        {
+            string[] w = line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length > 0)
+            {
+                Run(w);
+            }
+        }
+    }
+
+    static string Option(string[] args, string name)
+    {
+        int i = Array.IndexOf(args, name);
+        return i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
+    }
+
+    static float F(string s)
+    {
+        return float.Parse(s, CultureInfo.InvariantCulture);
+    }
+
+    // Runs n frames; after each, the web page answers what the code asked it through Application.ExternalEval.
+    static void Frames(int n)
+    {
+        for (; n > 0 && !Engine.QuitRequested; n--)
+        {
+            Engine.Step();
+            while (_answered < Application.ExternalCalls.Count)
+            {
+                Match m = Regex.Match(Application.ExternalCalls[_answered++], "SendMessage\\(\"([^\"]+)\", *\"([^\"]+)\"");
+                if (m.Success)
+                {
+                    GameObject.Find(m.Groups[1].Value).SendMessage(m.Groups[2].Value, Environment.MachineName);
+                }
+            }
+        }
+    }
+
+    static void Run(string[] w)
+    {
+        switch (w[0])
+        {
+            case "press":
+                Input.Press(int.Parse(w[1]), new Vector2(F(w[2]), F(w[3])));
+                Frames(1);
+                break;
+            case "move":
+                Input.Move(int.Parse(w[1]), new Vector2(F(w[2]), F(w[3])));
+                Frames(1);
+                break;
+            case "release":
+                Input.Release(int.Parse(w[1]));
+                Frames(1);
+                break;
+            case "drag":
+                int id = int.Parse(w[1]), steps = int.Parse(w[6]);
+                Vector2 from = new Vector2(F(w[2]), F(w[3])), to = new Vector2(F(w[4]), F(w[5]));
+                Input.Press(id, from);
+                Frames(1);
+                for (int i = 1; i <= steps; i++)
+                {
+                    Input.Move(id, Vector2.Lerp(from, to, (float)i / steps));
+                    Frames(1);
+                }
+                Input.Release(id);
+                Frames(1);
+                break;
+            case "tap":
+                Vector2 at = ScreenPosition(Find(w[1]));
+                Input.Press(0, at);
+                Frames(1);
+                Input.Release(0);
+                Frames(1);
+                break;
+            case "moveobj":
+                Transform t = Find(w[1]).transform;
+                t.position = new Vector3(F(w[2]), F(w[3]), t.position.z);
+                break;
+            case "wait":
+                Frames((int)Math.Round(F(w[1]) * 60f));
+                break;
+            case "pause":
+            case "resume":
+                Engine.Pause(w[0] == "pause");
+                break;
+            case "quit":
+                Application.Quit();
+                break;
+            case "key":
+                Input.PressKey(Enum.Parse<KeyCode>(w[1]));
+                Frames(1);
+                break;
+            case "gui":
+                GUI.Press(string.Join(" ", w.Skip(1)));
+                Frames(1);
+                break;
+            case "mode":
+                PlatformProxy.SetMode(Enum.Parse<Mode>(w[1]));
+                break;
+            case "dump":
+                Dump(w.Length > 1 ? w[1] : null);
+                break;
+            default:
+                Console.WriteLine("host: unknown command " + w[0]);
+                break;
+        }
+    }
+
+    static GameObject Find(string path)
+    {
+        GameObject go = GameObject.Find(path);
+        if (go == null)
+        {
+            throw new ArgumentException("host: no active object " + path);
+        }
+        return go;
+    }
+
+    // The object's centre as seen by the camera that shows its layer.
+    static Vector2 ScreenPosition(GameObject go)
+    {
+        Camera cam = go.GetComponent<AbstractButton>()?.inputCamera;
+        cam = cam ?? Camera.allCameras.FirstOrDefault(c => (c.cullingMask & 1 << go.layer) != 0) ?? Camera.main;
+        Vector3 centre = go.collider != null ? go.collider.bounds.center : go.renderer != null ? go.renderer.bounds.center : go.transform.position;
+        return cam.WorldToScreenPoint(centre);
+    }
+
+    static void Dump(string path)
+    {
+        ViewManager views = UnityEngine.Object.FindObjectOfType<ViewManager>();
+        if (views != null)
+        {
+            Console.WriteLine("[dump t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + "] view: " + views.CurrentScreen?.GetType().Name
+                + " overlays: " + string.Join(",", views.GetCurrentOverlays().Keys.Select(k => k.Name)));
+        }
+        if (path != null)
+        {
+            Dump(Find(path).transform, 0, true);
+            return;
+        }
+        foreach (Transform root in UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>().Where(r => r.parent == null))
+        {
+            Dump(root, 0, false);
+        }
+    }
+
+    static void Dump(Transform t, int depth, bool deep)
+    {
+        StringBuilder s = new StringBuilder(new string(' ', depth * 2) + t.name + " [");
+        s.Append(string.Join(",", t.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name)));
+        Vector3 p = t.position;
+        s.AppendFormat(CultureInfo.InvariantCulture, "] pos({0:0.##},{1:0.##},{2:0.##})", p.x, p.y, p.z);
+        Color? colour = t.GetComponent<tk2dBaseSprite>()?.color ?? t.GetComponent<tk2dTextMesh>()?.color ?? t.GetComponent<SpriteRenderer>()?.color;
+        if (colour != null)
+        {
+            Color c = colour.Value;
+            s.AppendFormat(CultureInfo.InvariantCulture, " colour({0:0.##},{1:0.##},{2:0.##},{3:0.##})", c.r, c.g, c.b, c.a);
+        }
+        tk2dTextMesh text = t.GetComponent<tk2dTextMesh>();
+        if (text != null)
+        {
+            s.Append(" text\"" + text.text.Replace("\n", "\\n") + "\"");
+        }
+        Console.WriteLine(s.Append(" children " + t.childCount));
+        foreach (Transform child in t)
+        {
+            if (deep && child.gameObject.activeSelf)
+            {
+                Dump(child, depth + 1, true);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+public enum Device
+{
+	Web,
+	Surface,
+	iOSRetina,
+	iOSWideRetina
+}

@@ -1,0 +1,6 @@
+public enum DrawingSteps
+{
+	Drawing,
+	Wheels,
+	Send
+}

@@ -1,0 +1,7 @@
+public enum Mode
+{
+	SinglePlayer,
+	SinglePlayerMuseum,
+	MuseumTablet,
+	MuseumProjector
+}

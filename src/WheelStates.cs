@@ -1,0 +1,7 @@
+public enum WheelStates
+{
+	None,
+	Drag,
+	Scale,
+	ScaleSingleFinger
+}
