@@ -8,35 +8,55 @@ using System.Text.RegularExpressions;
 using Scaffolding;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
     static int _answered;
 
     static void Main(string[] args)
     {
-        string mode = Option(args, "--mode"), script = Option(args, "--script");
+        string script = Option(args, "--script");
+        Start(Option(args, "--mode") == null ? null : Enum.Parse<Mode>(Option(args, "--mode")));
         TextReader input = script != null ? new StreamReader(script) : Console.In;
+        string line;
+        while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+        {
+            try
+            {
+                Run(line);
+            }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+            {
+                Console.WriteLine("host: " + e.Message + " in: " + line);
+            }
+        }
+    }
+
+    // Registers the main scene's loader and builds the first scene (tests start the player here too).
+    public static void Start(Mode? mode)
+    {
+        _answered = 0;
         Engine.LevelLoaders["SceneMain"] = () =>
         {
-            Scenes.Main();
+            Scenes.SceneMain();
             // Wake the scene here (Engine ends the build again after the loader) so the start runs after the Awakes.
             Engine.EndScene();
             if (mode != null)
             {
-                PlatformProxy.SetMode(Enum.Parse<Mode>(mode));
+                PlatformProxy.SetMode(mode.Value);
             }
             UnityEngine.Object.FindObjectOfType<SmartFoxConnection>().Setup();
             Engine.BeginScene();
         };
         Scenes.Splash();
-        string line;
-        while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+    }
+
+    // Runs one line of the command script.
+    public static void Run(string line)
+    {
+        string[] w = line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length > 0)
         {
-            string[] w = line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-            if (w.Length > 0)
-            {
-                Run(w);
-            }
+            Run(w);
         }
     }
 
@@ -91,7 +111,7 @@ static class Program
                 Frames(1);
                 for (int i = 1; i <= steps; i++)
                 {
-                    Input.Move(id, Vector2.Lerp(from, to, (float)i / steps));
+                    Input.Move(id, from + (to - from) * ((float)i / steps));
                     Frames(1);
                 }
                 Input.Release(id);
@@ -133,8 +153,7 @@ static class Program
                 Dump(w.Length > 1 ? w[1] : null);
                 break;
             default:
-                Console.WriteLine("host: unknown command " + w[0]);
-                break;
+                throw new ArgumentException("unknown command");
         }
     }
 
@@ -143,7 +162,7 @@ static class Program
         GameObject go = GameObject.Find(path);
         if (go == null)
         {
-            throw new ArgumentException("host: no active object " + path);
+            throw new ArgumentException("no active object " + path);
         }
         return go;
     }
@@ -153,26 +172,33 @@ static class Program
     {
         Camera cam = go.GetComponent<AbstractButton>()?.inputCamera;
         cam = cam ?? Camera.allCameras.FirstOrDefault(c => (c.cullingMask & 1 << go.layer) != 0) ?? Camera.main;
-        Vector3 centre = go.collider != null ? go.collider.bounds.center : go.renderer != null ? go.renderer.bounds.center : go.transform.position;
+        Vector3 centre = go.GetComponent<Collider>() != null ? go.GetComponent<Collider>().bounds.center : go.renderer != null ? go.renderer.bounds.center : go.transform.position;
         return cam.WorldToScreenPoint(centre);
     }
 
+    // No path: the current view and overlays in full; "/": the scene roots; else the active objects under the path.
     static void Dump(string path)
     {
         ViewManager views = UnityEngine.Object.FindObjectOfType<ViewManager>();
-        if (views != null)
+        Console.WriteLine("[dump t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + "] view: " + views?.CurrentScreen?.GetType().Name
+            + " overlays: " + string.Join(",", views?.GetCurrentOverlays().Keys.Select(k => k.Name) ?? new string[0]));
+        if (path == "/")
         {
-            Console.WriteLine("[dump t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + "] view: " + views.CurrentScreen?.GetType().Name
-                + " overlays: " + string.Join(",", views.GetCurrentOverlays().Keys.Select(k => k.Name)));
+            foreach (Transform root in UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>().Where(r => r.parent == null))
+            {
+                Dump(root, 0, false);
+            }
         }
-        if (path != null)
+        else if (path != null)
         {
             Dump(Find(path).transform, 0, true);
-            return;
         }
-        foreach (Transform root in UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>().Where(r => r.parent == null))
+        else if (views?.CurrentScreen != null)
         {
-            Dump(root, 0, false);
+            foreach (AbstractView view in views.GetCurrentOverlays().Values.Prepend(views.CurrentScreen))
+            {
+                Dump(view.transform, 0, true);
+            }
         }
     }
 

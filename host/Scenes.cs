@@ -17,7 +17,7 @@ static class Scenes
     static readonly Dictionary<string, GameObject> Made = new Dictionary<string, GameObject>();
     static readonly int View = LayerMask.NameToLayer("View");
 
-    public static GameObject G(string path)
+    static GameObject G(string path)
     {
         return Made[path];
     }
@@ -69,6 +69,7 @@ static class Scenes
             {
                 GameObject parent = Node(path.Substring(0, cut), -1);
                 go.transform.parent = parent.transform;
+                go.transform.localPosition = Vector3.zero;
                 go.layer = parent.layer;
             }
             Made[path] = go;
@@ -137,7 +138,7 @@ static class Scenes
         Engine.EndScene();
     }
 
-    public static void Main()
+    public static void SceneMain()
     {
         Make("",
             "UICamera=0,0,-10:Camera", "UIFrontCamera=0,0,-10:Camera", "OverlayMeshCamera=0,0,-10:Camera",
@@ -146,7 +147,7 @@ static class Scenes
             "HighScoreModel:HighScoreModel", "InputManager:InputManager", "SmartFoxConnection:SmartFoxConnection",
             "SSIDProxy:SSIDProxy", "GameEngine:GameEngine", "TerrainModel:TerrainModel", "CarFactory:CarFactory",
             "CarPhysicsFactory:CarPhysicsFactory", "MeshBuilder:MeshBuilder", "CircleBuilder:CircleBuilder",
-            "DrawingModel:DrawingModel", "DrawPoints:DrawPoints,LineDrawer,PostShapeFilter",
+            "DrawingModel:DrawingModel",
             "AppController:AppController,AttractionModeController", "DebugMenu:DebugMenu",
             "DebugMenu/CheatsButton@View=1820,980:ScaffoldingButton,BoxCollider", "ViewManager:ViewManager");
         Cam("UICamera", 1080f, "View");
@@ -155,27 +156,30 @@ static class Scenes
         Cam("MeshCamera", 5.4f, "Default", "Lines", "UnconnectedWheels");
         Cam("TerrainCamera", 8f, "Vehicles");
         G("MeshCamera").tag = "MainCamera";
+        C<CaptureImage>("MeshCamera").fastBloomMaterial = new Material(Shader.Find("Hidden/FastBloom"));
+        C<CaptureImage>("MeshCamera").endMaterial = new Material(Shader.Find("Unlit/Transparent"));
         C<PlatformProxy>("PlatformProxy").currentDevice = Device.Web;
         C<AppController>("AppController").asset = (TextAsset)Activator.CreateInstance(typeof(TextAsset),
             BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "GetHostName",
             "u.getUnity().SendMessage(\"AppController\", \"RecievedMessage\", document.location.hostname);" }, null);
         Wire("DebugMenu/CheatsButton", "DebugMenu", "OnClickCheatsButton");
 
+        // The views are inactive in the scene: each one's parts wake when it is first shown, as in Unity.
         const string V = "ViewManager/";
-        Make(V + "MainMenuView", ":MainMenuView,MainMenuAnimation", "/Glow:tk2dSprite", "/Logo/Logo:tk2dSprite",
+        Make(V + "MainMenuView", "!:MainMenuView,MainMenuAnimation", "/Glow:tk2dSprite", "/Logo/Logo:tk2dSprite",
             "/AimTXT@View:tk2dTextMesh,tk2dCameraAnchor", "/PlayButton@View=0,-500:ScaffoldingButton,BoxCollider");
         Anchor(V + "MainMenuView/AimTXT", tk2dBaseSprite.Anchor.LowerCenter, 0f, 100f);
 
-        Make(V + "DrawingView", ":DrawingView,LaunchSequenceAnimation,DrawingBackground",
-            "/UI/AddWheelButton@View:CreateWheelButton,tk2dCameraAnchor,BoxCollider", "/UI/AddWheelButton/_up/Sprite:tk2dSlicedSprite",
-            "/UI/AddWheelButton/_down", "/UI/AddWheelButton/_inactive", "/UI/AddWheelButton/WheelCount:tk2dTextMesh",
+        Make(V + "DrawingView", "!:DrawingView,LaunchSequenceAnimation,DrawingBackground",
+            "/UI/AddWheelButton@View:CreateWheelButton,tk2dCameraAnchor", "/UI/AddWheelButton/_up/Sprite:tk2dSlicedSprite,BoxCollider",
+            "/UI/AddWheelButton/_down:BoxCollider", "/UI/AddWheelButton/_inactive:BoxCollider", "/UI/AddWheelButton/WheelCount:tk2dTextMesh",
             "/UI/AddWheelButton/dock:tk2dSlicedSprite", "/UI/ToolTip@View:ToolTipDisplay,tk2dCameraAnchor",
             "/UI/ToolTip/ToolTipText:tk2dTextMesh", "/UI/BackButton@View:ScaffoldingButton,BoxCollider,tk2dCameraAnchor",
             "/UI/SendDataButton@View:ScaffoldingButton,BoxCollider,tk2dCameraAnchor",
             "/UI/ClearAllButton@View:ScaffoldingButton,BoxCollider,tk2dCameraAnchor", "/CarHolderObject",
             "/Engine=0,0,1:tk2dSprite,BoxCollider2D,DragableEngine", "/Engine/TutorialFingerDisplay:TutorialFingerDisplay",
-            "/Engine/TutorialFingerDisplay/Finger:tk2dSprite,Trail", "/drawingArea/Area:tk2dSlicedSprite",
-            "/LaunchingText@View:tk2dTextMesh,tk2dCameraAnchor");
+            "/Engine/TutorialFingerDisplay/Finger:tk2dSprite,Trail", "/drawingArea/Area@View:tk2dSlicedSprite",
+            "/LaunchingText@View:tk2dTextMesh,tk2dCameraAnchor", "/DrawPoints:DrawPoints,LineDrawer,PostShapeFilter");
         const string D = V + "DrawingView/";
         Anchor(D + "UI/AddWheelButton", tk2dBaseSprite.Anchor.MiddleRight, -150f, 0f);
         Anchor(D + "UI/ToolTip", tk2dBaseSprite.Anchor.LowerCenter, 0f, 100f);
@@ -187,9 +191,9 @@ static class Scenes
         C<DrawingBackground>(V + "DrawingView").layer = "Default";
         C<tk2dSprite>(D + "Engine").spriteSize = new Vector2(2f, 1f);
         C<TutorialFingerDisplay>(D + "Engine/TutorialFingerDisplay").Engine = G(D + "Engine").transform;
-        C<tk2dSlicedSprite>(D + "drawingArea/Area").dimensions = new Vector2(13.44f, 7.56f);
+        C<tk2dSlicedSprite>(D + "drawingArea/Area").dimensions = new Vector2(2688f, 1512f);
 
-        Make(V + "CooldownView", ":CooldownView,CoolDownAnimation,DrawingBackground",
+        Make(V + "CooldownView", "!:CooldownView,CoolDownAnimation,DrawingBackground",
             "/BackButton@View:ScaffoldingButton,BoxCollider,tk2dCameraAnchor", "/EditorButton@View:ScaffoldingButton,BoxCollider,tk2dCameraAnchor",
             "/EditorButton/Arrow", "/EditorButton/Text:tk2dTextMesh", "/GatheringResources/Cog:tk2dSprite", "/RoverBox/CarHolder:tk2dSprite",
             "/OrderQueue@View:tk2dTextMesh", "/playerMarkerCurrent/playerMarkerBox/playerMarker/playerMarkerArrow:tk2dSprite",
@@ -200,17 +204,16 @@ static class Scenes
         Wire(V + "CooldownView/BackButton", null, "", "MainMenuView");
         C<DrawingBackground>(V + "CooldownView").layer = "Default";
 
-        Make(V + "ConnectingView", "@View:ConnectingView", "/BodyTXT:tk2dTextMesh", "/Title:tk2dTextMesh",
+        Make(V + "ConnectingView", "!@View:ConnectingView", "/BodyTXT:tk2dTextMesh", "/Title:tk2dTextMesh",
             "/Button=0,-400:ScaffoldingButton,BoxCollider", "/Button/Text:tk2dTextMesh", "/Spinner");
-        Make(V + "AttractorWarningView", "@View:AttractorWarningView", "/countdownNUM:tk2dTextMesh", "/Title:tk2dTextMesh", "/BodyTXT:tk2dTextMesh");
-        Make(V + "DebugOverlayView", "@View:DebugOverlayView", "/ClearPlayerPrefsButton=-600,0:ScaffoldingButton,BoxCollider",
+        Make(V + "AttractorWarningView", "!@View:AttractorWarningView", "/countdownNUM:tk2dTextMesh", "/Title:tk2dTextMesh", "/BodyTXT:tk2dTextMesh");
+        Make(V + "DebugOverlayView", "!@View:DebugOverlayView", "/ClearPlayerPrefsButton=-600,0:ScaffoldingButton,BoxCollider",
             "/ReloadCMSDataButton=-200,0:ScaffoldingButton,BoxCollider", "/ResetCarButton=200,0:ScaffoldingButton,BoxCollider",
             "/ToggleSFSButton=600,0:ScaffoldingButton,BoxCollider", "/ToggleSFSButton/Label:tk2dTextMesh");
-        Make(V + "DebugNotification", "@View:DebugNotification");
-        Make(V + "FadeOutOverlay", "@View:FadeOutOverlay", "/Sprite:tk2dSlicedSprite", "/Tips:GameHelpDisplay",
+        Make(V + "DebugNotification", "!@View:DebugNotification");
+        Make(V + "FadeOutOverlay", "!@View:FadeOutOverlay", "/Sprite:tk2dSlicedSprite", "/Tips:GameHelpDisplay",
             "/Tips/tipNumTXT:tk2dTextMesh", "/Tips/tipNumTXT/tipTXT:tk2dTextMesh");
 
-        // The race screen's parts wake when it is first shown, as an inactive object's do in Unity.
         Make(V + "TerrainView", "!:TerrainView", "/BackButton@View:ScaffoldingButton,BoxCollider,tk2dCameraAnchor",
             "/Powerups@View:PowerupsManager", "/Powerups/Boost=1650,-850:BoostUI,ScaffoldingButton,BoxCollider", "/Powerups/Boost/Icon:tk2dSprite",
             "/Powerups/Hover=1300,-850:HoverUI,ScaffoldingButton,BoxCollider", "/Powerups/Hover/Icon:tk2dSprite",
@@ -224,6 +227,7 @@ static class Scenes
         Anchor(T + "BackButton", tk2dBaseSprite.Anchor.UpperLeft, 120f, -80f);
         Wire(T + "Powerups/Boost", T + "Powerups/Boost", "RunBoostEffect");
         Wire(T + "Powerups/Hover", T + "Powerups/Hover", "RunHoverEffect");
+        C<MeshFilter>(T + "Parallax/Hills").mesh = new Mesh();
         C<ParallaxCamera>(T + "Parallax").parallax.Add(G(T + "Parallax/Hills").transform);
         C<CPUPlayer>(T + "CPUPlayers/CPU1").playerID = 1;
         C<CPUPlayer>(T + "CPUPlayers/CPU2").playerID = 2;

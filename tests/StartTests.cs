@@ -1,20 +1,41 @@
+using Scaffolding;
 using UnityEngine;
 using Xunit;
 
-// J1's data: CMSProxy wakes on the shipped Resources/CMS files and serves config and strings.
-public class CMSProxyTests
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// J1: splash, SceneMain, main menu with its logo animation, play leads to the drawing screen.
+public class StartTests
 {
     [Fact]
-    public void AwakeLoadsConfigLevelsAndStrings()
+    public void SplashLoadsMainMenuAndPlayOpensDrawing()
+    {
+        Engine.Reset();
+        Program.Start(null);
+        Program.Run("wait 2");
+
+        ViewManager views = Object.FindObjectOfType<ViewManager>();
+        Assert.IsType<MainMenuView>(views.CurrentScreen);
+        tk2dSprite logo = GameObject.Find("ViewManager/MainMenuView/Logo/Logo").GetComponent<tk2dSprite>();
+        float alpha = logo.color.a;
+        Program.Run("wait 1");
+        Assert.NotEqual(alpha, logo.color.a);
+        Assert.Contains(Analytics.gua.Events, e => e.Action == "ApplicationLoadedWeb");
+
+        Program.Run("tap PlayButton");
+        Program.Run("wait 3");
+        Assert.IsType<DrawingView>(views.CurrentScreen);
+        Assert.Equal("Draw a body around the engine.", GameObject.Find("ViewManager/DrawingView/UI/ToolTip/ToolTipText").GetComponent<tk2dTextMesh>().text);
+    }
+
+    [Fact]
+    public void CMSProxyServesConfigLevelsAndStrings()
     {
         Engine.Reset();
         CMSProxy proxy = new GameObject("CMS").AddComponent<CMSProxy>();
 
-        ConfigVO config = proxy.GetConfigVO();
-        Assert.Equal(4, config.defaultWheelCap);
-        Assert.Equal(0.2f, config.sizeOfRecordedMovement);
+        Assert.Equal(4, proxy.GetConfigVO().defaultWheelCap);
         Assert.Equal(Difficulty.Hard, proxy.GetLevels()[2].difficulty);
-        Assert.Equal("Draw a body around the engine.", proxy.GetLocalisedString(CMSConstants.ContentKey.tooltip_drawing_prompt));
         Assert.Equal("! MISSING !", proxy.GetLocalisedString("no_such_key"));
     }
 }

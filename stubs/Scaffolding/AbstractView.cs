@@ -36,16 +36,17 @@ namespace Scaffolding
         public virtual void Setup(ViewManager manager)
         {
             _manager = manager;
+        }
+
+        // The inputs are set up here, after the view's own show-time setup that runs before base.OnShowStart.
+        public virtual void OnShowStart(SObject data)
+        {
             _inputs.Clear();
             foreach (AbstractInput input in GetComponentsInChildren<AbstractInput>(true))
             {
                 input.Setup(this);
                 _inputs.Add(input);
             }
-        }
-
-        public virtual void OnShowStart(SObject data)
-        {
             _hiding = false;
             _showing = true;
             StartCoroutine(Transition(++_transition, true));

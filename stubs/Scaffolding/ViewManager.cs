@@ -9,7 +9,7 @@ namespace Scaffolding
 {
     public class ViewManager : MonoBehaviour
     {
-        public const string DisableInputsOnOverlay = "Scaffolding:DisableInputsOnOverlay";
+        const string DisableInputsOnOverlay = "Scaffolding:DisableInputsOnOverlay";
 
         // Type name of the view shown at startup.
         public string startView = "MainMenuView";

@@ -211,7 +211,7 @@ namespace UnityEngine
                 }
                 if (!Call(e.Owner, e.Method))
                 {
-                    Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Method + " couldn't be called.");
+                    Debug.LogError("Invoke: no method '" + e.Method + "' on " + e.Owner.GetType().Name + ".");
                 }
             }
         }
@@ -256,7 +256,7 @@ namespace UnityEngine
             {
                 if (c is Transform)
                 {
-                    Debug.LogError("Can't destroy Transform component of '" + c.name + "'.");
+                    Debug.LogError("Destroy: the Transform of '" + c.name + "' goes only with its GameObject.");
                     return;
                 }
                 Disable(c);
@@ -407,6 +407,9 @@ namespace UnityEngine
             Application.Clear();
             Resources.Clear();
             PlayerPrefs.Clear();
+            Shader.Clear();
+            RenderTexture.Clear();
+            Physics2D.Clear();
         }
 
         internal static void RunNextFrame(Action a) { nextFrame.Add(a); }
@@ -425,7 +428,7 @@ namespace UnityEngine
             }
             if (!LevelLoaders.TryGetValue(name, out Action loader))
             {
-                Debug.LogError("Level '" + name + "' couldn't be loaded because it is not registered in Engine.LevelLoaders.");
+                Debug.LogError("LoadLevel: no loader registered for '" + name + "'.");
                 return;
             }
             BeginScene();

@@ -157,7 +157,7 @@ namespace UnityEngine
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
             {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+                Debug.LogError("SendMessage '" + methodName + "': no receiver on '" + name + "'.");
             }
         }
 

@@ -15,7 +15,7 @@ namespace UnityEngine
         {
             if (ReferenceEquals(original, null))
             {
-                throw new ArgumentException("The thing you want to instantiate is null.");
+                throw new ArgumentException("Instantiate: the original is null.");
             }
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null)

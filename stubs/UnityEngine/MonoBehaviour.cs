@@ -25,7 +25,7 @@ namespace UnityEngine
             IEnumerator routine = Engine.Invoke(this, methodName, value, value != null) as IEnumerator;
             if (routine == null)
             {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                Debug.LogError("StartCoroutine: no method '" + methodName + "' on " + GetType().Name + ".");
                 return null;
             }
             return Coroutine.Start(this, routine, methodName);

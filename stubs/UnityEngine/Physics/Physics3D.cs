@@ -1,5 +1,5 @@
-// Stand-in for Unity 4's 3D colliders and Physics.Raycast: exact ray tests against boxes (with rotation and scale),
-// spheres and mesh triangles in world space. As in PhysX, a ray starting inside a collider does not hit it. Written for this project.
+// Stand-in for Unity 4's 3D colliders and Physics.Raycast: exact ray tests against boxes (with rotation and scale)
+// and mesh triangles in world space. As in PhysX, a ray starting inside a collider does not hit it. Written for this project.
 using System;
 
 namespace UnityEngine
@@ -80,35 +80,6 @@ namespace UnityEngine
             dist = near;
             normal = ToWorldNormal(w2l, n);
             return true;
-        }
-    }
-
-    public sealed class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        void World(out Vector3 c, out float r)
-        {
-            Vector3 s = transform.lossyScale;
-            c = transform.TransformPoint(center);
-            r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-        }
-
-        internal override Bounds WorldBounds()
-        {
-            World(out Vector3 c, out float r);
-            return new Bounds(c, Vector3.one * (2 * r));
-        }
-
-        internal override bool Cast(Ray ray, out float dist, out Vector3 normal)
-        {
-            World(out Vector3 c, out float r);
-            Vector3 oc = ray.origin - c;
-            float b = Vector3.Dot(oc, ray.direction), disc = b * b - (oc.sqrMagnitude - r * r);
-            dist = -b - (float)Math.Sqrt(Math.Max(disc, 0));
-            normal = (ray.GetPoint(dist) - c).normalized;
-            return disc >= 0 && oc.sqrMagnitude > r * r && dist >= 0;
         }
     }
 

@@ -6,7 +6,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         bool on = true;
-        Material shared;
 
         // Local-space bounds given by a component that draws without a MeshFilter mesh (e.g. tk2d sprites).
         internal Func<Bounds> LocalBoundsSource;
@@ -14,28 +13,25 @@ namespace UnityEngine
         public bool enabled { get { return on; } set { on = value; } }
         internal override bool IsEnabled { get { return on; } }
 
-        public Material sharedMaterial
-        {
-            get { return shared; }
-            set { shared = value; }
-        }
+        public Material sharedMaterial { get; set; }
 
         // As in Unity, reading .material makes (once) a copy of the shared material that only this renderer uses.
         public Material material
         {
             get
             {
-                if (shared != null && shared.owner != this)
+                Material m = sharedMaterial;
+                if (m != null && m.owner != this)
                 {
-                    shared = (Material)shared.CloneObject();
-                    shared.name = shared.name.Replace("(Clone)", "(Instance)");
-                    shared.owner = this;
+                    sharedMaterial = m = (Material)m.CloneObject();
+                    m.name = m.name.Replace("(Clone)", "(Instance)");
+                    m.owner = this;
                 }
-                return shared;
+                return m;
             }
             set
             {
-                shared = value;
+                sharedMaterial = value;
                 if (value != null)
                 {
                     value.owner = this;
