@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Scaffolding;
 using UnityEngine;
 
@@ -35,6 +36,7 @@ public static class Program
     public static void Start(Mode? mode)
     {
         _answered = 0;
+        Engine.LevelLoaders["NetworkTest"] = Scenes.NetworkTest;
         Engine.LevelLoaders["SceneMain"] = () =>
         {
             Scenes.SceneMain();
@@ -43,6 +45,7 @@ public static class Program
             if (mode != null)
             {
                 PlatformProxy.SetMode(mode.Value);
+                Scenes.ForMode(mode.Value);
             }
             UnityEngine.Object.FindObjectOfType<SmartFoxConnection>().Setup();
             Engine.BeginScene();
@@ -131,6 +134,13 @@ public static class Program
             case "wait":
                 Frames((int)Math.Round(F(w[1]) * 60f));
                 break;
+            case "sleep":
+                // Real time, for the network: frames keep running, about one each 1/60 s.
+                for (DateTime end = DateTime.Now.AddSeconds(F(w[1])); DateTime.Now < end && !Engine.QuitRequested; Thread.Sleep(16))
+                {
+                    Frames(1);
+                }
+                break;
             case "pause":
             case "resume":
                 Engine.Pause(w[0] == "pause");
@@ -148,6 +158,26 @@ public static class Program
                 break;
             case "mode":
                 PlatformProxy.SetMode(Enum.Parse<Mode>(w[1]));
+                break;
+            case "load":
+                Application.LoadLevel(w[1]);
+                Frames(1);
+                break;
+            case "send":
+                // As the web page's SendMessage: one object, one message, one string.
+                Find(w[1]).SendMessage(w[2], string.Join(" ", w.Skip(3)));
+                Frames(1);
+                break;
+            case "overlay":
+                // Opens an overlay view by its type name, as a caller the code lacks would.
+                UnityEngine.Object.FindObjectOfType<ViewManager>().RequestOverlayOpen(typeof(AppController).Assembly.GetType(w[1]));
+                break;
+            case "levelcreator":
+                LevelCreatorDriver.Run(w);
+                break;
+            case "shader":
+                object v = (object)Shader.GetGlobalTexture(w[1]) ?? Shader.GetGlobalFloat(w[1]);
+                Console.WriteLine("shader " + w[1] + ": " + (v is Texture tex ? tex.GetType().Name + " " + tex.width + "x" + tex.height : v));
                 break;
             case "dump":
                 Dump(w.Length > 1 ? w[1] : null);
@@ -182,6 +212,10 @@ public static class Program
         ViewManager views = UnityEngine.Object.FindObjectOfType<ViewManager>();
         Console.WriteLine("[dump t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + "] view: " + views?.CurrentScreen?.GetType().Name
             + " overlays: " + string.Join(",", views?.GetCurrentOverlays().Keys.Select(k => k.Name) ?? new string[0]));
+        foreach (string item in GUI.Drawn)
+        {
+            Console.WriteLine("  gui " + item.Replace("\n", "\\n"));
+        }
         if (path == "/")
         {
             foreach (Transform root in UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>().Where(r => r.parent == null))
@@ -214,10 +248,38 @@ public static class Program
             Color c = colour.Value;
             s.AppendFormat(CultureInfo.InvariantCulture, " colour({0:0.##},{1:0.##},{2:0.##},{3:0.##})", c.r, c.g, c.b, c.a);
         }
+        if (t.GetComponent<CarVO>() != null)
+        {
+            s.Append(" player " + t.GetComponent<CarVO>().playerID);
+        }
         tk2dTextMesh text = t.GetComponent<tk2dTextMesh>();
         if (text != null)
         {
             s.Append(" text\"" + text.text.Replace("\n", "\\n") + "\"");
+        }
+        Mesh mesh = t.GetComponent<SkinnedMeshRenderer>()?.sharedMesh ?? t.GetComponent<MeshFilter>()?.sharedMesh;
+        if (mesh != null && mesh.vertexCount > 0)
+        {
+            s.Append(" mesh(" + mesh.vertexCount + "v," + mesh.triangles.Length / 3 + "t," + mesh.colors.Length + "c)");
+        }
+        if (t.renderer != null && !t.renderer.enabled)
+        {
+            s.Append(" hidden");
+        }
+        Vector2 uv = t.renderer?.sharedMaterial?.mainTextureOffset ?? Vector2.zero;
+        if (uv != Vector2.zero)
+        {
+            s.AppendFormat(CultureInfo.InvariantCulture, " uv({0:0.###},{1:0.###})", uv.x, uv.y);
+        }
+        float z = t.rotation.eulerAngles.z;
+        if (z > 0.05f && z < 359.95f)
+        {
+            s.AppendFormat(CultureInfo.InvariantCulture, " rot({0:0.#})", z);
+        }
+        Animation anim = t.GetComponent<Animation>();
+        if (anim != null && anim.isPlaying)
+        {
+            s.Append(" playing(" + string.Join(",", anim.Cast<AnimationState>().Where(a => a.enabled).Select(a => a.name)) + ")");
         }
         Console.WriteLine(s.Append(" children " + t.childCount));
         foreach (Transform child in t)

@@ -131,6 +131,7 @@ static class Scenes
 
     public static void Splash()
     {
+        Made.Clear();
         Engine.BeginScene();
         Make("", "SplashScreen@TransparentFX:SplashScreenDisplay", "SplashScreen/SMLogo:SpriteRenderer",
             "SplashScreen/PreLogo:SpriteRenderer", "SplashScreen/Camera=0,0,-10:Camera", "SplashScreen/bg:tk2dSlicedSprite");
@@ -142,10 +143,10 @@ static class Scenes
     {
         Make("",
             "UICamera=0,0,-10:Camera", "UIFrontCamera=0,0,-10:Camera", "OverlayMeshCamera=0,0,-10:Camera",
-            "MeshCamera=0,0,-10:Camera,CaptureImage", "TerrainCamera=0,0,-10:Camera",
+            "MeshCamera=0,0,-10:Camera,CaptureImage", "TerrainCamera=0,0,-10:Camera,ForceAspectRatio",
             "PlatformProxy:PlatformProxy", "CMSProxy:CMSProxy,CMSLoaderRuntime", "Storage:Storage", "SoundProxy:SoundProxy",
             "HighScoreModel:HighScoreModel", "InputManager:InputManager", "SmartFoxConnection:SmartFoxConnection",
-            "SSIDProxy:SSIDProxy", "GameEngine:GameEngine", "TerrainModel:TerrainModel", "CarFactory:CarFactory",
+            "SSIDProxy:SSIDProxy", "GameEngine:GameEngine", "TerrainModel:TerrainModel", "CarFactory:CarFactory", "CarFactory/Camera:Camera,CaptureImage",
             "CarPhysicsFactory:CarPhysicsFactory", "MeshBuilder:MeshBuilder", "CircleBuilder:CircleBuilder",
             "DrawingModel:DrawingModel",
             "AppController:AppController,AttractionModeController", "DebugMenu:DebugMenu",
@@ -158,7 +159,23 @@ static class Scenes
         G("MeshCamera").tag = "MainCamera";
         C<CaptureImage>("MeshCamera").fastBloomMaterial = new Material(Shader.Find("Hidden/FastBloom"));
         C<CaptureImage>("MeshCamera").endMaterial = new Material(Shader.Find("Unlit/Transparent"));
+        Cam("CarFactory/Camera", 5.4f, "Vehicles");
+        C<CaptureImage>("CarFactory/Camera").fastBloomMaterial = new Material(Shader.Find("Hidden/FastBloom"));
+        C<CaptureImage>("CarFactory/Camera").endMaterial = new Material(Shader.Find("Unlit/Transparent"));
+        // Cameras render each frame: the captures' effects run only when their code asks (CaptureGeneric turns its script on,
+        // Capture renders its camera by hand).
+        C<CaptureImage>("MeshCamera").enabled = false;
+        C<Camera>("CarFactory/Camera").enabled = false;
+        // Glow: the glow camera (drawn first) blurs the lines into the global _Glow, which the mesh camera's final effect adds on.
+        Make("", "GlowCamera=0,0,-10:Camera,GlowImageEffect", "MeshCamera:GlowImageEffectFinal");
+        Cam("GlowCamera", 5.4f, "Lines");
+        C<Camera>("GlowCamera").depth = -1f;
+        C<GlowImageEffect>("GlowCamera").overlayShader = C<GlowImageEffectFinal>("MeshCamera").overlayShader = Shader.Find("Hidden/GlowOverlay");
         C<PlatformProxy>("PlatformProxy").currentDevice = Device.Web;
+        // The museum tablets' projector address: a name stubs/hosts.json points at the server stand-in.
+        C<SmartFoxConnection>("SmartFoxConnection")._internalSurfaceIP = "surface.museum.example";
+        // The wifi the device is on (the plugin that read it is not here): the museum's, so a visitor's phone is in range.
+        typeof(SSIDProxy).GetField("_ssid", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(C<SSIDProxy>("SSIDProxy"), "Exhibit Guest");
         C<AppController>("AppController").asset = (TextAsset)Activator.CreateInstance(typeof(TextAsset),
             BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { "GetHostName",
             "u.getUnity().SendMessage(\"AppController\", \"RecievedMessage\", document.location.hostname);" }, null);
@@ -167,8 +184,18 @@ static class Scenes
         // The views are inactive in the scene: each one's parts wake when it is first shown, as in Unity.
         const string V = "ViewManager/";
         Make(V + "MainMenuView", "!:MainMenuView,MainMenuAnimation", "/Glow:tk2dSprite", "/Logo/Logo:tk2dSprite",
-            "/AimTXT@View:tk2dTextMesh,tk2dCameraAnchor", "/PlayButton@View=0,-500:ScaffoldingButton,BoxCollider");
+            "/AimTXT@View:tk2dTextMesh,tk2dCameraAnchor,CMSTextSwapper", "/PlayButton@View=0,-500:ScaffoldingButton,BoxCollider");
         Anchor(V + "MainMenuView/AimTXT", tk2dBaseSprite.Anchor.LowerCenter, 0f, 100f);
+        C<CMSTextSwapper>(V + "MainMenuView/AimTXT").ContentID = "main_menu_aim";
+        // A scrolling starfield behind the menu, and the web page's animation trigger ("send Triggers trigger 0 1") on the logo.
+        Make(V + "MainMenuView", "/Stars:MeshRenderer,ScrollUVCoords", "/Logo:Animation");
+        C<MeshRenderer>(V + "MainMenuView/Stars").sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+        C<ScrollUVCoords>(V + "MainMenuView/Stars").Offset = new Vector2(0.001f, 0f);
+        AnimationClip[] clips = { new AnimationClip { name = "LogoIntro", length = 1f }, new AnimationClip { name = "LogoPulse", length = 2f, wrapMode = WrapMode.Loop } };
+        Array.ForEach(clips, clip => C<Animation>(V + "MainMenuView/Logo").AddClip(clip, clip.name));
+        Make("", "Triggers:triggerGeneric");
+        C<triggerGeneric>("Triggers").objects = new[] { G(V + "MainMenuView/Logo") };
+        C<triggerGeneric>("Triggers").animations = clips;
 
         Make(V + "DrawingView", "!:DrawingView,LaunchSequenceAnimation,DrawingBackground",
             "/UI/AddWheelButton@View:CreateWheelButton,tk2dCameraAnchor", "/UI/AddWheelButton/_up/Sprite:tk2dSlicedSprite,BoxCollider",
@@ -185,12 +212,13 @@ static class Scenes
         Anchor(D + "UI/ToolTip", tk2dBaseSprite.Anchor.LowerCenter, 0f, 100f);
         Anchor(D + "UI/BackButton", tk2dBaseSprite.Anchor.UpperLeft, 120f, -80f);
         Anchor(D + "UI/SendDataButton", tk2dBaseSprite.Anchor.LowerRight, -150f, 80f);
-        Anchor(D + "UI/ClearAllButton", tk2dBaseSprite.Anchor.UpperRight, -120f, -80f);
-        Anchor(D + "LaunchingText", tk2dBaseSprite.Anchor.UpperCenter, 0f, -70f);
+        Anchor(D + "UI/ClearAllButton", tk2dBaseSprite.Anchor.UpperRight, -300f, -80f);
+        Anchor(D + "LaunchingText", tk2dBaseSprite.Anchor.LowerCenter, 0f, -70f);
         Wire(D + "UI/BackButton", null, "", "MainMenuView");
         C<DrawingBackground>(V + "DrawingView").layer = "Default";
         C<tk2dSprite>(D + "Engine").spriteSize = new Vector2(2f, 1f);
         C<TutorialFingerDisplay>(D + "Engine/TutorialFingerDisplay").Engine = G(D + "Engine").transform;
+        C<TutorialFingerDisplay>(D + "Engine/TutorialFingerDisplay").TimeForMovement = 4;
         C<tk2dSlicedSprite>(D + "drawingArea/Area").dimensions = new Vector2(2688f, 1512f);
 
         Make(V + "CooldownView", "!:CooldownView,CoolDownAnimation,DrawingBackground",
@@ -227,9 +255,40 @@ static class Scenes
         Anchor(T + "BackButton", tk2dBaseSprite.Anchor.UpperLeft, 120f, -80f);
         Wire(T + "Powerups/Boost", T + "Powerups/Boost", "RunBoostEffect");
         Wire(T + "Powerups/Hover", T + "Powerups/Hover", "RunHoverEffect");
-        C<MeshFilter>(T + "Parallax/Hills").mesh = new Mesh();
+        C<MeshFilter>(T + "Parallax/Hills").mesh = Hills();
+        C<MeshRenderer>(T + "Parallax/Hills").sharedMaterial = new Material(Shader.Find("Unlit/Vertex Colored"));
+        C<MeshMerger>(T + "Parallax").meshFilters = new[] { C<MeshFilter>(T + "Parallax/Hills") };
         C<ParallaxCamera>(T + "Parallax").parallax.Add(G(T + "Parallax/Hills").transform);
         C<CPUPlayer>(T + "CPUPlayers/CPU1").playerID = 1;
         C<CPUPlayer>(T + "CPUPlayers/CPU2").playerID = 2;
+    }
+
+    // A hill outline, five vertices in a fan of three triangles, coloured.
+    static Mesh Hills()
+    {
+        Mesh m = new Mesh();
+        m.vertices = new[] { new Vector3(-20, -4), new Vector3(-20, -1), new Vector3(0, 2), new Vector3(20, -1), new Vector3(20, -4) };
+        m.uv = m.vertices.Select(v => new Vector2(v.x / 40f + 0.5f, v.y / 6f + 0.67f)).ToArray();
+        m.colors = m.vertices.Select(v => Color.Lerp(new Color(0.2f, 0.1f, 0.3f, 1f), Color.grey, (v.y + 4) / 6)).ToArray();
+        m.triangles = new[] { 0, 1, 2, 0, 2, 4, 2, 3, 4 };
+        m.RecalculateNormals();
+        return m;
+    }
+
+    // The network test screen (J17), a scene of its own.
+    public static void NetworkTest()
+    {
+        Make("", "NetworkTest=0,0,-10:Camera,NetworkConnectionTest");
+    }
+
+    // What the projector's build sets: it starts on the terrain, with the CPU rover (id -1) that fills in for tablets.
+    public static void ForMode(Mode mode)
+    {
+        if (mode == Mode.MuseumProjector)
+        {
+            C<ViewManager>("ViewManager").startView = "TerrainView";
+            Make("ViewManager/TerrainView/", "CPUPlayers/CPU0:CPUPlayer");
+            C<CPUPlayer>("ViewManager/TerrainView/CPUPlayers/CPU0").playerID = -1;
+        }
     }
 }

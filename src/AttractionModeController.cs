@@ -75,5 +75,6 @@ public class AttractionModeController : MonoBehaviour {
         yield return new WaitForSeconds(CMSProxy.Instance.GetConfigVO().timeTillAttractorMode);
 
         _viewManager.RequestView<MainMenuView>();
+        _viewManager.RequestOverlayClose<AttractorWarningView>();
     }
 }

@@ -54,19 +54,19 @@ public class CreateWheelButton : DragOutButton {
 		_bg = transform.FindChild<tk2dSlicedSprite>("_up/Sprite");
 		_dock = transform.FindChild<tk2dSlicedSprite>("dock");
 
-		// Wheels already in the model are adopted into the list and subscribed to before the rest
-		// of the stack is built. Cleanup removes the same four handlers.
-		if(_model.CreatedWheels.Count > 0)
+		// Wheels already in the model are adopted into the list, or the list is kept from the last
+		// show, and subscribed to again before the rest of the stack is built. Cleanup removes the
+		// same four handlers on every hide.
+		if(_model.CreatedWheels.Count > 0 || _wheels != null)
 		{
-			_wheels = new List<DragWheel>();
+			_wheels = _wheels ?? _model.CreatedWheels.Keys.ToList();
 
-			foreach(var kvp in _model.CreatedWheels)
+			foreach(DragWheel wheel in _wheels)
 			{
-				_wheels.Add(kvp.Key);
-				kvp.Key.Display.EventWheelDeleted += CheckForWheelDeletion;
-				kvp.Key.Display.EventWheelConnected += HandleEventWheelConnected;
-                kvp.Key.Display.EventWheelScaled += HandleEventWheelScaled;
-				kvp.Key.Display.EventWheelDragged += HandleEventWheelDragged;
+				wheel.Display.EventWheelDeleted += CheckForWheelDeletion;
+				wheel.Display.EventWheelConnected += HandleEventWheelConnected;
+                wheel.Display.EventWheelScaled += HandleEventWheelScaled;
+				wheel.Display.EventWheelDragged += HandleEventWheelDragged;
 			}
 
 			// The build runs 0.1 s later through Invoke rather than during Setup.
@@ -138,6 +138,10 @@ public class CreateWheelButton : DragOutButton {
 	{
 		if(_wheels == null) return;
 
+		// Wheels destroyed elsewhere (unconnected ones at launch, the holder's parts in museum
+		// modes) leave the list here and below, and BuildButtonWheels builds their stand-ins.
+		_wheels.RemoveAll(w => w == null);
+
 		// Every wheel is sent back under the button, and the stack animation then moves the
 		// stacked ones into their slots.
 		for(int i = 0, n = _wheels.Count; i < n; i++)
@@ -176,6 +180,8 @@ public class CreateWheelButton : DragOutButton {
 
 	void BuildButtonWheels()
 	{
+		_wheels.RemoveAll(w => w == null);
+
 		// A count of zero means the cap is used up, so nothing is built and no wheel is active.
 		_internalWheelCount = CMSProxy.Instance.GetConfigVO().defaultWheelCap - _model.CreatedWheels.Count;
 
@@ -304,6 +310,8 @@ public class CreateWheelButton : DragOutButton {
 
 	public void AnimateWheelStack(bool resetPosition = false)
 	{
+		_wheels.RemoveAll(w => w == null);
+
 		// length is the number of stacked wheels, and n skips past the wheels in use.
 		int length = _wheels.Count - _model.CreatedWheels.Count;
 
@@ -494,9 +502,10 @@ public class CreateWheelButton : DragOutButton {
 	{
 		base.ToggleEnabledInput (enabled);
 
-		// _collider is the button's collider from the base class. Each placed wheel follows the
-		// same enabled state.
-		_collider.enabled = enabled;
+		// _collider is the button's collider from the base class (none before the button first
+		// shows, as the base class allows for). Each placed wheel follows the same enabled state.
+		if(_collider != null)
+			_collider.enabled = enabled;
 
 		if(_model.CreatedWheels != null) 
 		{

@@ -65,7 +65,8 @@ public class DrawingView : AbstractView
         _toolTip = transform.FindChild<ToolTipDisplay>("UI/ToolTip");
         _toolTip.Setup();
 
-        _carHolder = transform.FindChild("CarHolderObject").gameObject;
+        // After a launch the holder is the model's last car (SaveLastCar took it out of this view), taken up below.
+        _carHolder = _model.LastCar != null ? null : transform.FindChild("CarHolderObject").gameObject;
         
         if (_model.LastCar != null)
         {
@@ -105,7 +106,8 @@ public class DrawingView : AbstractView
 
         _model.DrawingBounds = drawingBounds.size;
             
-		_tutorialFingerDisplay = transform.FindChild("Engine/TutorialFingerDisplay").GetComponent<TutorialFingerDisplay>();
+		// Kept from the first show: ShowFingerForWheel moves the finger under the view, and it is destroyed once its prompt was seen.
+		_tutorialFingerDisplay = _tutorialFingerDisplay ?? transform.FindChild("Engine/TutorialFingerDisplay").GetComponent<TutorialFingerDisplay>();
         _launchSequenceAnimation = transform.GetComponent<LaunchSequenceAnimation>();
         _inputManager = GameObject.FindObjectOfType<InputManager>();
 	}
@@ -185,6 +187,13 @@ public class DrawingView : AbstractView
         RequestOverlayClose<ConnectingView>();
 
         InternalSetup();
+
+        // Back after a launch: the layout the launch animation took away (also on buttons the step has hidden) comes back
+        // before the model's step picks the buttons.
+        if (_cameraAnchors != null)
+        {
+            ResetUIToCameraAnchorCache();
+        }
 
         SoundProxy.PlayMusic(CMSProxy.Instance.GetConfigVO().tabletBGSFX, 0.5f, 0.0f, false);
 
@@ -419,7 +428,7 @@ public class DrawingView : AbstractView
     {
         SoundProxy.StopSFX(CMSProxy.Instance.GetConfigVO().launchLoopSFX);
 
-        tk2dCameraAnchor[] anchors = GetComponentsInChildren<tk2dCameraAnchor>();
+        tk2dCameraAnchor[] anchors = GetComponentsInChildren<tk2dCameraAnchor>(true);
 
         foreach (tk2dCameraAnchor anchor in anchors)
         {

@@ -112,7 +112,8 @@ public class MeshBuilder : MonoBehaviour
             triangles[i * 3] = triangle.Points[0].Index;
             triangles[i * 3 + 1] = triangle.Points[2].Index;
             triangles[i * 3 + 2] = triangle.Points[1].Index;
-            area += (float)triangle.Area();
+            TriangulationPoint a = triangle.Points[0], b = triangle.Points[1], c = triangle.Points[2];
+            area += Mathf.Abs((b.Xf - a.Xf) * (c.Yf - a.Yf) - (b.Yf - a.Yf) * (c.Xf - a.Xf)) / 2f;
         }
 
         Mesh mesh = new Mesh();

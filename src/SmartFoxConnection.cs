@@ -31,7 +31,7 @@ public class SmartFoxConnection : MonoBehaviour
 	private bool _previouslyConnected;
 	private List<string> _previouslyRegisteredSurfacePlayers;
 	public int HostIndex = -1;
-	private string _internalSurfaceIP;
+	public string _internalSurfaceIP;
 	private List<NetworkMessageVO> _lastMessage;
 	private bool _useLiveSFS = true;
 
@@ -254,7 +254,7 @@ public class SmartFoxConnection : MonoBehaviour
 			EventConnected ();
         }
         
-        if (PlatformProxy.IsAnyMode (Mode.MuseumTablet)) {
+        if (PlatformProxy.IsAnyMode (Mode.MuseumProjector)) {
 			SetMyselfAsHost();
 
         }

@@ -85,6 +85,10 @@ public class TerrainModel : MonoBehaviour
 		{
 			_network.SendMessageToPlayer("MessageRegisteredNewPlayer", senderID, _gameEngine.RegisterNewMobilePlayer (senderID));
 		}
+		else if (message.Equals ("MessageRemoveCar"))
+		{
+			_gameEngine.RemoveCarForSender (senderID);
+		}
 	}
 
 	private void HandleEventMessageData (string msg, int ID, string data)

@@ -3,7 +3,8 @@ using Scaffolding;
 
 /// <summary>
 /// The race screen. It takes the rover JSON the drawing screen sends, queues the rover once it is
-/// the current screen, hands the player's rover to the powerups and returns to drawing on back.
+/// the current screen, hands the player's rover to the powerups and returns to drawing on back, through the fade
+/// overlay.
 /// </summary>
 public class TerrainView : AbstractView
 {
@@ -43,6 +44,24 @@ public class TerrainView : AbstractView
         {
             _gameEngine.AddCarToQueue(_carJson, _drawingModel.PlayerID);
             _carJson = null;
+        }
+    }
+
+    /// <summary>
+    /// Leaving the race shows the fade overlay (with its tips) and completes the hide after it.
+    /// </summary>
+    public override void OnHideStart()
+    {
+        RequestOverlay<FadeOutOverlay>();
+        CancelInvoke("OnHideComplete");
+        Invoke("OnHideComplete", FadeOutOverlay.FadeOutTime);
+    }
+
+    public override void OnHideComplete()
+    {
+        if (!IsHiding)
+        {
+            base.OnHideComplete();
         }
     }
 

@@ -109,6 +109,9 @@ public class ToolTipDisplay : MonoBehaviour
 
     private void HandleEventNextStepStarted(DrawingSteps step)
     {
+        // A send prompt still pending from the last step (a release in the Send step) would show in the new one.
+        CancelInvoke("ShowSendStepText");
+
         switch (step)
         {
             case DrawingSteps.Drawing:

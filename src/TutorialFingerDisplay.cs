@@ -51,6 +51,11 @@ public class TutorialFingerDisplay : MonoBehaviour
     /// </summary>
     public void Setup()
     {
+        if (this == null)
+        {
+            return;
+        }
+
         RegisterObjects();
         GetComponents();
 

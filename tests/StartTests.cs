@@ -4,6 +4,16 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+// Saved data (PlayerPrefs) goes to a folder of the tests' own, not the player's.
+static class TestSetup
+{
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Init()
+    {
+        System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rover-tests"));
+    }
+}
+
 // J1: splash, SceneMain, main menu with its logo animation, play leads to the drawing screen.
 public class StartTests
 {

@@ -22,7 +22,8 @@ namespace UnityEngine
 
         public static readonly List<string> ExternalCalls = new List<string>();
         public static bool isEditor { get; set; }
-        public static bool isPlaying { get { return true; } }
+        // False while host/ drives an edit-mode tool as the editor would.
+        public static bool isPlaying { get; set; } = true;
         public static bool isWebPlayer { get { return false; } }
         public static int targetFrameRate { get; set; } = -1;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -97,6 +98,7 @@ namespace UnityEngine
             ExternalCalls.Clear();
             logCallback = null;
             isEditor = false;
+            isPlaying = true;
             targetFrameRate = -1;
             internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }

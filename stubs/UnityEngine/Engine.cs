@@ -361,6 +361,7 @@ namespace UnityEngine
             Coroutine.Resume(Coroutine.Phase.Update);
             RunInvokes();
             Send(Live(), "LateUpdate");
+            Camera.RenderAll();
             GUI.BeginFrame();
             Send(Live(), "OnGUI");
             Coroutine.Resume(Coroutine.Phase.EndOfFrame);

@@ -1,5 +1,6 @@
 // Stand-in for Unity 4's Physics2D queries, tested against the enabled 2D colliders of active scene objects in
-// their real world shapes. Hits at equal distance list the newest collider first. Written for this project.
+// their real world shapes. Hits at equal distance list the lowest z first (as Unity's point queries), then the oldest
+// collider. Written for this project.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -37,7 +38,6 @@ namespace UnityEngine
                     found.Add(col);
                 }
             }
-            found.Reverse();
             return found;
         }
 
@@ -60,7 +60,7 @@ namespace UnityEngine
                     });
                 }
             }
-            return hits.OrderBy(h => h.distance).ToArray();
+            return hits.OrderBy(h => h.distance).ThenBy(h => h.collider.transform.position.z).ToArray();
         }
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)

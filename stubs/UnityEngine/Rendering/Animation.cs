@@ -1,4 +1,5 @@
 // Stand-in for Unity 4's legacy Animation: clips and states with real timing on the frame loop (no curves are applied). Written for this project.
+using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -52,7 +53,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Animation : Behaviour
+    public sealed class Animation : Behaviour, IEnumerable
     {
         static readonly List<Animation> all = new List<Animation>();
         // Clips and their names are what a copy keeps; play states are rebuilt from them.
@@ -118,6 +119,8 @@ namespace UnityEngine
                 this.clip = clip;
             }
         }
+
+        public IEnumerator GetEnumerator() { return states.GetEnumerator(); }
 
         public AnimationClip GetClip(string name) { return this[name]?.clip; }
         public int GetClipCount() { return names.Count; }

@@ -1,4 +1,4 @@
-// Stand-in for Unity 4's MeshFilter: sharedMesh, and .mesh that makes the mesh this filter's own copy. Written for this project.
+// Stand-in for Unity 4's MeshFilter: sharedMesh, and .mesh that makes the mesh this filter's own copy (a new empty one when none). Written for this project.
 namespace UnityEngine
 {
     public sealed class MeshFilter : Component
@@ -9,7 +9,11 @@ namespace UnityEngine
         {
             get
             {
-                if (sharedMesh != null && sharedMesh.owner != this)
+                if (sharedMesh == null)
+                {
+                    mesh = new Mesh();
+                }
+                else if (sharedMesh.owner != this)
                 {
                     Mesh copy = (Mesh)sharedMesh.CloneObject();
                     copy.name = sharedMesh.name + " Instance";

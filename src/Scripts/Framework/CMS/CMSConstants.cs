@@ -34,6 +34,7 @@ public static class CMSConstants
 		error_powerup_text,
 		launching_message,
 		launching_message_projector,
+		main_menu_aim,
 		position_in_queue,
 		tooltip_clear_prompt,
 		tooltip_drawing_prompt,

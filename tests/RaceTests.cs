@@ -1,0 +1,196 @@
+using System.Collections.Generic;
+using System.Linq;
+using Scaffolding;
+using UnityEngine;
+using Xunit;
+
+// J6 send / launch, J7 race; GameEngine's rules: queueing, death checks, colours and icons, registration.
+public class RaceTests
+{
+    internal static string Rover(string playerID)
+    {
+        return ((TextAsset)Resources.Load("CPUVehicles/Buggy")).text.Replace("PlayerSurface1", playerID);
+    }
+
+    internal static DrawingView Drawing()
+    {
+        Engine.Reset();
+        Program.Start(Mode.SinglePlayer);
+        Program.Run("wait 2");
+        Program.Run("tap PlayButton");
+        Program.Run("wait 3");
+        return Object.FindObjectOfType<DrawingView>();
+    }
+
+    // The terrain shown the way DrawingView sends a rover to it; CPU players removed unless kept.
+    internal static GameEngine Terrain(string json, bool cpus = false, DrawingView drawing = null)
+    {
+        drawing = drawing ?? Drawing();
+        if (!cpus)
+        {
+            Object.DestroyImmediate(drawing.transform.parent.Find("TerrainView/CPUPlayers").gameObject);
+        }
+        SObject data = new SObject();
+        data.AddString(DataKeys.SinglePlayerVehicleData.ToString(), json);
+        drawing.SendDataToView<TerrainView>(data);
+        drawing.RequestView<TerrainView>();
+        Program.Run("wait 2");
+        return Object.FindObjectOfType<GameEngine>();
+    }
+
+    static void Move(CarVO car, float x, float y)
+    {
+        car.transform.position = new Vector3(car.transform.position.x + x, y == 0f ? car.transform.position.y : y, 0f);
+    }
+
+    [Fact]
+    public void SendSavesRoverAsJsonAndLaunchesItOntoTerrain()
+    {
+        Drawing();
+        Program.Run("press 0 1210 540");
+        for (int i = 1; i <= 40; i++)
+        {
+            Program.Run("move 0 " + (int)(960 + 250 * Mathf.Cos(i * Mathf.PI / 20)) + " " + (int)(540 + 250 * Mathf.Sin(i * Mathf.PI / 20)));
+        }
+        Program.Run("release 0");
+        Program.Run("wait 2");
+        Program.Run("drag 0 1770 540 850 420 20");
+        Program.Run("wait 2");
+        Transform back = GameObject.Find("ViewManager/DrawingView/UI/BackButton").transform;
+        Vector3 backAt = back.position;
+        Program.Run("tap SendDataButton");
+        Program.Run("wait 0.5");
+        Assert.Equal("Launching your rover...", GameObject.Find("LaunchingText").GetComponent<tk2dTextMesh>().text);
+        Program.Run("wait 3");
+
+        DrawingModel model = Object.FindObjectOfType<DrawingModel>();
+        Dictionary<string, object> json = (Dictionary<string, object>)MiniJSON.Json.Deserialize(model.CarJson);
+        Assert.Equal("PlayerSurface1", ((List<object>)json["PlayerID"])[0]);
+        Assert.True(((List<object>)json["DrawnObject"]).Count > 20);
+        Assert.Single((List<object>)json["Circle1"]);
+        Assert.Equal(2, ((List<object>)json["Circle1Position"]).Count);
+        Assert.IsType<TerrainView>(Object.FindObjectOfType<ViewManager>().CurrentScreen);
+        CarVO car = Object.FindObjectOfType<GameEngine>().GetCarForPlayerID("PlayerSurface1");
+        Assert.Equal(model.CarJson, car.json);
+        Assert.NotNull(car.transform.Find("CarPlaneGlow"));
+
+        Program.Run("tap BackButton");
+        Program.Run("wait 2");
+        Assert.IsType<DrawingView>(Object.FindObjectOfType<ViewManager>().CurrentScreen);
+        Assert.Equal(GameObject.Find("ViewManager/DrawingView").transform, model.LastCar.transform.parent);
+        Assert.True(model.LastCar.activeInHierarchy);
+        // The launch layout is undone: buttons back in place, drawing area shown again.
+        Assert.Equal(backAt, back.position);
+        Assert.Equal(Color.white, GameObject.Find("ViewManager/DrawingView/drawingArea/Area").GetComponent<tk2dSlicedSprite>().color);
+    }
+
+    [Fact]
+    public void RoverRacesAgainstCpuGainsDistanceAndDiesWhenStill()
+    {
+        GameEngine engine = Terrain(Rover("PlayerSurface1"), true);
+        CarVO car = engine.GetCarForPlayerID("PlayerSurface1");
+        Assert.Equal(2, car.GetComponentsInChildren<Wheel>().Length);
+        Assert.Contains(GameObject.Find("ViewManager/TerrainView/Track").GetComponentsInChildren<PolygonCollider2D>(), c => c.name.StartsWith("TrackPiece"));
+
+        for (int i = 0; i < 3; i++)
+        {
+            Move(car, 10f, 2f);
+            Program.Run("wait 0.5");
+        }
+        Assert.Equal(3f, car.distance, 2);
+        Assert.Equal("00003", car.transform.Find("PlayerMaker/distance").GetComponent<tk2dTextMesh>().text);
+        Assert.Same(car, engine.LeadCar);
+        Assert.True(GameObject.Find("TerrainCamera").transform.position.x > 10f);
+
+        Program.Run("wait 3.5");
+        Assert.Null(engine.GetCarForPlayerID("PlayerSurface1"));
+        Program.Run("wait 1");
+        Assert.NotNull(engine.GetCarForPlayerID("PlayerMobile1"));
+        Program.Run("wait 7");
+        Assert.True(car == null);
+
+        Program.Run("tap BackButton");
+        Program.Run("wait 2");
+        Assert.IsType<DrawingView>(Object.FindObjectOfType<ViewManager>().CurrentScreen);
+    }
+
+    [Theory]
+    [InlineData(0f, 0f, 2.8f, true)]      // still, within timeSpentStillTillDeath
+    [InlineData(0f, 0f, 3.1f, false)]     // still too long
+    [InlineData(0.1f, -30f, 0.1f, false)] // fell below -25
+    [InlineData(0.06f, 0f, 5.1f, false)]  // too little distance by the distance check
+    [InlineData(0.2f, 0f, 5.1f, true)]
+    public void DeathChecks(float step, float y, float seconds, bool alive)
+    {
+        GameEngine engine = Terrain(null);
+        engine.AddCarToQueue(Rover("PlayerSurface1"), "PlayerSurface1");
+        Program.Run("wait 0.1");
+        CarVO car = engine.GetCarForPlayerID("PlayerSurface1");
+        for (float t = 0f; t < seconds; t += 1f / 60f)
+        {
+            Move(car, step, y);
+            Engine.Step();
+        }
+        Assert.Equal(alive, engine.GetCarForPlayerID("PlayerSurface1") != null);
+    }
+
+    [Fact]
+    public void MobileRoversQueueForFourPlacesAndTakeFreeIcons()
+    {
+        GameEngine engine = Terrain(null);
+        CMSProxy.Instance.GetConfigVO().timeSpentStillTillDeath = 100f;
+        CMSProxy.Instance.GetConfigVO().timeToWaitBeforeCarDistanceIsChecked = 100f;
+        List<string> built = new List<string>();
+        engine.EventBuildNextCar += built.Add;
+
+        engine.AddCarToQueue(Rover("PlayerSurface2"), "PlayerSurface2");
+        for (int i = 1; i <= 5; i++)
+        {
+            engine.AddCarToQueue(Rover("PlayerMobile1" + i), "PlayerMobile1" + i);
+            Program.Run("wait 0.5");
+        }
+        Assert.Equal(5, built.Count);
+        Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { 11, 12, 13, 14 }.Select(i => engine.GetCarForPlayerID("PlayerMobile" + i).IconID));
+        Assert.True(engine.GetCarForPlayerID("PlayerMobile12").IsMobile);
+        Assert.False(engine.GetCarForPlayerID("PlayerSurface2").IsMobile);
+
+        Program.Run("wait 2");
+        Assert.Equal(5, built.Count);
+        engine.RemoveCarForPlayer("PlayerMobile11");
+        Program.Run("wait 1");
+        Assert.Equal(6, built.Count);
+        Assert.Equal(1, engine.GetCarForPlayerID("PlayerMobile15").IconID);
+    }
+
+    [Theory]
+    [InlineData("PlayerSurface3", Mode.SinglePlayer, "3cb84a", "9be0a2")]
+    [InlineData("PlayerSurface7", Mode.MuseumProjector, "2c8ee8", "8fc3f7")]
+    [InlineData("PlayerMobile1", Mode.SinglePlayer, "f0f0f0", "ffcc00")]
+    [InlineData("PlayerMobile1CPU", Mode.MuseumProjector, "f0f0f0", "ffcc00")]
+    public void PlayerColours(string playerID, Mode mode, string main, string last)
+    {
+        Engine.Reset();
+        Program.Start(mode);
+        Program.Run("wait 2");
+        Color[] colours = Object.FindObjectOfType<GameEngine>().GetColorForPlayerID(playerID);
+        Assert.Equal(Utils.HexToColor(main), colours[0]);
+        Assert.Equal(Utils.HexToColor(last), colours[2]);
+    }
+
+    [Fact]
+    public void SurfaceAndMobilePlayersRegisterBySender()
+    {
+        GameEngine engine = Terrain(null);
+        Assert.Equal("PlayerMobile1", engine.RegisterNewMobilePlayer(5));
+        Assert.Equal("PlayerMobile1", engine.RegisterNewMobilePlayer(5));
+        Assert.Equal("PlayerMobile2CPU", engine.RegisterNewMobilePlayer(0));
+        Assert.Equal("PlayerSurface3", engine.RegisterNewSurfacePlayer(7, "PlayerSurface3"));
+        Assert.Throws<System.ArgumentOutOfRangeException>(() => engine.RegisterNewSurfacePlayer(8, "PlayerSurface9"));
+
+        engine.AddCarToQueue(Rover("PlayerSurface3"), "PlayerSurface3");
+        Program.Run("wait 0.5");
+        Assert.NotNull(engine.GetCarForPlayerID("PlayerSurface3"));
+        engine.RemoveCarForSender(7);
+        Assert.Null(engine.GetCarForPlayerID("PlayerSurface3"));
+    }
+}
