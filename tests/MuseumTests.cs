@@ -98,20 +98,11 @@ public class MuseumTests : IDisposable
         return sfs;
     }
 
-    static AbstractView Screen()
-    {
-        return Object.FindObjectOfType<ViewManager>().CurrentScreen;
-    }
+    static AbstractView Screen() => Object.FindObjectOfType<ViewManager>().CurrentScreen;
 
-    static bool Overlay<T>()
-    {
-        return Object.FindObjectOfType<ViewManager>().GetCurrentOverlays().ContainsKey(typeof(T));
-    }
+    static bool Overlay<T>() => Object.FindObjectOfType<ViewManager>().GetCurrentOverlays().ContainsKey(typeof(T));
 
-    static string Text(string path)
-    {
-        return GameObject.Find(path).GetComponent<tk2dTextMesh>().text;
-    }
+    static string Text(string path) => GameObject.Find(path).GetComponent<tk2dTextMesh>().text;
 
     // A museum player with a projector to answer it: the play button registers it for the drawing screen.
     static Peer Drawing(Mode mode, string launchReply = null)
@@ -136,23 +127,26 @@ public class MuseumTests : IDisposable
     }
 
     [Fact]
-    public void TabletRegistersSendsAndShowsQueueIconAndDeathThenEditor()
+    public void TabletRegistersSendsAndShowsQueueIconAndDeathThenEditorTwice()
     {
         Peer projector = Drawing(Mode.MuseumTablet, "MessageUpdateQueue 0");
-        Send();
-        Until(() => Screen() is CooldownView && projector.Got.Contains("MessageLaunched"));
-        Assert.Equal("RegisterNewSurfacePlayer", projector.Got[0]);
-        Assert.Equal("playerSurface1", projector.Sfs.UserManager.GetUserById(projector.From).GetVariable("PlayerID").GetStringValue());
         const string C = "ViewManager/CooldownView/", I = C + "playerMarkerCurrent/playerMarkerBox/playerMarker/playerMarkerArrow/Icon";
-        Until(() => Text(C + "OrderQueue") == "Position in queue: 1");
+        for (int round = 1; round <= 2; round++)
+        {
+            Send();
+            Until(() => Screen() is CooldownView && projector.Got.Count(m => m == "MessageLaunched") == round);
+            Assert.Equal("RegisterNewSurfacePlayer", projector.Got[0]);
+            Assert.Equal("playerSurface1", projector.Sfs.UserManager.GetUserById(projector.From).GetVariable("PlayerID").GetStringValue());
+            Until(() => Text(C + "OrderQueue") == "Position in queue: 1");
 
-        projector.Send("MessageCarCreated", "1", projector.From);
-        Until(() => GameObject.Find(I) && GameObject.Find(I).GetComponent<tk2dSprite>().CurrentSpriteName == "vt_playerSymbol_1");
-        projector.Send("MessageCarDied", projector.Got.First(m => m.StartsWith("MessageCreateCar ")).Substring(17), projector.From);
-        Until(() => Text(C + "EditorButton/Text") == "Your rover died. Build a new one");
-        Program.Run("wait 1");
-        Program.Run("tap EditorButton");
-        Until(() => Screen() is DrawingView);
+            projector.Send("MessageCarCreated", "1", projector.From);
+            Until(() => GameObject.Find(I) && GameObject.Find(I).GetComponent<tk2dSprite>().CurrentSpriteName == "vt_playerSymbol_1");
+            projector.Send("MessageCarDied", projector.Got.Last(m => m.StartsWith("MessageCreateCar ")).Substring(17), projector.From);
+            Until(() => Text(C + "EditorButton/Text") == "Your rover died. Build a new one");
+            Program.Run("wait 1");
+            Program.Run("tap EditorButton");
+            Until(() => Screen() is DrawingView);
+        }
     }
 
     [Fact]
