@@ -187,15 +187,16 @@ static class Scenes
             "/AimTXT@View:tk2dTextMesh,tk2dCameraAnchor,CMSTextSwapper", "/PlayButton@View=0,-500:ScaffoldingButton,BoxCollider");
         Anchor(V + "MainMenuView/AimTXT", tk2dBaseSprite.Anchor.LowerCenter, 0f, 100f);
         C<CMSTextSwapper>(V + "MainMenuView/AimTXT").ContentID = "main_menu_aim";
-        // A scrolling starfield behind the menu, and the web page's animation trigger ("send Triggers trigger 0 1") on the logo.
+        // A scrolling starfield behind the menu, and the web page's animation trigger ("send Triggers trigger 0 1") on the logo
+        // (inside the menu, so each shown copy's trigger drives that copy's logo).
         Make(V + "MainMenuView", "/Stars:MeshRenderer,ScrollUVCoords", "/Logo:Animation");
         C<MeshRenderer>(V + "MainMenuView/Stars").sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
         C<ScrollUVCoords>(V + "MainMenuView/Stars").Offset = new Vector2(0.001f, 0f);
         AnimationClip[] clips = { new AnimationClip { name = "LogoIntro", length = 1f }, new AnimationClip { name = "LogoPulse", length = 2f, wrapMode = WrapMode.Loop } };
         Array.ForEach(clips, clip => C<Animation>(V + "MainMenuView/Logo").AddClip(clip, clip.name));
-        Make("", "Triggers:triggerGeneric");
-        C<triggerGeneric>("Triggers").objects = new[] { G(V + "MainMenuView/Logo") };
-        C<triggerGeneric>("Triggers").animations = clips;
+        Make(V + "MainMenuView", "/Triggers:triggerGeneric");
+        C<triggerGeneric>(V + "MainMenuView/Triggers").objects = new[] { G(V + "MainMenuView/Logo") };
+        C<triggerGeneric>(V + "MainMenuView/Triggers").animations = clips;
 
         Make(V + "DrawingView", "!:DrawingView,LaunchSequenceAnimation,DrawingBackground",
             "/UI/AddWheelButton@View:CreateWheelButton,tk2dCameraAnchor", "/UI/AddWheelButton/_up/Sprite:tk2dSlicedSprite,BoxCollider",

@@ -120,8 +120,6 @@ public class CoolDownAnimation : MonoBehaviour
 
     public void ForceUpdate()
     {
-        // Each showing starts with the rover alive, so its death brings the editor button back.
-        _roverDied = false;
         _drawingBackground.bottomBarHeightCenter = 0;
         _drawingBackground.bottomBarHeightEdges = 0;
         _drawingBackground.topBarHeightCenter = 0;

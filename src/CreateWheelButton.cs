@@ -54,19 +54,19 @@ public class CreateWheelButton : DragOutButton {
 		_bg = transform.FindChild<tk2dSlicedSprite>("_up/Sprite");
 		_dock = transform.FindChild<tk2dSlicedSprite>("dock");
 
-		// Wheels already in the model are adopted into the list, or the list is kept from the last
-		// show, and subscribed to again before the rest of the stack is built. Cleanup removes the
-		// same four handlers on every hide.
-		if(_model.CreatedWheels.Count > 0 || _wheels != null)
+		// Wheels already in the model are adopted into the list and subscribed to before the rest
+		// of the stack is built. Cleanup removes the same four handlers.
+		if(_model.CreatedWheels.Count > 0)
 		{
-			_wheels = _wheels ?? _model.CreatedWheels.Keys.ToList();
+			_wheels = new List<DragWheel>();
 
-			foreach(DragWheel wheel in _wheels)
+			foreach(var kvp in _model.CreatedWheels)
 			{
-				wheel.Display.EventWheelDeleted += CheckForWheelDeletion;
-				wheel.Display.EventWheelConnected += HandleEventWheelConnected;
-                wheel.Display.EventWheelScaled += HandleEventWheelScaled;
-				wheel.Display.EventWheelDragged += HandleEventWheelDragged;
+				_wheels.Add(kvp.Key);
+				kvp.Key.Display.EventWheelDeleted += CheckForWheelDeletion;
+				kvp.Key.Display.EventWheelConnected += HandleEventWheelConnected;
+                kvp.Key.Display.EventWheelScaled += HandleEventWheelScaled;
+				kvp.Key.Display.EventWheelDragged += HandleEventWheelDragged;
 			}
 
 			// The build runs 0.1 s later through Invoke rather than during Setup.
@@ -138,10 +138,6 @@ public class CreateWheelButton : DragOutButton {
 	{
 		if(_wheels == null) return;
 
-		// Wheels destroyed elsewhere (unconnected ones at launch, the holder's parts in museum
-		// modes) leave the list here and below, and BuildButtonWheels builds their stand-ins.
-		_wheels.RemoveAll(w => w == null);
-
 		// Every wheel is sent back under the button, and the stack animation then moves the
 		// stacked ones into their slots.
 		for(int i = 0, n = _wheels.Count; i < n; i++)
@@ -180,8 +176,6 @@ public class CreateWheelButton : DragOutButton {
 
 	void BuildButtonWheels()
 	{
-		_wheels.RemoveAll(w => w == null);
-
 		// A count of zero means the cap is used up, so nothing is built and no wheel is active.
 		_internalWheelCount = CMSProxy.Instance.GetConfigVO().defaultWheelCap - _model.CreatedWheels.Count;
 
@@ -310,8 +304,6 @@ public class CreateWheelButton : DragOutButton {
 
 	public void AnimateWheelStack(bool resetPosition = false)
 	{
-		_wheels.RemoveAll(w => w == null);
-
 		// length is the number of stacked wheels, and n skips past the wheels in use.
 		int length = _wheels.Count - _model.CreatedWheels.Count;
 

@@ -65,8 +65,7 @@ public class DrawingView : AbstractView
         _toolTip = transform.FindChild<ToolTipDisplay>("UI/ToolTip");
         _toolTip.Setup();
 
-        // After a launch the holder is the model's last car (SaveLastCar took it out of this view), taken up below.
-        _carHolder = _model.LastCar != null ? null : transform.FindChild("CarHolderObject").gameObject;
+        _carHolder = transform.FindChild("CarHolderObject").gameObject;
         
         if (_model.LastCar != null)
         {
@@ -106,8 +105,7 @@ public class DrawingView : AbstractView
 
         _model.DrawingBounds = drawingBounds.size;
             
-		// Kept from the first show: ShowFingerForWheel moves the finger under the view, and it is destroyed once its prompt was seen.
-		_tutorialFingerDisplay = _tutorialFingerDisplay ?? transform.FindChild("Engine/TutorialFingerDisplay").GetComponent<TutorialFingerDisplay>();
+		_tutorialFingerDisplay = transform.FindChild("Engine/TutorialFingerDisplay").GetComponent<TutorialFingerDisplay>();
         _launchSequenceAnimation = transform.GetComponent<LaunchSequenceAnimation>();
         _inputManager = GameObject.FindObjectOfType<InputManager>();
 	}
@@ -187,13 +185,6 @@ public class DrawingView : AbstractView
         RequestOverlayClose<ConnectingView>();
 
         InternalSetup();
-
-        // Back after a launch: the layout the launch animation took away (also on buttons the step has hidden) comes back
-        // before the model's step picks the buttons.
-        if (_cameraAnchors != null)
-        {
-            ResetUIToCameraAnchorCache();
-        }
 
         SoundProxy.PlayMusic(CMSProxy.Instance.GetConfigVO().tabletBGSFX, 0.5f, 0.0f, false);
 
@@ -428,7 +419,7 @@ public class DrawingView : AbstractView
     {
         SoundProxy.StopSFX(CMSProxy.Instance.GetConfigVO().launchLoopSFX);
 
-        tk2dCameraAnchor[] anchors = GetComponentsInChildren<tk2dCameraAnchor>(true);
+        tk2dCameraAnchor[] anchors = GetComponentsInChildren<tk2dCameraAnchor>();
 
         foreach (tk2dCameraAnchor anchor in anchors)
         {

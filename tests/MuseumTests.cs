@@ -119,6 +119,8 @@ public class MuseumTests : IDisposable
     static void Send()
     {
         Until(() => Screen() is DrawingView);
+        // A freshly shown view's tools start on the next frames.
+        Program.Run("wait 0.1");
         DrawingTests.Stroke(960f, 540f, 250f);
         Program.Run("wait 2");
         Program.Run("drag 0 1770 540 850 420 20");

@@ -56,8 +56,7 @@ public class RaceTests
         Program.Run("wait 2");
         Program.Run("drag 0 1770 540 850 420 20");
         Program.Run("wait 2");
-        Transform back = GameObject.Find("ViewManager/DrawingView/UI/BackButton").transform;
-        Vector3 backAt = back.position;
+        Vector3 backAt = GameObject.Find("ViewManager/DrawingView/UI/BackButton").transform.position;
         Program.Run("tap SendDataButton");
         Program.Run("wait 0.5");
         Assert.Equal("Launching your rover...", GameObject.Find("LaunchingText").GetComponent<tk2dTextMesh>().text);
@@ -80,7 +79,7 @@ public class RaceTests
         Assert.Equal(GameObject.Find("ViewManager/DrawingView").transform, model.LastCar.transform.parent);
         Assert.True(model.LastCar.activeInHierarchy);
         // The launch layout is undone: buttons back in place, drawing area shown again.
-        Assert.Equal(backAt, back.position);
+        Assert.Equal(backAt, GameObject.Find("ViewManager/DrawingView/UI/BackButton").transform.position);
         Assert.Equal(Color.white, GameObject.Find("ViewManager/DrawingView/drawingArea/Area").GetComponent<tk2dSlicedSprite>().color);
     }
 

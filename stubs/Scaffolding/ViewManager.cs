@@ -1,5 +1,6 @@
 // Stand-in for the studio's Scaffolding framework: ViewManager, one current screen plus overlays, with data handed to a view
-// when it next shows. Views are the AbstractViews under this object (active or not) and any active ones in the scene.
+// when it next shows. Views are the AbstractViews under this object (active or not) and any active ones in the scene:
+// inactive templates, each showing a fresh copy (same name and parent) that is destroyed when its hide completes.
 // Written for this project.
 using System;
 using System.Collections.Generic;
@@ -18,12 +19,13 @@ namespace Scaffolding
         readonly Dictionary<Type, AbstractView> _overlays = new Dictionary<Type, AbstractView>();
         readonly Dictionary<Type, SObject> _data = new Dictionary<Type, SObject>();
         readonly List<AbstractView> _inputBlockers = new List<AbstractView>();
+        readonly HashSet<AbstractView> _copies = new HashSet<AbstractView>();
         bool _overridden;
         bool _started;
 
         public AbstractView CurrentScreen { get; private set; }
 
-        // The screen being moved to while the current one hides; null otherwise.
+        // The screen (its template) being moved to while the current one hides; null otherwise.
         public AbstractView TargetScreen { get; private set; }
 
         // The caller takes over startup: nothing shows until it invokes the returned action.
@@ -49,10 +51,6 @@ namespace Scaffolding
             }
             _started = true;
             FindViews();
-            foreach (AbstractView view in _views)
-            {
-                view.gameObject.SetActive(false);
-            }
             ChangeTo(GetView(v => v.GetType().Name == startView, startView));
         }
 
@@ -78,12 +76,13 @@ namespace Scaffolding
 
         public void RequestOverlayOpen(Type type)
         {
-            AbstractView view = GetView(type);
+            AbstractView template = GetView(type);
             if (_overlays.ContainsKey(type))
             {
                 _data.Remove(type);
                 return;
             }
+            AbstractView view = Copy(template);
             _overlays[type] = view;
             SObject data = TakeData(type);
             if (data.GetBool(DisableInputsOnOverlay) && CurrentScreen != null)
@@ -127,7 +126,7 @@ namespace Scaffolding
                 TargetScreen = view;
                 return;
             }
-            if (view == CurrentScreen)
+            if (CurrentScreen != null && view.GetType() == CurrentScreen.GetType())
             {
                 return;
             }
@@ -148,7 +147,9 @@ namespace Scaffolding
             bool stillShown = view == CurrentScreen && TargetScreen == null || _overlays.ContainsValue(view);
             if (!stillShown)
             {
+                _copies.Remove(view);
                 view.gameObject.SetActive(false);
+                Destroy(view.gameObject);
             }
             if (view == CurrentScreen && TargetScreen != null)
             {
@@ -162,10 +163,24 @@ namespace Scaffolding
 
         void ShowTarget()
         {
-            AbstractView view = TargetScreen;
+            AbstractView view = Copy(TargetScreen);
             TargetScreen = null;
             CurrentScreen = view;
             Show(view, TakeData(view.GetType()));
+        }
+
+        // Instantiate remaps the references inside the copied tree; the copy wakes once it is placed where its template is.
+        AbstractView Copy(AbstractView template)
+        {
+            GameObject go = (GameObject)Instantiate(template.gameObject);
+            go.name = template.name;
+            go.transform.parent = template.transform.parent;
+            go.transform.localPosition = template.transform.localPosition;
+            go.transform.localRotation = template.transform.localRotation;
+            go.transform.localScale = template.transform.localScale;
+            AbstractView view = (AbstractView)go.GetComponent(template.GetType());
+            _copies.Add(view);
+            return view;
         }
 
         void Show(AbstractView view, SObject data)
@@ -221,8 +236,9 @@ namespace Scaffolding
 
         void Register(AbstractView view)
         {
-            if (!_views.Contains(view))
+            if (!_copies.Contains(view) && !_views.Contains(view))
             {
+                view.gameObject.SetActive(false);
                 _views.Add(view);
             }
         }
