@@ -16,8 +16,14 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // J10 content refresh, J11 sound, J12 debug overlay; the content pipeline and SmartFox stand-ins are started here.
-public class ContentSoundDebugTests
+public class ContentSoundDebugTests : System.IDisposable
 {
+    // Nobody stays in the lobby to answer another test's players.
+    public void Dispose()
+    {
+        Object.FindObjectOfType<SmartFoxConnection>()?.Disconnect();
+    }
+
     static ContentSoundDebugTests()
     {
         try

@@ -5,8 +5,14 @@ using UnityEngine;
 using Xunit;
 
 // J6 send / launch, J7 race; GameEngine's rules: queueing, death checks, colours and icons, registration.
-public class RaceTests
+public class RaceTests : System.IDisposable
 {
+    // Nobody stays in the lobby to answer another test's players.
+    public void Dispose()
+    {
+        Object.FindObjectOfType<SmartFoxConnection>()?.Disconnect();
+    }
+
     internal static string Rover(string playerID)
     {
         return ((TextAsset)Resources.Load("CPUVehicles/Buggy")).text.Replace("PlayerSurface1", playerID);
