@@ -15,31 +15,13 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// J10 content refresh, J11 sound, J12 debug overlay; the content pipeline and SmartFox stand-ins are started here.
+// J10 content refresh, J11 sound, J12 debug overlay, against the content pipeline and SmartFox stand-ins.
 public class ContentSoundDebugTests : System.IDisposable
 {
     // Nobody stays in the lobby to answer another test's players.
     public void Dispose()
     {
         Object.FindObjectOfType<SmartFoxConnection>()?.Disconnect();
-    }
-
-    static ContentSoundDebugTests()
-    {
-        try
-        {
-            new HttpServer(8082, new ContentPipeline(Path.Combine(Application.dataPath, "..", "stubs", "servers", "data")).Handle).Start();
-        }
-        catch (HttpListenerException)
-        {
-        }
-        try
-        {
-            new SmartFoxServer(9933, 0).Start();
-        }
-        catch (SocketException)
-        {
-        }
     }
 
     static ViewManager Start(Mode? mode = null)

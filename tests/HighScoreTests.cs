@@ -9,18 +9,6 @@ using Xunit;
 // J9: the best distance kept in Storage (reset each day) and on the leaderboard stand-in (create, update, load).
 public class HighScoreTests : IDisposable
 {
-    static HighScoreTests()
-    {
-        try
-        {
-            new HttpServer(8081, new Leaderboard().Handle).Start();
-        }
-        catch (HttpListenerException)
-        {
-            // A leaderboard is already running on the port: use it.
-        }
-    }
-
     // As in a new process: a quit in an earlier test leaves HighScoreModel's static quit flag set (no more saves).
     public HighScoreTests()
     {

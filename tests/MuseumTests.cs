@@ -13,7 +13,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// J13-J17: museum modes over the SmartFox server stand-in (started here); the other end is a plain Sfs2X client.
+// J13-J17: museum modes over the SmartFox server stand-in; the other end is a plain Sfs2X client.
 public class MuseumTests : IDisposable
 {
     // A tablet or projector played by the test: joins the lobby, keeps and answers the private messages it gets.
@@ -57,17 +57,6 @@ public class MuseumTests : IDisposable
     }
 
     static readonly List<Peer> Peers = new List<Peer>();
-
-    static MuseumTests()
-    {
-        try
-        {
-            new SmartFoxServer(9933, 0).Start();
-        }
-        catch (Exception)
-        {
-        }
-    }
 
     // Runs game time, letting the network (real time) answer, until the condition holds.
     static void Until(Func<bool> done)

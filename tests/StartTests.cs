@@ -4,13 +4,28 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Saved data (PlayerPrefs) goes to a folder of the tests' own, not the player's.
+// Saved data (PlayerPrefs) goes to a folder of the tests' own, not the player's; the server replacements
+// start here, or the ones already running on their ports are used.
 static class TestSetup
 {
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void Init()
     {
         System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rover-tests"));
+        Try(() => new SmartFoxServer(9933, 0).Start());
+        Try(() => new HttpServer(8081, new Leaderboard().Handle).Start());
+        Try(() => new HttpServer(8082, new ContentPipeline(System.IO.Path.Combine(Application.dataPath, "..", "stubs", "servers", "data")).Handle).Start());
+    }
+
+    static void Try(System.Action start)
+    {
+        try
+        {
+            start();
+        }
+        catch (System.Exception e) when (e is System.Net.HttpListenerException || e is System.Net.Sockets.SocketException)
+        {
+        }
     }
 }
 
