@@ -169,7 +169,7 @@ public static class Program
                 Frames(1);
                 break;
             case "overlay":
-                // Opens an overlay view by its type name, as a caller the code lacks would.
+                // Opens an overlay view by its type name and keeps it up, to look at one on its own.
                 UnityEngine.Object.FindObjectOfType<ViewManager>().RequestOverlayOpen(typeof(AppController).Assembly.GetType(w[1]));
                 break;
             case "levelcreator":
