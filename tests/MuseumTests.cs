@@ -96,12 +96,14 @@ public class MuseumTests : IDisposable
     // A museum player with a projector to answer it: the play button registers it for the drawing screen.
     static Peer Drawing(Mode mode, string launchReply = null)
     {
-        Start(mode);
+        SmartFoxConnection sfs = Start(mode);
         Peer projector = new Peer("", true);
         projector.Answer = m => m.StartsWith("Register") ? "MessageRegisteredNewPlayer playerSurface1"
             : m == "MessageCreateCar" && launchReply != null ? "MessageRecieved" : m == "MessageLaunched" ? launchReply : null;
+        // The game registers only once it is in the lobby and sees the host there.
+        Until(() => sfs.IsThereAHost());
         Program.Run("tap PlayButton");
-        Until(() => Screen() is DrawingView);
+        Until(() => Screen() is DrawingView && projector.Got.Count > 0);
         return projector;
     }
 
@@ -229,7 +231,8 @@ public class MuseumTests : IDisposable
     {
         Assert.Equal("Network error", Text("ViewManager/ConnectingView/Title"));
         Program.Run("tap Button");
-        Until(() => Screen() is MainMenuView && !Overlay<ConnectingView>());
+        // The button restarts the connection: back in the lobby with the host before the next launch.
+        Until(() => Screen() is MainMenuView && !Overlay<ConnectingView>() && Object.FindObjectOfType<SmartFoxConnection>().IsThereAHost());
     }
 
     [Fact]

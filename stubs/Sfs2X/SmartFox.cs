@@ -91,7 +91,8 @@ namespace Sfs2X
                     IsConnected = true;
                     Dispatch(SFSEvent.CONNECTION, "success", true);
                 });
-                Read(tcp);
+                // The blocking reads get a thread of their own: a busy pool would hold the answers back.
+                new Thread(() => Read(tcp)) { IsBackground = true }.Start();
             });
         }
 

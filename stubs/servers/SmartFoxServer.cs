@@ -10,6 +10,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 
 public class SmartFoxServer
@@ -62,7 +63,8 @@ public class SmartFoxServer
             while (true)
             {
                 var tcp = await listener.AcceptTcpClientAsync();
-                _ = Task.Run(() => Serve(tcp));
+                // Each client's blocking reads get a thread of their own: a busy pool would hold them back.
+                new Thread(() => Serve(tcp)) { IsBackground = true }.Start();
             }
         });
     }
