@@ -47,7 +47,6 @@ public static class Program
                 PlatformProxy.SetMode(mode.Value);
                 Scenes.ForMode(mode.Value);
             }
-            UnityEngine.Object.FindObjectOfType<SmartFoxConnection>().Setup();
             Engine.BeginScene();
         };
         Scenes.Splash();

@@ -80,7 +80,7 @@ public class ConnectingView: AbstractView
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_screen_back);
 				_destryoServerOnClose = true;
 
-				if (PlatformProxy.IsMode (Mode.SinglePlayer)) {
+				if (PlatformProxy.IsMode (Mode.SinglePlayerMuseum)) {
 						StartCoroutine (StartConnectiingTimeout ());
 				}
 		}

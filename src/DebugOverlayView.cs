@@ -32,6 +32,7 @@ public class DebugOverlayView: AbstractView
 		
 		void OnClearPlayerPrefsButtonPressed ()
 		{
+				Storage.Instance.DeleteAll ();
 				PlayerPrefs.DeleteAll ();
 				PlayerPrefs.Save ();
 		}

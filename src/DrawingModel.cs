@@ -293,6 +293,7 @@ public class DrawingModel : MonoBehaviour
 		
 		StartCoroutine("StartLaunchTimeout");
 		
+		_network.ClearMessages();
         _network.SendMessageToHost("MessageCreateCar", _json);
 	}
 	

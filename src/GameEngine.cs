@@ -200,7 +200,7 @@ public class GameEngine : MonoBehaviour
 	private CarVO SetupNewCar( CarVO car )
 	{
 		car.distance = 0.0f;
-		car.previousFramePosition = 0.0f;
+		car.previousFramePosition = car.transform.position.x;
 		car.onscreen = true;
 		car.color = GetColorForPlayerID( car.playerID );
 		car.IsMobile = !IsPlayerOnSurface( car.playerID );
@@ -233,7 +233,7 @@ public class GameEngine : MonoBehaviour
 			}
 		}
 
-		car.LastPositionChecked = car.transform.position.x / 10.0f;
+		car.LastPositionChecked = car.distance;
 		car.TimeStampOfLastPositionChecked = Time.time;
 
 		return car;
@@ -439,7 +439,7 @@ public class GameEngine : MonoBehaviour
 
 			index = nameIndex;
 
-			string id = _surfacePlayersNetworkID[ index ];
+			string id = _surfacePlayersNetworkID[ index ] = "playerSurface" + ( index + 1 );
 
 			if( !_registeredPlayers.ContainsKey( senderID ) ) _registeredPlayers.Add( senderID, id );
 			else _registeredPlayers[ senderID ] = id;

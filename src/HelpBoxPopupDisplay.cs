@@ -56,6 +56,9 @@ public class HelpBoxPopupDisplay : MonoBehaviour
 
 	private void AnimateOutPanel()
 	{
+		HOTween.Kill(_bgSprite);
+		HOTween.Kill(_helpText);
+
 		HOTween.To (_bgSprite, 0.3f, new TweenParms ().Prop ("color", Color.clear).Prop ("dimensions", new Vector2(0, _bgSprite.dimensions.y)).Ease (EaseType.EaseOutCubic));
 		HOTween.To (_helpText, 0.3f, new TweenParms ().Prop ("color", Color.clear).Ease (EaseType.EaseOutCubic));
 	}

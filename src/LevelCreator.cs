@@ -146,6 +146,7 @@ public class LevelCreator : MonoBehaviour {
 	{
 		DestroyImmediate (_lastObj);
 		LevelPoint = new List<Vector2>();
+		Colors = null;
 	}
 	
 	public void SaveMesh ()

@@ -73,6 +73,11 @@ public class SmartFoxConnection : MonoBehaviour
 		_lastMessage = new List<NetworkMessageVO>();
 	}
 
+	void Start ()
+	{
+		Setup ();
+	}
+
 	public void Setup ()
 	{
 		_viewManager = FindObjectOfType<ViewManager>() as ViewManager;

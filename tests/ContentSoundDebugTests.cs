@@ -110,6 +110,7 @@ public class ContentSoundDebugTests : System.IDisposable
     {
         ViewManager views = Start();
         PlayerPrefs.SetString("DebugTest", "1");
+        Storage.Instance.SetString("DebugTest", "1");
         Program.Run("tap CheatsButton");
         Assert.True(views.GetCurrentOverlays().ContainsKey(typeof(DebugOverlayView)));
         tk2dTextMesh label = GameObject.Find("ViewManager/DebugOverlayView/ToggleSFSButton/Label").GetComponent<tk2dTextMesh>();
@@ -118,6 +119,7 @@ public class ContentSoundDebugTests : System.IDisposable
         Assert.Equal("Using SFS:\nstaging.game-server.example", label.text);
         Program.Run("tap ClearPlayerPrefsButton");
         Assert.Equal("", PlayerPrefs.GetString("DebugTest"));
+        Assert.False(Storage.Instance.HasKey("DebugTest"));
 
         Assert.False(CMSLoader.SentNewEntryToServer(Entry("", "no key")));
         Assert.Contains(Object.FindObjectOfType<DebugMenu>().Logs, l => l.type == LogType.Error && l.message.Contains("400"));

@@ -161,6 +161,7 @@ public class MuseumTests : IDisposable
         Until(() => tablet.Got.Contains("MessageCarDied " + car));
         // A Guest name's last digit picks the slot (the projector is Guest#0).
         Assert.Equal("playerSurface1", engine.RegisterNewSurfacePlayer(90, "Guest#1"));
+        Assert.Equal("playerSurface4", engine.RegisterNewSurfacePlayer(92, "Guest#4"));
         Assert.Throws<ArgumentOutOfRangeException>(() => engine.RegisterNewSurfacePlayer(91, "Guest#0"));
 
         // The CPU rover fills in; with it three mobile rovers race and the fourth waits first in the queue.

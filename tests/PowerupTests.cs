@@ -35,7 +35,7 @@ public class PowerupTests
         Assert.True(Alpha("HelpPopup/HelpPopupBG") > 0.9f);
 
         Program.Run("tap Boost");
-        Assert.All(wheels, w => Assert.Equal(3f, w.GetComponent<HingeJoint2D>().motor.motorSpeed));
+        Assert.All(wheels, w => Assert.Equal(1200f, w.GetComponent<HingeJoint2D>().motor.motorSpeed));
         Assert.NotNull(chassis.Find("BoostSparks(Clone)"));
         Assert.Equal(0.5f, GameObject.Find(P + "Boost/Icon").GetComponent<tk2dSprite>().color.a);
         Program.Run("wait 2.1");

@@ -77,7 +77,9 @@ public class RaceTests : System.IDisposable
         Assert.IsType<TerrainView>(Object.FindObjectOfType<ViewManager>().CurrentScreen);
         CarVO car = Object.FindObjectOfType<GameEngine>().GetCarForPlayerID("PlayerSurface1");
         Assert.Equal(model.CarJson, car.json);
-        Assert.NotNull(car.transform.Find("CarPlaneGlow"));
+        // No Pro licence, no image effects: no captured image, the rover comes back from the capture camera.
+        Assert.Null(car.transform.Find("CarPlaneGlow"));
+        Assert.NotEqual(-2000f, car.transform.position.y);
 
         Program.Run("tap BackButton");
         Program.Run("wait 2");

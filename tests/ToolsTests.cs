@@ -46,6 +46,14 @@ public class ToolsTests
         Program.Run("levelcreator delete");
         Assert.Equal(0, tool.transform.childCount);
         Assert.Empty(tool.LevelPoint);
+
+        // A smaller chunk after the delete gets colours of its own.
+        foreach (string line in new[] { "point -10 0", "point 0 1", "point 10 0", "create" })
+        {
+            Program.Run("levelcreator " + line);
+        }
+        Assert.Equal(9, tool.GetComponentInChildren<MeshFilter>().sharedMesh.colors.Length);
+        Assert.NotNull(tool.GetComponentInChildren<MeshCollider>());
     }
 
     [Fact]

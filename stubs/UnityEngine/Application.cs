@@ -61,7 +61,7 @@ namespace UnityEngine
             }
         }
 
-        public static bool HasProLicense() { return true; }
+        public static bool HasProLicense() { return false; }
 
         public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
 
