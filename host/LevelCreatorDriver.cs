@@ -1,13 +1,15 @@
 // Stand-in Unity player's part (host/): the LevelCreator editor window's part, which is absent here. It makes the tool's
-// object (with its inspector's outline colour), picks the design platform, clicks points in and presses Create and Delete,
-// with the editor not playing and the Game view sized to the platform.
+// object (with its inspector's outline colour and empty gravel list), picks the design platform, clicks points in and
+// presses Create, Delete, Save and Load, with the editor not playing and the Game view sized to the platform.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
 public static class LevelCreatorDriver
 {
-    // w: "levelcreator platform NAME", "levelcreator point X Y" (world), "levelcreator create", "levelcreator delete".
+    // w: "levelcreator platform NAME", "levelcreator point X Y" (world), "levelcreator create", "levelcreator delete",
+    // "levelcreator name NAME", "levelcreator save", "levelcreator load NAME".
     public static LevelCreator Run(string[] w)
     {
         LevelCreator tool = UnityEngine.Object.FindObjectOfType<LevelCreator>();
@@ -15,6 +17,7 @@ public static class LevelCreatorDriver
         {
             tool = new GameObject("LevelCreator").AddComponent<LevelCreator>();
             tool.SelectedColor = Color.white;
+            tool.GravelAreas = new List<GravelAreaVO>();
         }
         Application.isPlaying = false;
         int width = Screen.width, height = Screen.height;
@@ -36,6 +39,16 @@ public static class LevelCreatorDriver
                 case "delete":
                     tool.DeleteMesh();
                     break;
+                case "name":
+                    tool.LevelName = w[2];
+                    break;
+                case "save":
+                    tool.SaveMesh();
+                    break;
+                case "load":
+                    Screen.SetResolution(1024, tool.SafeHeight, true);
+                    tool.LoadMesh(w[2]);
+                    break;
                 default:
                     throw new ArgumentException("unknown levelcreator command");
             }
@@ -47,7 +60,7 @@ public static class LevelCreatorDriver
         }
         MeshFilter chunk = tool.GetComponentInChildren<MeshFilter>();
         Mesh mesh = chunk != null ? chunk.sharedMesh : null;
-        Console.WriteLine("levelcreator: " + tool.Platform + " safe height " + tool.SafeHeight + ", " + tool.LevelPoint.Count + " points, "
+        Console.WriteLine("levelcreator: " + tool.LevelName + ", " + tool.Platform + " safe height " + tool.SafeHeight + ", " + tool.LevelPoint.Count + " points, "
             + (mesh == null ? "no chunk" : "chunk " + mesh.vertexCount + " vertices " + mesh.triangles.Length / 3 + " triangles " + mesh.colors.Length
             + " colours" + (chunk.GetComponent<MeshCollider>() != null ? ", MeshCollider" : "")));
         return tool;

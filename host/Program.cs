@@ -95,8 +95,11 @@ public static class Program
         switch (w[0])
         {
             case "press":
-                Input.Press(int.Parse(w[1]), new Vector2(F(w[2]), F(w[3])));
-                Frames(1);
+                if (OnScreen(new Vector2(F(w[2]), F(w[3]))))
+                {
+                    Input.Press(int.Parse(w[1]), new Vector2(F(w[2]), F(w[3])));
+                    Frames(1);
+                }
                 break;
             case "move":
                 Input.Move(int.Parse(w[1]), new Vector2(F(w[2]), F(w[3])));
@@ -109,6 +112,10 @@ public static class Program
             case "drag":
                 int id = int.Parse(w[1]), steps = int.Parse(w[6]);
                 Vector2 from = new Vector2(F(w[2]), F(w[3])), to = new Vector2(F(w[4]), F(w[5]));
+                if (!OnScreen(from))
+                {
+                    break;
+                }
                 Input.Press(id, from);
                 Frames(1);
                 for (int i = 1; i <= steps; i++)
@@ -121,6 +128,10 @@ public static class Program
                 break;
             case "tap":
                 Vector2 at = ScreenPosition(Find(w[1]));
+                if (!OnScreen(at))
+                {
+                    break;
+                }
                 Input.Press(0, at);
                 Frames(1);
                 Input.Release(0);
@@ -174,6 +185,9 @@ public static class Program
             case "levelcreator":
                 LevelCreatorDriver.Run(w);
                 break;
+            case "cms":
+                CmsEditorDriver.Run(w);
+                break;
             case "shader":
                 object v = (object)Shader.GetGlobalTexture(w[1]) ?? Shader.GetGlobalFloat(w[1]);
                 Console.WriteLine("shader " + w[1] + ": " + (v is Texture tex ? tex.GetType().Name + " " + tex.width + "x" + tex.height : v));
@@ -196,6 +210,17 @@ public static class Program
         return go;
     }
 
+    // No finger touches outside the screen: such a touch presses nothing.
+    static bool OnScreen(Vector2 at)
+    {
+        bool on = at.x >= 0f && at.y >= 0f && at.x <= Screen.width && at.y <= Screen.height;
+        if (!on)
+        {
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "host: ({0:0},{1:0}) is off the screen: nothing pressed", at.x, at.y));
+        }
+        return on;
+    }
+
     // The object's centre as seen by the camera that shows its layer.
     static Vector2 ScreenPosition(GameObject go)
     {
@@ -205,7 +230,8 @@ public static class Program
         return cam.WorldToScreenPoint(centre);
     }
 
-    // No path: the current view and overlays in full; "/": the scene roots; else the active objects under the path.
+    // The current view and overlays, the sounds playing; then no path: the current view and overlays in full; "/": the
+    // scene roots; else the active objects under the path.
     static void Dump(string path)
     {
         ViewManager views = UnityEngine.Object.FindObjectOfType<ViewManager>();
@@ -214,6 +240,10 @@ public static class Program
         foreach (string item in GUI.Drawn)
         {
             Console.WriteLine("  gui " + item.Replace("\n", "\\n"));
+        }
+        foreach (AudioSource a in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>().Where(a => a.isPlaying))
+        {
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  sound {0} volume {1:0.##} pitch {2:0.##}{3}", a.clip.name, a.volume, a.pitch, a.loop ? " loop" : ""));
         }
         if (path == "/")
         {

@@ -229,7 +229,7 @@ static class Scenes
             "/playerMarkerCurrent/playerMarkerBox/playerMarker/playerMarkerArrow/Icon:tk2dSprite", "/Arrows/arrow1", "/Arrows/arrow2",
             "/Arrows/arrow3", "/TopBackground");
         Anchor(V + "CooldownView/BackButton", tk2dBaseSprite.Anchor.UpperLeft, 120f, -80f);
-        Anchor(V + "CooldownView/EditorButton", tk2dBaseSprite.Anchor.LowerCenter, 0f, 120f);
+        Anchor(V + "CooldownView/EditorButton", tk2dBaseSprite.Anchor.MiddleCenter, 0f, -200f);
         Wire(V + "CooldownView/BackButton", null, "", "MainMenuView");
         C<DrawingBackground>(V + "CooldownView").layer = "Default";
 

@@ -30,6 +30,7 @@ public class LevelCreator : MonoBehaviour {
 	public List<Vector2> LevelPoint = new List<Vector2>();
 	
 	private GameObject _lastObj;
+	private List<Vector2> _loopPoints;
 	public int SafeHeight = DEFAULT;
 	private int SegmentWidth = 1024;
 	public int LevelStartHeight = 100;
@@ -88,6 +89,7 @@ public class LevelCreator : MonoBehaviour {
 			loopPoints.Add (new Vector2 (-mouse.x, -mouse.y));
 			loopPoints.Add (loopPoints [0]);
 			
+			_loopPoints = loopPoints;
 			MeshBuilder.Instance.BuildMesh2D (loopPoints, BuildShape, Color.grey, true, false);
 		}
 	}
@@ -151,11 +153,28 @@ public class LevelCreator : MonoBehaviour {
 	
 	public void SaveMesh ()
 	{
+		LevelChunkVO chunk = ScriptableObject.CreateInstance (typeof(LevelChunkVO)) as LevelChunkVO;
+		chunk.LevelName = LevelName;
+		chunk.PointData = _loopPoints;
+		chunk.LevelColor = Colors;
+		chunk.PhysicsMaterial = PhysicsMaterial;
+		chunk.GravelAreas = GravelAreas;
+#if UNITY_EDITOR
+		UnityEditor.AssetDatabase.CreateAsset (chunk, "Assets/Resources/LevelFiles/" + LevelName + ".asset");
+#endif
 	}
 
 
 
 	public void LoadMesh(string levelName){
+		LevelChunkVO chunk = Resources.Load ("LevelFiles/" + levelName, typeof(LevelChunkVO)) as LevelChunkVO;
+		LevelName = chunk.LevelName;
+		// The saved outline ends with the two bottom corners and the first point again.
+		LevelPoint = chunk.PointData.GetRange (0, chunk.PointData.Count - 3);
+		Colors = chunk.LevelColor;
+		PhysicsMaterial = chunk.PhysicsMaterial;
+		GravelAreas = chunk.GravelAreas;
+		CreateMesh ();
 	}
 
 	

@@ -75,11 +75,22 @@ public class MuseumTests : IDisposable
         Object.FindObjectOfType<SmartFoxConnection>()?.Disconnect();
         Peers.ForEach(p => p.Sfs.Disconnect());
         Peers.Clear();
+        NoHostLeft();
+    }
+
+    // The server drops a closed client a moment later: until then the game could take it for the host.
+    static void NoHostLeft()
+    {
+        Peer look = new Peer("", false);
+        Until(() => look.Sfs.RoomList[0].UserList.All(u => u == look.Sfs.MySelf || u.GetVariable("Host")?.GetStringValue() != "true"));
+        look.Sfs.Disconnect();
+        Peers.Remove(look);
     }
 
     static SmartFoxConnection Start(Mode? mode)
     {
         Engine.Reset();
+        NoHostLeft();
         Program.Start(mode);
         Program.Run("wait 2");
         SmartFoxConnection sfs = Object.FindObjectOfType<SmartFoxConnection>();

@@ -1,20 +1,35 @@
+using System.IO;
 using Scaffolding;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Saved data (PlayerPrefs) goes to a folder of the tests' own, not the player's; the server replacements
-// start here, or the ones already running on their ports are used.
+// Saved data (PlayerPrefs) and a copy of the Assets folder's Resources, which the tools save into, live in a folder
+// of the tests' own, not the player's or the checkout; the server replacements start here, or the ones already
+// running on their ports are used.
 static class TestSetup
 {
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void Init()
     {
-        System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rover-tests"));
+        string tests = Path.Combine(Path.GetTempPath(), "rover-tests");
+        System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_PATH", tests);
         Try(() => new SmartFoxServer(9933, 0).Start());
         Try(() => new HttpServer(8081, new Leaderboard().Handle).Start());
-        Try(() => new HttpServer(8082, new ContentPipeline(System.IO.Path.Combine(Application.dataPath, "..", "stubs", "servers", "data")).Handle).Start());
+        Try(() => new HttpServer(8082, new ContentPipeline(Path.Combine(Application.dataPath, "..", "stubs", "servers", "data")).Handle).Start());
+        string assets = Path.Combine(tests, "Assets");
+        if (Directory.Exists(assets))
+        {
+            Directory.Delete(assets, true);
+        }
+        foreach (string file in Directory.GetFiles(Path.Combine(Application.dataPath, "Resources"), "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(assets, Path.GetRelativePath(Application.dataPath, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        System.Environment.SetEnvironmentVariable("UNITY_DATA_PATH", assets);
     }
 
     static void Try(System.Action start)

@@ -56,6 +56,35 @@ public class ToolsTests
         Assert.NotNull(tool.GetComponentInChildren<MeshCollider>());
     }
 
+    // A chunk from the tool's own points is saved, loaded back by its name and streamed in a race under it.
+    [Fact]
+    public void LevelCreatorSavesChunkThatLoadsBackAndRaceStreams()
+    {
+        StartPlayer();
+        Vector2[] points = { new Vector2(-10, 0), new Vector2(-3, 2), new Vector2(4, 1), new Vector2(10, 0) };
+        Program.Run("levelcreator name TrackPiece9Saved");
+        foreach (Vector2 p in points)
+        {
+            Program.Run("levelcreator point " + p.x + " " + p.y);
+        }
+        foreach (string line in new[] { "create", "save", "delete", "load TrackPiece9Saved" })
+        {
+            Program.Run("levelcreator " + line);
+        }
+        LevelCreator tool = Object.FindObjectOfType<LevelCreator>();
+        Assert.Equal(points, tool.LevelPoint);
+        Assert.NotNull(tool.GetComponentInChildren<MeshCollider>());
+        try
+        {
+            RaceTests.Terrain(RaceTests.Rover("PlayerSurface1"));
+            Assert.Contains(GameObject.Find("ViewManager/TerrainView/Track").GetComponentsInChildren<PolygonCollider2D>(), c => c.name == "TrackPiece9Saved");
+        }
+        finally
+        {
+            System.IO.File.Delete(Application.dataPath + "/Resources/LevelFiles/TrackPiece9Saved.asset.json");
+        }
+    }
+
     [Fact]
     public void GlowEffectsBlurIntoGlobalGlowAndCompositeWithStrength()
     {

@@ -32,9 +32,13 @@ namespace UnityEngine
         {
             get
             {
+                string set = Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
+                if (set != null)
+                {
+                    return set;
+                }
                 if (data == null)
                 {
-                    data = Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
                     for (string dir = AppContext.BaseDirectory; data == null && dir != null; dir = Path.GetDirectoryName(dir))
                     {
                         if (Directory.Exists(Path.Combine(dir, "src", "Resources")))
