@@ -95,9 +95,10 @@ public static class Program
         switch (w[0])
         {
             case "press":
-                if (OnScreen(new Vector2(F(w[2]), F(w[3]))))
+                Vector2 touch = new Vector2(F(w[2]), F(w[3]));
+                if (OnScreen(touch))
                 {
-                    Input.Press(int.Parse(w[1]), new Vector2(F(w[2]), F(w[3])));
+                    Input.Press(int.Parse(w[1]), touch);
                     Frames(1);
                 }
                 break;
