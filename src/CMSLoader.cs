@@ -165,9 +165,9 @@ public static class CMSLoader
 
         while (!www.isDone) { }
 
-	    if (!www.responseHeaders["STATUS"].Contains("200"))
+	    if (www.error != null || !www.responseHeaders["STATUS"].Contains("200"))
 	    {
-		    Debug.LogError(www.responseHeaders["ERROR"]);
+		    Debug.LogError(www.error);
             return false;
 	    }
 
@@ -185,9 +185,9 @@ public static class CMSLoader
 		
 	    while (!www.isDone) { }
 
-	    if (!www.responseHeaders["STATUS"].Contains("200"))
+	    if (www.error != null || !www.responseHeaders["STATUS"].Contains("200"))
 	    {
-		    Debug.LogError(www.responseHeaders["ERROR"]);
+		    Debug.LogError(www.error);
             return string.Empty;
 	    }
 

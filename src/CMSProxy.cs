@@ -126,9 +126,11 @@ public class CMSProxy : MonoBehaviour
 			    _cmsLoaderRuntime = GetComponent<CMSLoaderRuntime>();
 		    }
 
+            _cmsLoaderRuntime.OnContentDownloaded -= HandleOnContentDownloaded;
             _cmsLoaderRuntime.OnContentDownloaded += HandleOnContentDownloaded;
             _cmsLoaderRuntime.FetchContentJSON();
 
+            _cmsLoaderRuntime.OnConfigDownloaded -= HandleOnConfigDownloaded;
             _cmsLoaderRuntime.OnConfigDownloaded += HandleOnConfigDownloaded;
             _cmsLoaderRuntime.FetchConfigJSON();
 	    }

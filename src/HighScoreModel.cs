@@ -227,7 +227,9 @@ public class HighScoreModel : MonoBehaviour
 				{
 					CarVO vo = _vo.LastKnownCarVO;
 					ResetToDefaults();
-					CreateEntry(vo);
+					// None after a restart: only the best car's json is saved
+					if(vo != null)
+						CreateEntry(vo);
 				}
 			}
 		}

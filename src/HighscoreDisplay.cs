@@ -60,7 +60,7 @@ public class HighscoreDisplay : MonoBehaviour {
 	}
 	
 	private void BuildCar() {
-		if (_json!=_highscoreModel.GetHighscoreCarData() && _highscoreModel.GetHighscoreCarData()!=String.Empty) {
+		if (_carFactory!=null && _json!=_highscoreModel.GetHighscoreCarData() && _highscoreModel.GetHighscoreCarData()!=String.Empty) {
 			_carFactory.BuildCar(_highscoreModel.GetHighscoreCarData(), HighscoreCarCreated, false);
 			_json = _highscoreModel.GetHighscoreCarData();
 		}

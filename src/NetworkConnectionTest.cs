@@ -96,6 +96,7 @@ public class NetworkConnectionTest : MonoBehaviour {
 			_server.RemoveEventListener( Sfs2X.Core.SFSEvent.LOGIN_ERROR, OnLoginError );
 			_server.RemoveEventListener( Sfs2X.Core.SFSEvent.PUBLIC_MESSAGE, OnPrivateMessage );
 			_server.RemoveEventListener( Sfs2X.Core.SFSEvent.ROOM_JOIN, OnRoomJoined );
+			_server.Disconnect();
 			_server = null;
 		}
 	}

@@ -437,7 +437,7 @@ void OnApplicationQuit ()
 
 	public void SendMessageToHost (string message)
 	{
-		if(_server != null && !IsUserHost(_server.MySelf))
+		if(_server != null && _server.MySelf != null && !IsUserHost(_server.MySelf))
 		_server.Send (new PrivateMessageRequest (message, GetHostID ()));
 	}
 	

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Scaffolding;
 using Sfs2X;
 using Sfs2X.Core;
@@ -65,6 +67,30 @@ public class ContentSoundDebugTests : System.IDisposable
         Assert.NotSame(before, CMSProxy.Instance.GetConfigVO());
         Assert.Equal(4, CMSProxy.Instance.GetConfigVO().defaultWheelCap);
         Assert.Equal(Difficulty.Hard, CMSProxy.Instance.GetLevels()[2].difficulty);
+    }
+
+    [Fact]
+    public void EditorFetchAndUploadWithTheContentPipelineUnreachableFailAndKeepTheContent()
+    {
+        Start();
+        string saved = Path.Combine(Application.dataPath, "Resources", "CMS", "Content.json.txt"), content = File.ReadAllText(saved);
+        // The host map read again from a file that sends the content pipeline's name to a closed port.
+        FieldInfo map = typeof(StandIn.HostMap).GetField("_map", BindingFlags.NonPublic | BindingFlags.Static);
+        string hosts = Environment.GetEnvironmentVariable("STANDIN_HOSTS"), unreachable = Path.Combine(Application.persistentDataPath, "unreachable.json");
+        File.WriteAllText(unreachable, "{ \"contentpipeline.example\": { \"host\": \"127.0.0.1\", \"port\": 1 } }");
+        Environment.SetEnvironmentVariable("STANDIN_HOSTS", unreachable);
+        map.SetValue(null, null);
+        try
+        {
+            Program.Run("cms fetch");
+            Assert.False(CMSLoader.SentNewEntryToServer(Entry("main_menu_aim", "Aim")));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("STANDIN_HOSTS", hosts);
+            map.SetValue(null, null);
+        }
+        Assert.Equal(content, File.ReadAllText(saved));
     }
 
     static AudioSource Playing(string clip)

@@ -120,4 +120,19 @@ public class HighScoreTests : IDisposable
         Assert.NotEqual(100000, model.GetHighscore());
         Assert.Matches("^[0-9]+$", car.HighScoreID);
     }
+
+    [Fact]
+    public void SavedBestWhoseIdTheServerDoesNotKnowIsResetAfterARestartWithoutAnError()
+    {
+        // The car raced last session is gone; its json, id and best were saved.
+        HighScoreModel model = StartModel("{\"Highscore\":\"100000\",\"HighscoreCarData\":\"{\\\"PlayerID\\\":[\\\"PlayerSurface1\\\"]}\","
+            + "\"HighscoreID\":\"999999\",\"HighscoreIsLocal\":\"1\",\"DateKey\":\"" + DateTime.Today.DayOfYear + "\"}");
+        var exceptions = new List<string>();
+        Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); });
+        Until(() => model.GetHighscore() != 100000);
+        Program.Run("wait 0.1");
+        Application.RegisterLogCallback(null);
+
+        Assert.Empty(exceptions);
+    }
 }
