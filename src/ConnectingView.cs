@@ -78,6 +78,7 @@ public class ConnectingView: AbstractView
 				_titleText.maxChars = _titleText.text.Length;
 		
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_screen_back);
+				_spinner.SetActive (true);
 				_destryoServerOnClose = true;
 
 				if (PlatformProxy.IsMode (Mode.SinglePlayerMuseum)) {
@@ -101,6 +102,7 @@ public class ConnectingView: AbstractView
 				_titleText.maxChars = _titleText.text.Length;
 				
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_instruction_back);
+				_backButton.gameObject.SetActive (true);
 				_spinner.SetActive (false);
 				_destryoServerOnClose = true;
 		}
@@ -114,6 +116,7 @@ public class ConnectingView: AbstractView
 				_bodyText.maxChars = _bodyText.text.Length;
 
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_instruction_back);
+				_backButton.gameObject.SetActive (true);
 				_spinner.SetActive (false);
 				_destryoServerOnClose = false;
 		}
@@ -127,6 +130,7 @@ public class ConnectingView: AbstractView
 				_bodyText.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.connection_error);
 				_bodyText.maxChars = _bodyText.text.Length;
 				_spinner.SetActive (false);
+				_inputManager.EventPressed -= HandleEventPressed;
 				_inputManager.EventPressed += HandleEventPressed;
 		}
 

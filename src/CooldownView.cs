@@ -79,6 +79,8 @@ public class CooldownView : AbstractView
 		}
 		else
 		{
+			// The anchor puts the button back in its place, wherever the last showing left it.
+			_backButton.GetComponent<tk2dCameraAnchor>().ForceUpdateTransform();
 			_backButtonStartPos = _backButton.transform.position;
 			_backButton.transform.position = _backButtonStartPos + (Vector3.up * 400);
 		}
@@ -263,7 +265,8 @@ public class CooldownView : AbstractView
 		_network.ClearMessages();
 
 		// Spins the cog by −360 degrees every two seconds, looping forever; the true flag makes
-		// the rotation relative to the current one.
+		// the rotation relative to the current one. The last showing's spin is killed first.
+		HOTween.Kill(_cog.transform);
 		HOTween.To(_cog.transform,2,new TweenParms().Prop("localRotation", new Vector3(0,0,-360), true).Ease(EaseType.Linear).Loops(-1));
 	}
 

@@ -23,7 +23,7 @@ public class DebugMenu : MonoBehaviour
 		Application.RegisterLogCallback(HandleLog);
     }
     
-    private void Destroy()
+    private void OnDestroy()
     {
         Application.RegisterLogCallback( null );
     }

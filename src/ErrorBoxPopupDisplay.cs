@@ -33,6 +33,7 @@ public class ErrorBoxPopupDisplay : MonoBehaviour
 
 	public void Hide()
 	{
+		CancelInvoke("AnimateOutPanel");
 		AnimateOutPanel();
 	}
 

@@ -67,8 +67,8 @@ public class FadeOutOverlay : AbstractView
 	
 	private void FadeComplete()
 	{
-		// With no target, this kills every running HOTween tween, not only this sprite's.
-		HOTween.Kill();
+		// Only this sprite's tweens: other objects' tweens run on.
+		HOTween.Kill( _sprite );
 		
 		if ( _canShowTips )
 		{

@@ -89,7 +89,8 @@ public class GameHelpDisplay : MonoBehaviour
 
 		if (CanAnimate)
 		{
-			StartCoroutine (AnimateText ());
+			StopCoroutine ("AnimateText");
+			StartCoroutine ("AnimateText");
 		}
 		else
 		{

@@ -157,7 +157,7 @@ public class SoundProxy : MonoBehaviour
             Debug.LogWarning("NO AUDIO CLIP FOUND");
         }
         vo.timeStamp = Time.realtimeSinceStartup;
-        vo.volume = volume * _sfxVolume;
+        vo.volume = volume;
         vo.delay = delay;
         vo.loop = loop;
         vo.mute = _muteSFX ? _muteSFX : _muteAll;
@@ -223,7 +223,7 @@ public class SoundProxy : MonoBehaviour
             if(source.clip == null) continue;
             if(source.isPlaying && source.clip == GetSound(name)){
                 source.volume = volume *  _sfxVolume;
-                GetUsedSound(name).volume =  volume * _sfxVolume;
+                GetUsedSound(name).volume =  volume;
             } 
         }
         for(int i = 0, ii = _musicSources.Length; i < ii; i ++){
@@ -267,7 +267,7 @@ public class SoundProxy : MonoBehaviour
             if(source.isPlaying && source.clip == GetSound(name)){
                 HOTween.Kill(source);
                 HOTween.To(source, .1f, new TweenParms().
-                        Prop("volume", (GetUsedSound(source.clip.name).volume) * volume).OnComplete(StopSFXAfterTween, new object[]{name}));
+                        Prop("volume", (GetUsedSound(source.clip.name).volume) * volume * _sfxVolume).OnComplete(StopSFXAfterTween, new object[]{name}));
             }
             
         }
@@ -347,7 +347,7 @@ public class SoundProxy : MonoBehaviour
             source.mute = clip.mute;
             source.loop = clip.loop;
             source.time = clip.timeStamp;
-            source.Play();
+            source.PlayDelayed(clip.delay);
             
             break;
         }
@@ -365,7 +365,7 @@ public class SoundProxy : MonoBehaviour
             if(source.isPlaying) continue;
             
             source.clip = clip.clip;
-            source.volume = clip.volume;
+            source.volume = clip.volume * _sfxVolume;
             if(clip.targetVolume != 0) {
                 HOTween.Kill(source);
                 HOTween.To(source, 2.0f, new TweenParms().
@@ -387,6 +387,13 @@ public class SoundProxy : MonoBehaviour
         return _usedSounds.ContainsKey (name) ? _usedSounds[name] : null;
     }
     
+    private static bool IsSFXPlaying(string name) {
+        for(int i = 0, ii = _SFXSources.Length; i < ii; i ++){
+            if(_SFXSources[i].isPlaying && _SFXSources[i].clip.name == name) return true;
+        }
+        return false;
+    }
+    
     private void Update() {
         
         for(int i = 0, ii = _musicSources.Length; i < ii; i ++) {
@@ -403,7 +410,10 @@ public class SoundProxy : MonoBehaviour
         for(int i = 0, ii = _SFXSources.Length; i < ii; i ++) {
             AudioSource source = _SFXSources[i];
             if(!source.isPlaying && source.clip != null) {
-                _usedSounds.Remove (source.clip.name);
+                // Another copy of the same effect may still play and read the entry.
+                if(!IsSFXPlaying(source.clip.name)) {
+                    _usedSounds.Remove (source.clip.name);
+                }
                 
                 if(EventSoundComplete != null) {
                     EventSoundComplete(this, source.clip.name);

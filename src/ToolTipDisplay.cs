@@ -76,6 +76,7 @@ public class ToolTipDisplay : MonoBehaviour
 
         StopCoroutine("AnimateText");
         CancelInvoke("ShowSendStepText");
+        CancelInvoke("RecoverLastStep");
 
         _model.EventNextStepStarted -= HandleEventNextStepStarted;
         _model.EventWheelScaled -= HandleEventWheelScaled;
@@ -170,7 +171,11 @@ public class ToolTipDisplay : MonoBehaviour
 
     private void HandleEventShapeFailed()
     {
-        _cachedStep = _currentStep;
+        // A failure while the last one shows keeps the step from before it.
+        if (_currentStep != Step.DrawingFailed)
+        {
+            _cachedStep = _currentStep;
+        }
         _currentStep = Step.DrawingFailed;
         _targetText = string.Empty;
         UpdateStep();

@@ -103,6 +103,21 @@ public class ContentSoundDebugTests : System.IDisposable
         Assert.Equal(0.5f, Playing("terrain_bg").volume, 3);
         SoundProxy.StopMusic("terrain_bg");
         Assert.Null(Playing("terrain_bg"));
+
+        // Two plays of one effect overlap and the first ends: the other copy's volume still changes and fades.
+        SoundProxy.PlaySFX("error");
+        Program.Run("wait 0.5");
+        SoundProxy.PlaySFX("error");
+        Program.Run("wait 1.2");
+        SoundProxy.ChangeVolumeOfClip("error", 0.5f);
+        Assert.Equal(0.5f, Playing("error").volume, 3);
+        SoundProxy.FadeOutSFX("error");
+        Program.Run("wait 0.2");
+        Assert.Null(Playing("error"));
+
+        SoundProxy.PlayMusic("terrain_bg", 0.5f, 1f);
+        Program.Run("wait 1.2");
+        Assert.Equal(0.2f, Playing("terrain_bg").time, 2);
     }
 
     [Fact]

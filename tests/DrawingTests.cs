@@ -53,6 +53,10 @@ public class DrawingTests
         Program.Run("wait 1");
         Assert.StartsWith("^1Your drawing", ToolTip());
         Assert.False(GameObject.Find(D + "UI/AddWheelButton"));
+        // A second refusal while the first one's prompt shows: the drawing prompt still comes back.
+        Stroke(1300f, 700f, 100f);
+        Program.Run("wait 4.5");
+        Assert.Equal("Draw a body around the engine.", ToolTip());
 
         Stroke(960f, 540f, 250f);
         Program.Run("wait 2");

@@ -66,6 +66,20 @@ public class PowerupTests
         Assert.Equal(1, Storage.Instance.GetInt("KeyUsedPowerups"));
     }
 
+    // The fade overlay's end stops only its own fade: a refusal popup under it still fades in.
+    [Fact]
+    public void RefusalPopupFadesInWhileTheFadeOverlayEnds()
+    {
+        Race(false);
+        GameObject boost = GameObject.Find(P + "Boost");
+        boost.SendMessage("RunBoostEffect");
+        Program.Run("overlay FadeOutOverlay");
+        Program.Run("wait 0.5");
+        boost.SendMessage("RunBoostEffect");
+        Program.Run("wait 0.5");
+        Assert.True(Alpha("ErrorPopup/ErrorPopupBG") > 0.9f);
+    }
+
     [Theory]
     [InlineData("Boost", "RunBoostEffect", 5f)]
     [InlineData("Hover", "RunHoverEffect", 8f)]
