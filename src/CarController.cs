@@ -33,6 +33,8 @@ public class CarController : MonoBehaviour
 
 	float 											vz;
     private bool                                    _useCallback;
+	private IEnumerator 							_boostReset;
+	private IEnumerator 							_hoverReset;
 
 	public Vector3                                  NewAnimatedChasisPos;
 
@@ -106,6 +108,7 @@ public class CarController : MonoBehaviour
 
 		ToggleRigidbodyEnabled(false);
 
+		StopCoroutine("RunHoverMode");
 		StartCoroutine("RunHoverMode");
 
         _rigidbody.angularVelocity = 0;
@@ -133,7 +136,10 @@ public class CarController : MonoBehaviour
 
         SoundProxy.PlaySFX("data", 0.5f);
 
-		StartCoroutine(ResetAfterDelay(duration, ResetHoverAndScatter));
+		if(_hoverReset != null)
+			StopCoroutine(_hoverReset);
+		_hoverReset = ResetAfterDelay(duration, ResetHoverAndScatter);
+		StartCoroutine(_hoverReset);
 		StartCoroutine("KeepSparksVFXBehindRover");
 	}
 
@@ -218,7 +224,10 @@ public class CarController : MonoBehaviour
 
         SoundProxy.PlaySFX("loading_sfx", 0.5f);
 
-		StartCoroutine(ResetAfterDelay(duration, ResetWheels));
+		if(_boostReset != null)
+			StopCoroutine(_boostReset);
+		_boostReset = ResetAfterDelay(duration, ResetWheels);
+		StartCoroutine(_boostReset);
 		StartCoroutine("KeepBoostVFXBehindRover");
     }
 
@@ -240,7 +249,8 @@ public class CarController : MonoBehaviour
     {
         yield return new WaitForSeconds(duration);
 
-        callback();
+        if(!_destroyingCar)
+            callback();
     }
 
 	private void ResetWheels()
@@ -549,7 +559,8 @@ public class CarController : MonoBehaviour
 
     private void RemoveCar()
     {
-        FindObjectOfType<GameEngine>().CarFinshedRemoving(_playerID);
+        if(_useCallback)
+            FindObjectOfType<GameEngine>().CarFinshedRemoving(_playerID);
         Destroy(_deathEffect);
         //Finally blow up the whole game object
         Destroy(gameObject);

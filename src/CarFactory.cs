@@ -69,6 +69,9 @@ public class CarFactory : MonoBehaviour
 			if(!points.ContainsKey("DrawnObject"))
 			{
 				Destroy(_lastCar);
+				_building = false;
+				_queuedCarData.RemoveAt(0);
+				ProcessQueue();
 				return;
 			}
 			

@@ -15,6 +15,7 @@ public class CarPhysicsFactory : MonoBehaviour
     {
         _gameEngine = FindObjectOfType(typeof(GameEngine)) as GameEngine;
         _config = CMSProxy.Instance.GetConfigVO();
+        CMSProxy.Instance.OnConfigDataLoaded -= HandleOnConfigDataLoaded;
         CMSProxy.Instance.OnConfigDataLoaded += HandleOnConfigDataLoaded;
     }
 
@@ -66,7 +67,7 @@ public class CarPhysicsFactory : MonoBehaviour
 			{
 				continue;
 			}
-			MakePhysicsObject(t.gameObject, t == go.transform);
+			MakePhysicsObject(t.gameObject, t != go.transform);
 		}
 
 		int i = 0;

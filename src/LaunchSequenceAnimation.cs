@@ -180,6 +180,7 @@ public class LaunchSequenceAnimation : MonoBehaviour
 	private void LaunchComplete()
 	{
 		Destroy(_overlay);
+		Destroy(_mesh);
 		if(_carGlow != null)
 		{
 			Destroy(_carGlow.gameObject);

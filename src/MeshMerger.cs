@@ -81,6 +81,8 @@ public class MeshMerger : MonoBehaviour {
             // live transform places its piece where the source object is.
             bindPoses[meshIndex] = Matrix4x4.identity;
 
+            // Colours go with this mesh's vertices, also when an earlier mesh had none.
+            currentColor = VertexIndex;
             foreach (Vector3 vert in filter.mesh.vertices)
             {
                 // Every vertex is weighted entirely to the bone of its own source mesh.

@@ -32,6 +32,7 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 
 		if(GameObject.Find("TerrainCamera") == null)
 		{
+			_destroying = true;
 			Destroy(gameObject);
 			return;
 		}
@@ -60,6 +61,9 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 
 	void Update () 
 	{
+		if(_destroying)
+			return;
+
 		if(!carData.onscreen)
 		{
 			_lastRot = Quaternion.Slerp(_lastRot, Quaternion.Euler(new Vector3(0, 0, -90)), 0.1f);

@@ -26,6 +26,7 @@ public class TerrainModel : MonoBehaviour
 	{
 		_carFactory = FindObjectOfType<CarFactory>();
 		_gameEngine = FindObjectOfType( typeof (GameEngine)) as GameEngine;
+		_gameEngine.EventBuildNextCar -= BuildCarFromData;
 		_gameEngine.EventBuildNextCar += BuildCarFromData;
 	}
 

@@ -89,7 +89,7 @@ public class Trail : MonoBehaviour
 
 			//if the most recent new point and it's prior are close enough, remove the oldest point and 
 			//pause frameCounting(in case the trail hasn't really moved)
-			if (diffX < .01f || diffY < .01f)
+			if (diffX < .01f && diffY < .01f)
 			{
 				// Removing only when the counter is 0 drops one old point every three still
 				// frames.

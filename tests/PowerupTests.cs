@@ -92,4 +92,39 @@ public class PowerupTests
         powerup.SendMessage(message);
         Assert.Equal(2, Used());
     }
+
+    // With cooldowns shorter than the effects, a second boost or hover runs its full time; a boost's reset does not reach a
+    // rover that has died meanwhile.
+    [Fact]
+    public void SecondBoostAndHoverRunTheirFullTimeAndDeadRoverStaysStill()
+    {
+        GameEngine engine = Race(false);
+        CMSProxy.Instance.GetConfigVO().singlePlayerBoostButtonDisabledDuration = 1f;
+        CMSProxy.Instance.GetConfigVO().singlePlayerHoverButtonDisabledDuration = 1f;
+        Transform chassis = engine.GetCarForPlayerID("PlayerSurface1").transform;
+        Wheel[] wheels = chassis.GetComponentsInChildren<Wheel>();
+
+        Program.Run("tap Boost");
+        Program.Run("wait 1.5");
+        Program.Run("tap Boost");
+        Program.Run("wait 1");
+        Assert.All(wheels, w => Assert.Equal(1200f, w.GetComponent<HingeJoint2D>().motor.motorSpeed));
+        Program.Run("wait 1.1");
+        Assert.All(wheels, w => Assert.Equal(600f, w.GetComponent<HingeJoint2D>().motor.motorSpeed));
+
+        Program.Run("tap Hover");
+        Program.Run("wait 2");
+        Program.Run("tap Hover");
+        Program.Run("wait 1.5");
+        Assert.NotNull(chassis.Find("HoverSparks(Clone)"));
+        Assert.All(wheels, w => Assert.Equal(Vector3.zero, w.transform.localScale));
+        Program.Run("wait 2");
+        Assert.Null(chassis.Find("HoverSparks(Clone)"));
+
+        chassis.position = new Vector3(chassis.position.x, 2f, 0f);
+        Program.Run("tap Boost");
+        engine.RemoveCarForPlayer("PlayerSurface1");
+        Program.Run("wait 2.5");
+        Assert.All(wheels, w => Assert.Equal(0f, w.GetComponent<HingeJoint2D>().motor.motorSpeed));
+    }
 }

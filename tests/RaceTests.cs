@@ -200,4 +200,28 @@ public class RaceTests : System.IDisposable
         engine.RemoveCarForSender(7);
         Assert.Null(engine.GetCarForPlayerID("PlayerSurface3"));
     }
+
+    // A rover's wheels weigh by the wheel mass scale, its body by its own; data without a body is passed over and the next
+    // rover still comes; a rover destroyed without the callback does not tell the engine it is gone.
+    [Fact]
+    public void FactoryWeighsWheelsSkipsBodilessDataAndCallsBackOnlyWhenAsked()
+    {
+        GameEngine engine = Terrain(null);
+        ConfigVO config = CMSProxy.Instance.GetConfigVO();
+        config.timeSpentStillTillDeath = 100f;
+        config.timeToWaitBeforeCarDistanceIsChecked = 100f;
+        engine.AddCarToQueue(Rover("PlayerSurface2").Replace("\"DrawnObject\":", "\"Body\":"), "PlayerSurface2");
+        engine.AddCarToQueue(Rover("PlayerSurface3"), "PlayerSurface3");
+        Program.Run("wait 0.5");
+        CarVO car = engine.GetCarForPlayerID("PlayerSurface3");
+        Assert.Equal(car.carShapeData.Area * config.defaultMassScale, car.rigidbody2D.mass, 3);
+        Assert.All(car.GetComponentsInChildren<Wheel>(), w => Assert.Equal(w.GetComponent<Shape>().Area * config.defaultMassScaleForWheels, w.rigidbody2D.mass, 3));
+
+        List<string> removed = new List<string>();
+        engine.EventCarRemoved += removed.Add;
+        car.transform.parent.GetComponent<CarController>().DestroyCar("PlayerSurface3", false);
+        Program.Run("wait 8");
+        Assert.True(car == null);
+        Assert.Empty(removed);
+    }
 }

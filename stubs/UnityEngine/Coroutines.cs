@@ -36,6 +36,7 @@ namespace UnityEngine
         static readonly List<Coroutine> running = new List<Coroutine>();
 
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        IEnumerator routine;
         MonoBehaviour owner;
         string methodName;
         object waitFor;
@@ -50,7 +51,7 @@ namespace UnityEngine
                 Debug.LogError("StartCoroutine on inactive object '" + owner.name + "' ignored.");
                 return null;
             }
-            Coroutine c = new Coroutine { owner = owner, methodName = methodName };
+            Coroutine c = new Coroutine { owner = owner, methodName = methodName, routine = routine };
             c.stack.Push(routine);
             running.Add(c);
             c.Advance();
@@ -151,6 +152,17 @@ namespace UnityEngine
             foreach (Coroutine c in running)
             {
                 if (c.owner == (object)owner && (methodName == null || c.methodName == methodName))
+                {
+                    c.done = true;
+                }
+            }
+        }
+
+        internal static void StopRoutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            foreach (Coroutine c in running)
+            {
+                if (c.owner == (object)owner && c.routine == routine)
                 {
                     c.done = true;
                 }

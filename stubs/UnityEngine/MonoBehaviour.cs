@@ -32,5 +32,7 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) { Coroutine.Stop(this, methodName); }
+
+        public void StopCoroutine(IEnumerator routine) { Coroutine.StopRoutine(this, routine); }
     }
 }
