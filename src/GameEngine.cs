@@ -421,7 +421,7 @@ public class GameEngine : MonoBehaviour
 
 		if( playerName.Contains( "Guest" ) )
 		{
-			int nameIndex = System.Convert.ToInt32( playerName[ playerName.Length - 1 ].ToString() ) - 1;
+			int nameIndex = ( System.Convert.ToInt32( playerName[ playerName.Length - 1 ].ToString() ) + _surfacePlayersNetworkID.Length - 1 ) % _surfacePlayersNetworkID.Length;
 			if( nameIndex < 0 || nameIndex >= _surfacePlayersNetworkID.Length )
 			{
 				throw new System.ArgumentOutOfRangeException( "playerName" );

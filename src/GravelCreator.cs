@@ -60,8 +60,9 @@ public class GravelCreator : MonoBehaviour
 	{
 		_gameEngine = GameObject.FindObjectOfType<GameEngine> ();
 		_gameEngine.EventResetPositions += HandleEventResetPositions;
-		_rigidbodies = new List<Rigidbody2D> ();
-		BuildDefaultGravel ();
+		if (_gravel == null) {
+			BuildDefaultGravel ();
+		}
 	}
 
 	void Update ()
@@ -175,6 +176,7 @@ public class GravelCreator : MonoBehaviour
 	{
 		_points = new Dictionary<int, List<Vector2>> ();
 		_gravel = new List<GameObject> ();
+		_rigidbodies = new List<Rigidbody2D> ();
 		CreateGravelPoints ();
 
 

@@ -75,8 +75,8 @@ public class LevelCreator : MonoBehaviour {
 			
 				DestroyImmediate (_lastObj);
 			}else{
-				foreach (Transform child in transform) {
-					DestroyImmediate (child.gameObject);
+				for (int i = transform.childCount - 1; i >= 0; i--) {
+					DestroyImmediate (transform.GetChild (i).gameObject);
 				}
 			}
 		
@@ -127,7 +127,7 @@ public class LevelCreator : MonoBehaviour {
 			Colors = RandomizeColors(destMesh);
 		}else{
 			Color[] whiteOutLine = new Color[destMesh.vertices.Length];
-			Colors.CopyTo (whiteOutLine, 0);
+			System.Array.Copy (Colors, whiteOutLine, Mathf.Min (Colors.Length, whiteOutLine.Length));
 			whiteOutLine[destMesh.vertices.Length - 1] = SelectedColor;
 			whiteOutLine[destMesh.vertices.Length - 2] = SelectedColor;
 			whiteOutLine[destMesh.vertices.Length - 3] = SelectedColor;

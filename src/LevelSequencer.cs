@@ -95,9 +95,9 @@ public class LevelSequencer : MonoBehaviour
 
 		private void BuildNextTrackSegment ()
 		{
-				int nextLevel = _randomValue.Next (0, _chunks.Length - 1);
-				while (nextLevel == _lastLevel) {
-						nextLevel = _randomValue.Next (0, _chunks.Length - 1);
+				int nextLevel = _randomValue.Next (0, _chunks.Length);
+				while (nextLevel == _lastLevel && _chunks.Length > 1) {
+						nextLevel = _randomValue.Next (0, _chunks.Length);
 				}
 
 				_currentLevel.Add (nextLevel);
@@ -189,7 +189,7 @@ public class LevelSequencer : MonoBehaviour
 
 		private void BuildPreviousTrackSegment ()
 		{
-				for (int i = 0, l = 2; i < l; i++) {
+				for (int i = 0, l = Mathf.Min (2, _chunks.Length); i < l; i++) {
 						LevelChunkVO chunk = _chunks [_chunks.Length - (i + 1)];
 						_meshBuilder.BuildMesh2D (chunk.PointData, ContinueBuildingPreviousSegment, Color.grey, false, false);
 				}

@@ -26,6 +26,8 @@ public class LoadAndSaveScene : MonoBehaviour {
     public void Load()
     {
         Dictionary<string, object> LoadedData = Json.Deserialize(_saveFile) as Dictionary<string, object>;
+        if (LoadedData == null)
+            return;
 
         string s = LoadedData["Shape"].ToString();
         string[] pointArray = s.Split('|');

@@ -170,10 +170,11 @@ public class MuseumTests : IDisposable
         Assert.Equal(new[] { "MessageRegisteredNewPlayer PlayerSurface2", "MessageRecieved", "MessageCarCreated 1" }, tablet.Got);
         Program.Run("wait 4");
         Until(() => tablet.Got.Contains("MessageCarDied " + car));
-        // A Guest name's last digit picks the slot (the projector is Guest#0).
+        // A Guest name's last digit picks the slot, counting round the five (the projector is Guest#0).
         Assert.Equal("playerSurface1", engine.RegisterNewSurfacePlayer(90, "Guest#1"));
         Assert.Equal("playerSurface4", engine.RegisterNewSurfacePlayer(92, "Guest#4"));
-        Assert.Throws<ArgumentOutOfRangeException>(() => engine.RegisterNewSurfacePlayer(91, "Guest#0"));
+        Assert.Equal("playerSurface5", engine.RegisterNewSurfacePlayer(91, "Guest#10"));
+        Assert.Equal("playerSurface2", engine.RegisterNewSurfacePlayer(93, "Guest#7"));
 
         // The CPU rover fills in; with it three mobile rovers race and the fourth waits first in the queue.
         CMSProxy.Instance.GetConfigVO().timeSpentStillTillDeath = 100f;

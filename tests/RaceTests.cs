@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Scaffolding;
 using UnityEngine;
@@ -139,6 +140,44 @@ public class RaceTests : System.IDisposable
             Engine.Step();
         }
         Assert.Equal(alive, engine.GetCarForPlayerID("PlayerSurface1") != null);
+    }
+
+    // The track streams on from however few chunk files there are, each of them taking its turn.
+    [Theory]
+    [InlineData(1)]
+    [InlineData(2)]
+    public void TrackStreamsEveryChunkWhenThereAreOnlyOneOrTwo(int chunks)
+    {
+        string dir = Application.dataPath + "/Resources/LevelFiles", aside = dir + "Aside";
+        string[] files = Directory.GetFiles(dir).OrderBy(f => f, System.StringComparer.Ordinal).ToArray();
+        Directory.CreateDirectory(aside);
+        files.Skip(chunks).ToList().ForEach(f => File.Move(f, Path.Combine(aside, Path.GetFileName(f))));
+        try
+        {
+            Terrain(null);
+            PolygonCollider2D[] track = GameObject.Find("ViewManager/TerrainView/Track").GetComponentsInChildren<PolygonCollider2D>();
+            string[] ahead = track.Where(c => c.name.StartsWith("TrackPiece") && c.transform.position.x >= 0f).Select(c => c.name).ToArray();
+            Assert.True(ahead.Length >= 3);
+            Assert.Equal(files.Take(chunks).Select(f => Path.GetFileName(f).Replace(".asset.json", "")).OrderBy(n => n), ahead.Distinct().OrderBy(n => n));
+        }
+        finally
+        {
+            files.Skip(chunks).ToList().ForEach(f => File.Move(Path.Combine(aside, Path.GetFileName(f)), f));
+        }
+    }
+
+    // Gravel asked for before its Start builds the pebble pool once, and drops a pebble there.
+    [Fact]
+    public void GravelAskedForBeforeStartBuildsOnePoolAndDrops()
+    {
+        Engine.Reset();
+        Program.Start(Mode.SinglePlayer);
+        Program.Run("wait 2");
+        GravelCreator gravel = new GameObject("Gravel").AddComponent<GravelCreator>();
+        gravel.CreateGravel(new List<Vector3> { new Vector3(3f, 2f, 0f) });
+        Program.Run("wait 0.5");
+        Assert.Equal(100, gravel.transform.childCount);
+        Assert.Single(gravel.GetComponentsInChildren<Rigidbody2D>(), r => r.gameObject.activeSelf && r.transform.position == new Vector3(3f, 2f, 0f));
     }
 
     [Fact]

@@ -43,6 +43,14 @@ public class ToolsTests
         Assert.Equal(first.Take(11), mesh.colors.Take(11));
         Assert.All(mesh.colors.Skip(11), c => Assert.Equal(Color.white, c));
 
+        // A point taken out in the inspector: the smaller chunk keeps the colours it has room for.
+        Color[] second = mesh.colors;
+        tool.LevelPoint.RemoveAt(4);
+        Program.Run("levelcreator create");
+        mesh = tool.GetComponentInChildren<MeshFilter>().sharedMesh;
+        Assert.Equal(12, mesh.colors.Length);
+        Assert.Equal(second.Take(8), mesh.colors.Take(8));
+
         Program.Run("levelcreator delete");
         Assert.Equal(0, tool.transform.childCount);
         Assert.Empty(tool.LevelPoint);
@@ -83,6 +91,18 @@ public class ToolsTests
         {
             System.IO.File.Delete(Application.dataPath + "/Resources/LevelFiles/TrackPiece9Saved.asset.json");
         }
+    }
+
+    // Save leaves no data behind; loading it then builds nothing and goes on.
+    [Fact]
+    public void SceneLoadAfterSaveOfNothingBuildsNothing()
+    {
+        StartPlayer();
+        LoadAndSaveScene scene = new GameObject("Scene").AddComponent<LoadAndSaveScene>();
+        scene.Save();
+        int roots = Object.FindObjectsOfType(typeof(Shape)).Length;
+        scene.Load();
+        Assert.Equal(roots, Object.FindObjectsOfType(typeof(Shape)).Length);
     }
 
     [Fact]

@@ -93,6 +93,8 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
 
+        public Transform GetChild(int index) { return children[index]; }
+
         public Transform Find(string name)
         {
             Transform t = this;
