@@ -381,7 +381,12 @@ public class GameEngine : MonoBehaviour
 	{
 		if( !_registeredPlayers.ContainsKey( senderID ) )
 		{
-			string playerID = "PlayerMobile" + ( _registeredPlayers.Count + 1 );
+			int number = _registeredPlayers.Count + 1;
+			while( _registeredPlayers.ContainsValue( "PlayerMobile" + number ) || _registeredPlayers.ContainsValue( "PlayerMobile" + number + "CPU" ) )
+			{
+				number++;
+			}
+			string playerID = "PlayerMobile" + number;
 			if( senderID == 0 ) playerID += "CPU";  
 			_registeredPlayers.Add( senderID, playerID );
 

@@ -197,6 +197,30 @@ public class MuseumTests : IDisposable
         Until(() => mobiles[3].Got.Contains("MessageUpdateQueue EMPTY") && mobiles[3].Got.Last() == "MessageCarCreated 2");
     }
 
+    // A phone that joins after a tablet has left gets an id of its own, not that of a phone still playing.
+    [Fact]
+    public void MobileJoiningAfterATabletLeftGetsAnIdOfItsOwn()
+    {
+        SmartFoxConnection sfs = Start(Mode.MuseumProjector);
+        Peer tablet = new Peer("", false), first = new Peer("", false), second = new Peer("", false);
+        Until(() => sfs.IsThereAHost());
+        tablet.Send("RegisterNewSurfacePlayer", null, sfs.HostIndex);
+        first.Send("RegisterNewMobilePlayer", null, sfs.HostIndex);
+        Until(() => tablet.Got.Count == 1 && first.Got.Count == 1);
+        // Each keeps the id it was given in its user variable, as the game does.
+        tablet.Sfs.Send(new SetUserVariablesRequest(new List<UserVariable> { new SFSUserVariable("PlayerID", tablet.Got[0].Split(' ')[1]) }));
+        Program.Run("sleep 0.5");
+        string left = tablet.Sfs.MySelf.Name;
+        tablet.Sfs.Disconnect();
+        Until(() => first.Sfs.RoomList[0].UserList.All(u => u.Name != left));
+        Program.Run("sleep 0.5");
+
+        second.Send("RegisterNewMobilePlayer", null, sfs.HostIndex);
+        Until(() => second.Got.Count == 1);
+        Assert.StartsWith("MessageRegisteredNewPlayer PlayerMobile", second.Got[0]);
+        Assert.NotEqual(first.Got[0], second.Got[0]);
+    }
+
     [Fact]
     public void IdleTabletWarnsCountsDownAndGoesToMenuWhileTouchHoldsIt()
     {
