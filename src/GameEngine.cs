@@ -381,7 +381,12 @@ public class GameEngine : MonoBehaviour
 	{
 		if( !_registeredPlayers.ContainsKey( senderID ) )
 		{
-			string playerID = "PlayerMobile" + ( _registeredPlayers.Count + 1 );
+			int number = _registeredPlayers.Count + 1;
+			while( _registeredPlayers.ContainsValue( "PlayerMobile" + number ) || _registeredPlayers.ContainsValue( "PlayerMobile" + number + "CPU" ) )
+			{
+				number++;
+			}
+			string playerID = "PlayerMobile" + number;
 			if( senderID == 0 ) playerID += "CPU";  
 			_registeredPlayers.Add( senderID, playerID );
 
@@ -421,7 +426,7 @@ public class GameEngine : MonoBehaviour
 
 		if( playerName.Contains( "Guest" ) )
 		{
-			int nameIndex = System.Convert.ToInt32( playerName[ playerName.Length - 1 ].ToString() ) - 1;
+			int nameIndex = ( System.Convert.ToInt32( playerName[ playerName.Length - 1 ].ToString() ) + _surfacePlayersNetworkID.Length - 1 ) % _surfacePlayersNetworkID.Length;
 			if( nameIndex < 0 || nameIndex >= _surfacePlayersNetworkID.Length )
 			{
 				throw new System.ArgumentOutOfRangeException( "playerName" );

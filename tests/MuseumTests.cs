@@ -170,10 +170,11 @@ public class MuseumTests : IDisposable
         Assert.Equal(new[] { "MessageRegisteredNewPlayer PlayerSurface2", "MessageRecieved", "MessageCarCreated 1" }, tablet.Got);
         Program.Run("wait 4");
         Until(() => tablet.Got.Contains("MessageCarDied " + car));
-        // A Guest name's last digit picks the slot (the projector is Guest#0).
+        // A Guest name's last digit picks the slot, counting round the five (the projector is Guest#0).
         Assert.Equal("playerSurface1", engine.RegisterNewSurfacePlayer(90, "Guest#1"));
         Assert.Equal("playerSurface4", engine.RegisterNewSurfacePlayer(92, "Guest#4"));
-        Assert.Throws<ArgumentOutOfRangeException>(() => engine.RegisterNewSurfacePlayer(91, "Guest#0"));
+        Assert.Equal("playerSurface5", engine.RegisterNewSurfacePlayer(91, "Guest#10"));
+        Assert.Equal("playerSurface2", engine.RegisterNewSurfacePlayer(93, "Guest#7"));
 
         // The CPU rover fills in; with it three mobile rovers race and the fourth waits first in the queue.
         CMSProxy.Instance.GetConfigVO().timeSpentStillTillDeath = 100f;
@@ -194,6 +195,30 @@ public class MuseumTests : IDisposable
         // A tablet's MessageRemoveCar takes its rover off; the queued one goes on with its icon (the CPU has 1).
         mobiles[0].Send("MessageRemoveCar", null, host);
         Until(() => mobiles[3].Got.Contains("MessageUpdateQueue EMPTY") && mobiles[3].Got.Last() == "MessageCarCreated 2");
+    }
+
+    // A phone that joins after a tablet has left gets an id of its own, not that of a phone still playing.
+    [Fact]
+    public void MobileJoiningAfterATabletLeftGetsAnIdOfItsOwn()
+    {
+        SmartFoxConnection sfs = Start(Mode.MuseumProjector);
+        Peer tablet = new Peer("", false), first = new Peer("", false), second = new Peer("", false);
+        Until(() => sfs.IsThereAHost());
+        tablet.Send("RegisterNewSurfacePlayer", null, sfs.HostIndex);
+        first.Send("RegisterNewMobilePlayer", null, sfs.HostIndex);
+        Until(() => tablet.Got.Count == 1 && first.Got.Count == 1);
+        // Each keeps the id it was given in its user variable, as the game does.
+        tablet.Sfs.Send(new SetUserVariablesRequest(new List<UserVariable> { new SFSUserVariable("PlayerID", tablet.Got[0].Split(' ')[1]) }));
+        Program.Run("sleep 0.5");
+        string left = tablet.Sfs.MySelf.Name;
+        tablet.Sfs.Disconnect();
+        Until(() => first.Sfs.RoomList[0].UserList.All(u => u.Name != left));
+        Program.Run("sleep 0.5");
+
+        second.Send("RegisterNewMobilePlayer", null, sfs.HostIndex);
+        Until(() => second.Got.Count == 1);
+        Assert.StartsWith("MessageRegisteredNewPlayer PlayerMobile", second.Got[0]);
+        Assert.NotEqual(first.Got[0], second.Got[0]);
     }
 
     [Fact]
