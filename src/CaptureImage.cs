@@ -74,7 +74,7 @@ public class CaptureImage : MonoBehaviour
 		_cameraDepth = camera.depth;
 		camera.depth = 0;
 		int cullingMask = camera.cullingMask;
-		camera.cullingMask = LayerMask.NameToLayer("Default");
+		camera.cullingMask = 1 << LayerMask.NameToLayer("Default");
 		enabled = true;
 		_captureGeneric = true;
 		_car = gameObject;
@@ -163,6 +163,7 @@ public class CaptureImage : MonoBehaviour
 		
 		tex.ReadPixels(new Rect(0, 0, captureRt.width, captureRt.height), 0,0);
 		tex.Apply();
+		Destroy(captureRt);
 		RenderTexture.ReleaseTemporary(rt);
 		rt = null;
 		Destroy(rt);

@@ -122,8 +122,8 @@ public class DragOutButton : AbstractInput
     {
         if (active)
         {
-            ChangeState(State.Up);
             _currState = State.Up;
+            ChangeState(State.Up);
         }
         else
         {

@@ -125,7 +125,7 @@ public class DragWheelDisplay : MonoBehaviour
 		_icon.transform.parent = transform;
 		_icon.transform.localScale = new Vector3(0.008f, 0.008f, 1);
 		_icon.transform.localPosition = new Vector3(0, 0, -1);
-		_dragIcon.transform.rotation = Quaternion.Euler(new Vector3(0, 0, 180));
+		_icon.transform.rotation = Quaternion.Euler(new Vector3(0, 0, 180));
 		_icon.layer = gameObject.layer;
 		_icon.transform.FindChild("WheelHubcap").GetComponent<tk2dSprite>().color = _iconColor;
 		ChangeLayer(_icon.transform, LayerMask.NameToLayer("UIMesh"));
@@ -207,6 +207,7 @@ public class DragWheelDisplay : MonoBehaviour
 
 	void OnDestroy()
 	{
+		Destroy(_mesh);
 		_mesh = null;
 	}
 

@@ -388,12 +388,13 @@ public class DrawPoints : MonoBehaviour
     }
 
     /// <summary>
-    /// Scans the list two entries at a time and returns false when an entry and the next one equal
-    /// p and p1 in either order, true otherwise.
+    /// Scans the list two entries at a time, starting where the appended edge pairs line up (an odd
+    /// outline starts the scan at 1), and returns false when an entry and the next one equal p and
+    /// p1 in either order, true otherwise.
     /// </summary>
     private bool FindAll(List<Vector3> points, Vector3 p, Vector3 p1)
     {
-        for(int i = 0, count = points.Count; i < count; i+=2)
+        for(int i = points.Count % 2, count = points.Count; i < count; i+=2)
         {
             if(i < count && i + 1 < count)
             {

@@ -270,11 +270,11 @@ public class DrawingBackground : MonoBehaviour
 	{
 		if(animate)
 		{
-			HOTween.To (topStrip.transform, 0.3f, new TweenParms ().Prop ("position", Vector3.zero + (Vector3.up * topBarHeightCenter)).Ease (EaseType.EaseOutCubic));
+			HOTween.To (topStrip.transform, 0.3f, new TweenParms ().Prop ("position", Vector3.zero + (Vector3.up * topBarHeightCenter * (_cam.aspect/1.333f))).Ease (EaseType.EaseOutCubic));
 		}
 		else
 		{
-			topStrip.transform.position = Vector3.zero + (Vector3.up * topBarHeightCenter);
+			topStrip.transform.position = Vector3.zero + (Vector3.up * topBarHeightCenter * (_cam.aspect/1.333f));
 		}
 	}
 

@@ -271,7 +271,7 @@ public class DrawingModel : MonoBehaviour
 		}
 		else if(_playerID == null)
 	    {
-	        _sendDataCallback = SendData;
+	        _sendDataCallback = delegate { SaveShapeToJson(holder); SendData(); };
             if (PlatformProxy.IsAnyMode(new Mode[] { Mode.MuseumTablet }))
             {
                 _network.SendMessageToHost("RegisterNewSurfacePlayer");
@@ -521,7 +521,7 @@ public class DrawingModel : MonoBehaviour
 	
 	private void CapAmountOfWheelsCreated()
 	{		
-		if(_wheelLimit == 0 || _amountOfWheelsCreated < _wheelLimit)
+		if(_wheelLimit != 0 && _amountOfWheelsCreated >= _wheelLimit)
 		{
 			if(EventWheelLimitHit != null)
 			{

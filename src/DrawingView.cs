@@ -116,6 +116,7 @@ public class DrawingView : AbstractView
         _model.EventWheelsAvailable -= HandleEventWheelsAvailable;
         _model.EventSendCarToScreen -= HanldeMoveVehicleToScreen;
 		_model.EventNextStepStarted -= HandleEventNextStepStarted;
+        CMSProxy.Instance.OnConfigDataLoaded -= HandleOnConfigDataLoaded;
 
         _model = null;
  
@@ -561,12 +562,12 @@ public class DrawingView : AbstractView
     
     void HandleEventWheelsAvailable()
     {
-        _addWheelButton.ToggleButtonInactive(false);
+        _addWheelButton.ToggleButtonInactive(true);
     }
 
     void HandleEventWheelLimitHit()
     {
-        _addWheelButton.ToggleButtonInactive(true);
+        _addWheelButton.ToggleButtonInactive(false);
     }
 
 	void LaunchCar()

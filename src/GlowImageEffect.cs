@@ -49,6 +49,13 @@ public class GlowImageEffect : MonoBehaviour
 		
 	}
 	
+	void OnDisable () {
+		DestroyImmediate (overlayMaterial);
+		DestroyImmediate (customGrabRenderTextureB);
+		DestroyImmediate (customGrabRenderTextureC);
+		DestroyImmediate (customGrabRenderTextureD);
+	}
+	
 	void Start () {
 	}
 	// Called by camera to apply image effect

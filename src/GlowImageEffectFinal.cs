@@ -26,6 +26,10 @@ public class GlowImageEffectFinal : MonoBehaviour
 		
 	}
 	
+	void OnDisable () {
+		DestroyImmediate (overlayMaterial);
+	}
+	
 	void Start () {
 	}
 	// Called by camera to apply image effect

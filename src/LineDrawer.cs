@@ -75,14 +75,14 @@ public class LineDrawer : MonoBehaviour
 
 		_glowTop = new GameObject ();
 		_glowTop.AddComponent<MeshFilter> ().mesh = _fadeMesh1;
-		_glowTop.AddComponent<MeshRenderer> ().material = material;
+		_glowTop.AddComponent<MeshRenderer> ().material = gloawMaterial;
 		_glowTop.transform.position = new Vector3 (0f, 0f, 10f);
 		_glowTop.transform.parent = transform;
 		_glowTop.name = "glowMesh1";
 
 		_glowBottom = new GameObject ();
 		_glowBottom.AddComponent<MeshFilter> ().mesh = _fadeMesh2;
-		_glowBottom.AddComponent<MeshRenderer> ().material = material;
+		_glowBottom.AddComponent<MeshRenderer> ().material = gloawMaterial;
 		_glowBottom.transform.position = new Vector3 (0f, 0f, 10f);
 		_glowBottom.transform.parent = transform;
 		_glowBottom.name = "glowMesh2";

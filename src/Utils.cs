@@ -281,9 +281,9 @@ public static class Utils
 
         for (int i = 0; i < finalPointCount - 2; i++)
         {
-            // Triangle i uses vertices i, i+1 and i+2; for i of 0, 4, 8 and so on the order is i,
-            // i+2, i+1, and for the rest it is i, i+1, i+2.
-            if (i % 4 == 0)
+            // Triangle i uses vertices i, i+1 and i+2; for even i the order is i, i+2, i+1, and for
+            // odd i it is i, i+1, i+2, so every triangle of the strip winds the same way.
+            if (i % 2 == 0)
             {
                 tris[nextFreeIndex] = i;
                 tris[nextFreeIndex + 1] = i + 2;

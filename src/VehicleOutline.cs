@@ -445,13 +445,14 @@ public class VehicleOutline : MonoBehaviour
         MeshRenderer innerLineMeshRenderer = innerLine.AddComponent<MeshRenderer>();
         innerLineMeshRenderer.material = material;
 
-        // The stagger by am is applied before parenting, and of the two parent assignments only
-        // _innerLine remains.
-        innerLine.transform.position = new Vector3(0, 0, am);
-        am += 0.004f;
+        // Of the two parent assignments only _innerLine remains; the stagger by am is applied
+        // after parenting, in _innerLine's space, wherever the body stands.
         innerLine.transform.parent = this.transform;
         innerLine.name = "_innerLine";
         innerLine.transform.parent = _innerLine.transform;
+        innerLine.transform.localPosition = new Vector3(0, 0, am);
+        innerLine.transform.localRotation = Quaternion.identity;
+        am += 0.004f;
 
         // Vertices go in before triangles because Unity rejects triangle indices beyond the
         // current vertex count.
@@ -463,8 +464,8 @@ public class VehicleOutline : MonoBehaviour
 
     /// <summary>
     /// Re-applies local offsets and identity local rotations each frame so the layers follow the
-    /// body while keeping their depth order: outline at 1999.5, second line at 2000, glow at 2001,
-    /// inner edges at -0.5. Setup must have run before the first Update.
+    /// body while keeping their depth order: outline at 1999.5, second line and outer lines at 2000,
+    /// glow at 2001, inner edges at -0.5. Setup must have run before the first Update.
     /// </summary>
     void Update()
     {
@@ -486,5 +487,11 @@ public class VehicleOutline : MonoBehaviour
 
         _glowBottom.transform.localPosition = new Vector3(0, 0, 2001);
         _glowBottom.transform.localRotation = Quaternion.identity;
+
+        _outerLine1.transform.localPosition = new Vector3(0, 0, 2000);
+        _outerLine1.transform.localRotation = Quaternion.identity;
+
+        _outerLine2.transform.localPosition = new Vector3(0, 0, 2000);
+        _outerLine2.transform.localRotation = Quaternion.identity;
     }
 }

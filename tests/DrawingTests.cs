@@ -117,6 +117,36 @@ public class DrawingTests
         Assert.Equal("Draw a body around the engine.", ToolTip());
     }
 
+    // A line mesh over five points: every triangle of the strip faces the camera (the merged end pairs give flat ones),
+    // so none is culled.
+    [Fact]
+    public void LineMeshTrianglesAllFaceCamera()
+    {
+        Engine.Reset();
+        Mesh mesh = new Mesh();
+        List<Vector3> points = new List<Vector3> { new Vector3(0, 0, -2000), new Vector3(1, 0, -2000), new Vector3(2, 0.5f, -2000), new Vector3(3, 0, -2000), new Vector3(4, 0, -2000) };
+        Utils.BuildLineMesh(points, Color.white, mesh, 0f, 0.25f, false, false);
+        Vector3[] v = mesh.vertices;
+        int[] t = mesh.triangles;
+        Assert.Equal(24, t.Length);
+        for (int i = 0; i < t.Length; i += 3)
+        {
+            Assert.True(Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]).z <= 0);
+        }
+    }
+
+    // Hidden, the top bar's solid part leaves the 16:9 screen.
+    [Fact]
+    public void HiddenTopBarLeavesWideScreen()
+    {
+        OpenDrawing();
+        GameObject.Find("ViewManager/DrawingView").GetComponent<DrawingBackground>().HideTopBar(false);
+        Program.Run("wait 0.1");
+        Transform strip = GameObject.Find(D + "topStrip").transform;
+        float top = Camera.main.ScreenToWorldPoint(new Vector3(1920f, 1080f, 0f)).y;
+        Assert.All(strip.GetComponent<MeshFilter>().mesh.vertices.Take(8), p => Assert.True(strip.position.y + p.y >= top - 0.001f));
+    }
+
     [Fact]
     public void ScreenOpensOnceFingerPromptWasSeen()
     {

@@ -169,6 +169,24 @@ public class RaceTests : System.IDisposable
         Assert.Equal(1, engine.GetCarForPlayerID("PlayerMobile15").IconID);
     }
 
+    // A rover is built away from the origin: on the projector its outline bands still sit on its body.
+    [Fact]
+    public void RebuiltRoverKeepsOutlineBandsOnItsBody()
+    {
+        Engine.Reset();
+        Program.Start(Mode.MuseumProjector);
+        Program.Run("wait 2");
+        GameEngine engine = Object.FindObjectOfType<GameEngine>();
+        engine.AddCarToQueue(Rover("PlayerSurface2"), "PlayerSurface2");
+        Program.Run("wait 0.5");
+        Transform body = engine.GetCarForPlayerID("PlayerSurface2").transform;
+        foreach (string band in new[] { "LineMesh2", "outerLineMesh1", "outerLineMesh2" })
+        {
+            Assert.NotEmpty(body.Find(band).GetComponent<MeshFilter>().mesh.vertices);
+            Assert.Equal(new Vector3(0f, 0f, 2000f), body.Find(band).localPosition);
+        }
+    }
+
     [Theory]
     [InlineData("PlayerSurface3", Mode.SinglePlayer, "3cb84a", "9be0a2")]
     [InlineData("PlayerSurface7", Mode.MuseumProjector, "2c8ee8", "8fc3f7")]

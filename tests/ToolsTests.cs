@@ -94,6 +94,11 @@ public class ToolsTests
             glow.customGrabRenderTextureC.width, glow.customGrabRenderTextureC.height });
         Assert.Same(glow.customGrabRenderTextureD, Shader.GetGlobalTexture("_Glow"));
         Assert.Equal(320, glow.customGrabRenderTextureD.width);
+        // Off and on again, as the editor does on a reload: the earlier textures are let go.
+        RenderTexture first = glow.customGrabRenderTextureB;
+        glow.enabled = false;
+        glow.enabled = true;
+        Assert.True(first == null);
 
         GameObject.Find("MeshCamera").GetComponent<GlowImageEffectFinal>().GlowStrength = 2.5f;
         Program.Run("wait 0.02");

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -101,6 +102,32 @@ public class WheelTests
         Assert.False(GameObject.Find(D + "UI/AddWheelButton/_inactive"));
         Program.Run("drag 0 1770 540 700 540 10");
         Assert.Equal(4, model.CreatedWheels.Count);
+    }
+
+    // The model says the limit is hit only with no wheel left and that wheels are available only with some left;
+    // the button, set inactive and then active again, shows its up state.
+    [Fact]
+    public void LimitEventsFollowRemainingWheelsAndButtonComesBackUp()
+    {
+        DrawingModel model = DrawnBody();
+        List<int> hit = new List<int>(), available = new List<int>();
+        model.EventWheelLimitHit += () => hit.Add(model.GetRemainingWheelCount());
+        model.EventWheelsAvailable += () => available.Add(model.GetRemainingWheelCount());
+        foreach (string to in new[] { "1000 330", "800 350", "1100 700", "850 650" })
+        {
+            Program.Run("drag 0 1770 540 " + to + " 10");
+        }
+        Program.Run("wait 1");
+        Assert.NotEmpty(hit);
+        Assert.All(hit, n => Assert.Equal(0, n));
+        Assert.NotEmpty(available);
+        Assert.All(available, n => Assert.True(n > 0));
+
+        DragOutButton button = GameObject.Find(D + "UI/AddWheelButton").GetComponent<DragOutButton>();
+        button.ToggleButtonInactive(false);
+        button.ToggleButtonInactive(true);
+        Assert.True(GameObject.Find(D + "UI/AddWheelButton/_up"));
+        Assert.False(GameObject.Find(D + "UI/AddWheelButton/_inactive"));
     }
 
     // A wheel destroyed at launch, then the screen left and opened again: the stack is refilled and still takes wheels back.
