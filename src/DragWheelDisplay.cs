@@ -336,7 +336,7 @@ public class DragWheelDisplay : MonoBehaviour
 		{
 			if (i % 2 != 0) 
 			{
-				Vector3 oldScale = CaluclateDirection(v[i], Vector3.zero);
+				Vector3 oldScale = CalculateDirection(v[i], Vector3.zero);
 				float tempScale = rad;
 				v[i] = oldScale * tempScale;
 				if (clamp) {
@@ -346,7 +346,7 @@ public class DragWheelDisplay : MonoBehaviour
 		}
 		for (int i = 0, il = v2.Length; i < il; i++) 
 		{
-			Vector2 oldScale = CaluclateDirection(v2[i], Vector3.zero);
+			Vector2 oldScale = CalculateDirection(v2[i], Vector3.zero);
 			float tempScale = rad;
 			v2[i] = oldScale * tempScale;
 			if (clamp) {
@@ -403,9 +403,9 @@ public class DragWheelDisplay : MonoBehaviour
 	Vector2 Clamp(Vector2 point)
 	{
 		if (_radius < _config.lowerWheelScaleLimit) {
-			point = CaluclateDirection(point, Vector2.zero) * _config.lowerWheelScaleLimit;
+			point = CalculateDirection(point, Vector2.zero) * _config.lowerWheelScaleLimit;
 		}else if (_radius > _config.upperWheelScaleLimit) {
-			point = CaluclateDirection(point, Vector2.zero) * _config.upperWheelScaleLimit;
+			point = CalculateDirection(point, Vector2.zero) * _config.upperWheelScaleLimit;
 		}
 		return point;
 	}
@@ -413,11 +413,11 @@ public class DragWheelDisplay : MonoBehaviour
 
 	Vector2 CalculateNewScale(Vector2 vert, float scale)
 	{
-		Vector2 direction = CaluclateDirection(vert, Vector2.zero);
+		Vector2 direction = CalculateDirection(vert, Vector2.zero);
 		return vert + direction * scale;
 	}
 	
-	Vector2 CaluclateDirection(Vector2 start, Vector2 end) 
+	Vector2 CalculateDirection(Vector2 start, Vector2 end) 
 	{
 		return (start - end).normalized;
 	}
