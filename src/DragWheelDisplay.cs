@@ -311,8 +311,7 @@ public class DragWheelDisplay : MonoBehaviour
 	public void ScaleFromDistance(float dist, bool clamp = true)
 	{
 		float diff = dist - _distance;
-		float size = diff;
-		_radius = Vector3.Distance(CalculateNewScale(_mesh.vertices[1], size), Vector3.zero);
+		_radius = Vector3.Distance(CalculateNewScale(_mesh.vertices[1], diff), Vector3.zero);
 		ScaleFromRadius(_radius, clamp);		
 
 		for (int i = 0, il = _scaleImages.Count; i < il; i++) 
@@ -337,8 +336,7 @@ public class DragWheelDisplay : MonoBehaviour
 			if (i % 2 != 0) 
 			{
 				Vector3 oldScale = CalculateDirection(v[i], Vector3.zero);
-				float tempScale = rad;
-				v[i] = oldScale * tempScale;
+				v[i] = oldScale * rad;
 				if (clamp) {
 					v[i] = Clamp(v[i]);
 				}
@@ -347,8 +345,7 @@ public class DragWheelDisplay : MonoBehaviour
 		for (int i = 0, il = v2.Length; i < il; i++) 
 		{
 			Vector2 oldScale = CalculateDirection(v2[i], Vector3.zero);
-			float tempScale = rad;
-			v2[i] = oldScale * tempScale;
+			v2[i] = oldScale * rad;
 			if (clamp) {
 				v2[i] = Clamp(v2[i]);
 			}
