@@ -335,8 +335,8 @@ public class DragWheelDisplay : MonoBehaviour
 		{
 			if (i % 2 != 0) 
 			{
-				Vector3 oldScale = CalculateDirection(v[i], Vector3.zero);
-				v[i] = oldScale * rad;
+				Vector3 direction = CalculateDirection(v[i], Vector3.zero);
+				v[i] = direction * rad;
 				if (clamp) {
 					v[i] = Clamp(v[i]);
 				}
@@ -344,8 +344,8 @@ public class DragWheelDisplay : MonoBehaviour
 		}
 		for (int i = 0, il = v2.Length; i < il; i++) 
 		{
-			Vector2 oldScale = CalculateDirection(v2[i], Vector3.zero);
-			v2[i] = oldScale * rad;
+			Vector2 direction = CalculateDirection(v2[i], Vector3.zero);
+			v2[i] = direction * rad;
 			if (clamp) {
 				v2[i] = Clamp(v2[i]);
 			}
