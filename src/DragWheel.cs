@@ -155,11 +155,10 @@ public class DragWheel : MonoBehaviour
 					Vector3 mouseWorldPoint = inputCamera.ScreenToWorldPoint(tracker.position);
 					mouseWorldPoint.z = transform.position.z;
 					float distanceToPointer = Vector3.Distance(mouseWorldPoint, transform.position);
-					float distance = distanceToPointer;
 					AddTracker(tracker);
 					if (_touchCount == 2) {
 						SetupPinchScale();
-					} else if (distance > 1.1f) {
+					} else if (distanceToPointer > 1.1f) {
 						SetupSingleScale();
 					} else {
 						SoundProxy.PlaySFX(CMSProxy.Instance.GetConfigVO().wheelPickupSFX);
