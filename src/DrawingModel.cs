@@ -7,7 +7,7 @@ using System;
 
 public class DrawingModel : MonoBehaviour
 {
-	private const string DEFUALT_PLAYER_ID = "PlayerSurface1";
+	private const string DEFAULT_PLAYER_ID = "PlayerSurface1";
 	
 	public Texture2D SpriteAtlas;
 	
@@ -111,7 +111,7 @@ public class DrawingModel : MonoBehaviour
 		{
 			if(PlatformProxy.IsAnyMode(new Mode[]{Mode.SinglePlayer}))
 			{				
-				SetupNewPlayer(DEFUALT_PLAYER_ID);
+				SetupNewPlayer(DEFAULT_PLAYER_ID);
 			}
 			else if(PlatformProxy.IsAnyMode(new Mode[]{Mode.MuseumTablet, Mode.SinglePlayerMuseum}))
 			{				
