@@ -35,7 +35,7 @@ public class DrawingModel : MonoBehaviour
 	private System.Action _sendDataCallback;
 	private List<UndoAction> _undos;
 	
-	private bool _registerdPlayer;
+	private bool _registeredPlayer;
 	private DrawingSteps _currentStep;
 	private int _createdIndex;
 	private bool _launchCanceled;
@@ -107,7 +107,7 @@ public class DrawingModel : MonoBehaviour
 			_wheelConnectedState = new Dictionary<DragWheel, bool>();
 		}
 		
-		if(!_registerdPlayer)
+		if(!_registeredPlayer)
 		{
 			if(PlatformProxy.IsAnyMode(new Mode[]{Mode.SinglePlayer}))
 			{				
@@ -122,7 +122,7 @@ public class DrawingModel : MonoBehaviour
 					_network.EventMessageData += HandleEventMessageData;
 				}
 				
-				_registerdPlayer = false;		
+				_registeredPlayer = false;		
 				CheckForHostAndRegister();
 			}
 		}
@@ -160,7 +160,7 @@ public class DrawingModel : MonoBehaviour
 		_drawingView = null;
 		_drawingTool = null;
 		_lastCar = null;		
-		_registerdPlayer = false;
+		_registeredPlayer = false;
         _engineMoved = false;
 	}
 
@@ -180,12 +180,12 @@ public class DrawingModel : MonoBehaviour
 			EventPlayerRegistered();
 		}
 
-        _registerdPlayer = true;
+        _registeredPlayer = true;
     }
 
     void RegisterPlayer()
     {
-        if (!_registerdPlayer)
+        if (!_registeredPlayer)
         {
             Debug.Log("is on tablet" + PlatformProxy.IsAnyMode(new Mode[] { Mode.MuseumTablet }));
             if (PlatformProxy.IsAnyMode(new Mode[] { Mode.MuseumTablet }))
