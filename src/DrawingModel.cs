@@ -118,7 +118,7 @@ public class DrawingModel : MonoBehaviour
 				if(_network == null)
 				{
 					_network = FindObjectOfType(typeof(SmartFoxConnection)) as SmartFoxConnection;
-					_network.EventMessage += HandleMessageRecieved;
+					_network.EventMessage += HandleMessageReceived;
 					_network.EventMessageData += HandleEventMessageData;
 				}
 				
@@ -484,7 +484,7 @@ public class DrawingModel : MonoBehaviour
 		}
 	}
 	
-	private void HandleMessageRecieved(string message, int senderID)
+	private void HandleMessageReceived(string message, int senderID)
 	{
 		StopCoroutine("StartLaunchTimeout");
 		if(!_launchCanceled)
