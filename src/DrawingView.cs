@@ -114,7 +114,7 @@ public class DrawingView : AbstractView
     {
         _model.EventWheelLimitHit -= HandleEventWheelLimitHit;
         _model.EventWheelsAvailable -= HandleEventWheelsAvailable;
-        _model.EventSendCarToScreen -= HanldeMoveVehicleToScreen;
+        _model.EventSendCarToScreen -= HandleMoveVehicleToScreen;
 		_model.EventNextStepStarted -= HandleEventNextStepStarted;
         CMSProxy.Instance.OnConfigDataLoaded -= HandleOnConfigDataLoaded;
 
@@ -255,7 +255,7 @@ public class DrawingView : AbstractView
 
         _model.EventWheelLimitHit -= HandleEventWheelLimitHit;
         _model.EventWheelsAvailable -= HandleEventWheelsAvailable;
-        _model.EventSendCarToScreen -= HanldeMoveVehicleToScreen;
+        _model.EventSendCarToScreen -= HandleMoveVehicleToScreen;
 
         _model.EventWheelLimitHit += HandleEventWheelLimitHit;
         _model.EventWheelsAvailable += HandleEventWheelsAvailable;
@@ -297,8 +297,8 @@ public class DrawingView : AbstractView
         HOTween.Kill(_sendButton.transform);
         HOTween.To(_sendButton.transform, 0.15f, new TweenParms().Prop("position", _sendButtonStartPos).Ease(EaseType.EaseOutQuad));
 
-        _model.EventSendCarToScreen -= HanldeMoveVehicleToScreen;
-        _model.EventSendCarToScreen += HanldeMoveVehicleToScreen;
+        _model.EventSendCarToScreen -= HandleMoveVehicleToScreen;
+        _model.EventSendCarToScreen += HandleMoveVehicleToScreen;
 
         _clearButton.gameObject.SetActive(true);
     }
@@ -542,7 +542,7 @@ public class DrawingView : AbstractView
         SoundProxy.PlaySFX(CMSProxy.Instance.GetConfigVO().clearButtonSFX, 1.0f, 0.0f, false);
     }
     
-    public void HanldeMoveVehicleToScreen()
+    public void HandleMoveVehicleToScreen()
     {
         SoundProxy.StopSFX(CMSProxy.Instance.GetConfigVO().launchLoopSFX);
         SoundProxy.PlaySFX(CMSProxy.Instance.GetConfigVO().launchSFX, 1.0f, 0.0f, false);
