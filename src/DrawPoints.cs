@@ -257,7 +257,7 @@ public class DrawPoints : MonoBehaviour
         AddPhysicsToShape(shape);
         _lastCreatedShape = shape;
 
-        _view.ChasisDrawn(obj);
+        _view.ChassisDrawn(obj);
         AddToUndo(obj);
 
         VehicleOutline outline=obj.AddComponent<VehicleOutline>();

@@ -303,7 +303,7 @@ public class DrawingView : AbstractView
         _clearButton.gameObject.SetActive(true);
     }
 
-    public void ChasisDrawn(GameObject go)
+    public void ChassisDrawn(GameObject go)
     {
         go.layer = LayerMask.NameToLayer("Lines");
         go.transform.parent = _carHolder.transform;
@@ -626,9 +626,9 @@ public class DrawingView : AbstractView
     
     void RemoveCarFromHolder()
     {
-		foreach (Transform chasisComponent in _carHolder.transform)
+		foreach (Transform chassisComponent in _carHolder.transform)
 		{
-			Destroy(chasisComponent.gameObject);
+			Destroy(chassisComponent.gameObject);
 		}
 	}
 	
