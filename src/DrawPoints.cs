@@ -155,7 +155,7 @@ public class DrawPoints : MonoBehaviour
     public void ReceivedData(string message)
     {
         string[] splitData = message.Split('|');
-        List<Vector2> testPoints = new List<Vector2>();
+        List<Vector2> receivedPoints = new List<Vector2>();
         
         foreach (string split in splitData)
         {
@@ -171,7 +171,7 @@ public class DrawPoints : MonoBehaviour
             float yValue = 0;
             float.TryParse(array[1], out yValue);
             
-            testPoints.Add(new Vector2(xValue, yValue));
+            receivedPoints.Add(new Vector2(xValue, yValue));
         }
 
         if (_lastCreatedShape != null)
@@ -183,7 +183,7 @@ public class DrawPoints : MonoBehaviour
         {
             Color c = penColour;
             c.a = 0.5f;
-            MeshBuilder.Instance.BuildMesh2D(testPoints, ShapeCreated, c);
+            MeshBuilder.Instance.BuildMesh2D(receivedPoints, ShapeCreated, c);
         }
         catch 
         {
