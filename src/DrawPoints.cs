@@ -307,9 +307,9 @@ public class DrawPoints : MonoBehaviour
             
             // The two longer sides of each triangle are drawn and the shortest is skipped; FindAll
             // stops an edge shared by two triangles, in either direction, from being drawn twice.
-            List<bool> shortestSides = FindShortestSide(p0, p1, p2);
+            List<bool> sidesToDraw = FindShortestSide(p0, p1, p2);
             
-            if(shortestSides[0] == true)
+            if(sidesToDraw[0] == true)
             {
                 if(FindAll(newPoints, p0, p1))
                 {
@@ -318,7 +318,7 @@ public class DrawPoints : MonoBehaviour
                     outline.AddSegment(p0, p1, false, false);
                 }
             }
-            if(shortestSides[1] == true)
+            if(sidesToDraw[1] == true)
             {
                 if(FindAll(newPoints, p1, p2))
                 {
@@ -327,7 +327,7 @@ public class DrawPoints : MonoBehaviour
                     outline.AddSegment(p1, p2, false, false);
                 }
             }
-            if(shortestSides[2] == true)
+            if(sidesToDraw[2] == true)
             {
                 if(FindAll(newPoints, p2, p0))
                 {
