@@ -293,14 +293,14 @@ public class DrawPoints : MonoBehaviour
             float side2 = Vector3.Distance(p1, p2);
             float side3 = Vector3.Distance(p2, p0);
             
-            // perimeter holds the semi-perimeter s, and area is Heron's product s(s-a)(s-b)(s-c)
+            // semiPerimeter holds s, and squaredArea is Heron's product s(s-a)(s-b)(s-c)
             // without the square root, i.e. the squared area. A 3-4-5 triangle gives 6*3*2*1 = 36
             // (area 6) and is kept; below 10, an area under about 3.16, a triangle gets no inner
             // lines.
-            float perimeter = (side1 + side2 + side3)/2;
-            float area = perimeter * (perimeter - side1) * (perimeter - side2) * (perimeter - side3);
+            float semiPerimeter = (side1 + side2 + side3)/2;
+            float squaredArea = semiPerimeter * (semiPerimeter - side1) * (semiPerimeter - side2) * (semiPerimeter - side3);
             
-            if(area < 10)
+            if(squaredArea < 10)
             {
                 continue;
             }
