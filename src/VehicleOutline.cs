@@ -137,8 +137,8 @@ public class VehicleOutline : MonoBehaviour
         MeshFilter fadeFilter1 = _glowTop.AddComponent<MeshFilter>();
         fadeFilter1.mesh = _fadeMesh1;
 
-        MeshRenderer fadeRednerer1 = _glowTop.AddComponent<MeshRenderer>();
-        fadeRednerer1.material = material;
+        MeshRenderer fadeRenderer1 = _glowTop.AddComponent<MeshRenderer>();
+        fadeRenderer1.material = material;
 
         _glowTop.transform.position = new Vector3(0, 0, 2000);
         _glowTop.transform.parent = this.transform;
@@ -148,8 +148,8 @@ public class VehicleOutline : MonoBehaviour
         MeshFilter fadeFilter2 = _glowBottom.AddComponent<MeshFilter>();
         fadeFilter2.mesh = _fadeMesh2;
 
-        MeshRenderer fadeRendewrer2 = _glowBottom.AddComponent<MeshRenderer>();
-        fadeRendewrer2.material = material;
+        MeshRenderer fadeRenderer2 = _glowBottom.AddComponent<MeshRenderer>();
+        fadeRenderer2.material = material;
 
         _glowBottom.transform.position = new Vector3(0, 0, 2000);
         _glowBottom.transform.parent = this.transform;
