@@ -108,11 +108,11 @@ public class VehicleOutline : MonoBehaviour
         _outerLineMesh2 = new Mesh();
 
         _line2 = new GameObject();
-        MeshFilter filter4 = _line2.AddComponent<MeshFilter>();
-        filter4.mesh = _lineMesh2;
+        MeshFilter lineFilter2 = _line2.AddComponent<MeshFilter>();
+        lineFilter2.mesh = _lineMesh2;
 
-        MeshRenderer renderer2 = _line2.AddComponent<MeshRenderer>();
-        renderer2.material = material;
+        MeshRenderer lineRenderer2 = _line2.AddComponent<MeshRenderer>();
+        lineRenderer2.material = material;
 
         // World position is set before parenting, and Unity keeps the world position when
         // parenting by default; Update overwrites the local position each frame anyway.
