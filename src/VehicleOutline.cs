@@ -75,7 +75,7 @@ public class VehicleOutline : MonoBehaviour
     /// Depth for the next inner-edge object; it grows by 0.004 per AddSegment call so every edge
     /// sits at its own z.
     /// </summary>
-    private float am;
+    private float _innerLineDepth;
 
     public void Setup()
     {
@@ -445,14 +445,14 @@ public class VehicleOutline : MonoBehaviour
         MeshRenderer innerLineMeshRenderer = innerLine.AddComponent<MeshRenderer>();
         innerLineMeshRenderer.material = material;
 
-        // Of the two parent assignments only _innerLine remains; the stagger by am is applied
+        // Of the two parent assignments only _innerLine remains; the stagger by _innerLineDepth is applied
         // after parenting, in _innerLine's space, wherever the body stands.
         innerLine.transform.parent = this.transform;
         innerLine.name = "_innerLine";
         innerLine.transform.parent = _innerLine.transform;
-        innerLine.transform.localPosition = new Vector3(0, 0, am);
+        innerLine.transform.localPosition = new Vector3(0, 0, _innerLineDepth);
         innerLine.transform.localRotation = Quaternion.identity;
-        am += 0.004f;
+        _innerLineDepth += 0.004f;
 
         // Vertices go in before triangles because Unity rejects triangle indices beyond the
         // current vertex count.
