@@ -92,7 +92,7 @@ public class VehicleOutline : MonoBehaviour
         // Requires a MeshRenderer on this object; the Inspector value of material is replaced by
         // that renderer's shared material before any child uses it.
         material = this.gameObject.GetComponent<MeshRenderer>().sharedMaterial;
-        MeshRenderer meshRenderer = (MeshRenderer)_outline.AddComponent<MeshRenderer>();
+        MeshRenderer meshRenderer = _outline.AddComponent<MeshRenderer>();
         meshRenderer.material = material;
 
         _vertices = new List<Vector3>();
