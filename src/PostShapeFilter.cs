@@ -26,7 +26,7 @@ public class PostShapeFilter : MonoBehaviour {
 	/// </summary>
 	static List<Vector2> _points;
 	private GameObject _testObject;
-	private int _fistRemovedIndex;
+	private int _firstRemovedIndex;
 	private List<Vector2> _cornerPoints;
 	private Transform _engine;
 	private Color _color;
