@@ -22,7 +22,7 @@ public class CreateWheelButton : DragOutButton {
 	/// </summary>
 	bool _dragging;
 	DrawingView _drawingView;
-	new Camera camera;
+	Camera _meshCamera;
 	Camera _UICamera;
 
 	List<DragWheel> _wheels;
@@ -45,7 +45,7 @@ public class CreateWheelButton : DragOutButton {
 
         _wheelBuilder = FindObjectOfType<CircleBuilder>();
         _drawingView = FindObjectOfType<DrawingView>();
-        camera = GameObject.Find("MeshCamera").camera;
+        _meshCamera = GameObject.Find("MeshCamera").camera;
         _UICamera = GameObject.Find("UICamera").camera;
         _model = FindObjectOfType<DrawingModel>();
 		
@@ -154,7 +154,7 @@ public class CreateWheelButton : DragOutButton {
 	{
 		// The button's UI-camera position is mapped through screen space into mesh-camera world
 		// space, and z is pinned to -1.
-		Vector3 position = camera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
+		Vector3 position = _meshCamera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
 		position.z = -1;
 
 		// count is the number of stacked wheels plus one. With a cap of 4, one created wheel and a
@@ -201,7 +201,7 @@ public class CreateWheelButton : DragOutButton {
 	{	
 		var go = shape.BuiltGameObject;
 
-		Vector3 position = camera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
+		Vector3 position = _meshCamera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
 		position.z = -1;
 
 		float yBounds = go.GetComponent<MeshRenderer>().bounds.size.y;
@@ -218,9 +218,9 @@ public class CreateWheelButton : DragOutButton {
 		collider.points = shape.Points;
 		
 		_wheel = go.AddComponent<DragWheel>();
-		_wheel.inputCamera = camera;
+		_wheel.inputCamera = _meshCamera;
 		_wheel.UICamera = _UICamera;
-		_wheel.UIButtonPosition = camera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
+		_wheel.UIButtonPosition = _meshCamera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
 		_wheel.Setup();
 		
 		_wheel.Display.EventWheelDeleted += CheckForWheelDeletion;
@@ -294,7 +294,7 @@ public class CreateWheelButton : DragOutButton {
 		// Stops any stack tween so it no longer moves the wheel being handed out.
 		HOTween.Kill(_wheel.transform);
 
-		_wheel.inputCamera = camera;
+		_wheel.inputCamera = _meshCamera;
 		_wheel.UICamera = _UICamera;
 		_drawingView.WheelDrawn(_wheel.gameObject);
 
@@ -308,7 +308,7 @@ public class CreateWheelButton : DragOutButton {
 		int length = _wheels.Count - _model.CreatedWheels.Count;
 
 		#region Tweens
-		Vector3 position = camera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
+		Vector3 position = _meshCamera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
 		position.z = -1;
 		
 		for(int i = 0; i < length; i++)
@@ -338,7 +338,7 @@ public class CreateWheelButton : DragOutButton {
 		int length = _wheels.Count - _model.CreatedWheels.Count;
 		
 		#region Tweens
-		Vector3 position = camera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
+		Vector3 position = _meshCamera.ScreenToWorldPoint(_UICamera.WorldToScreenPoint(transform.position));
 		position.z = -1;
 		
 		for(int i = 0; i < length; i++)
