@@ -451,7 +451,7 @@ public class CreateWheelButton : DragOutButton {
 		_model.DeleteWheel(wheel);
 
 		// Checks whether the wheel near the button belongs to this button's list.
-		DragWheel[] returningWheels = _wheels.Where(n => n == wheel).ToArray() as DragWheel[];
+		DragWheel[] returningWheels = _wheels.Where(n => n == wheel).ToArray();
 
 		if(returningWheels.Length > 0)
 		{
