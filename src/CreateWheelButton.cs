@@ -363,7 +363,7 @@ public class CreateWheelButton : DragOutButton {
 			string wheelString = _model.GetRemainingWheelCount().ToString();
 			wheelString += " wheel";
 			// Gives "1 wheel" for a count of one, and "0 wheels" or "3 wheels" otherwise.
-			wheelString += (_model.GetRemainingWheelCount() == 1 ? string.Empty : "s" ).ToString();
+			wheelString += (_model.GetRemainingWheelCount() == 1 ? string.Empty : "s");
 
 			_wheelCountText.text = wheelString;
 		}
