@@ -44,7 +44,7 @@ public class DragableEngine : MonoBehaviour
 
 		if(_dragged)
 		{
-			Vector3 drawingBounds = (Vector3)_model.DrawingBounds;
+			Vector3 drawingBounds = _model.DrawingBounds;
 
 			Vector3 screenPos = _uiCamera.ScreenToWorldPoint(tracker.position);
 		
