@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class Wheel : MonoBehaviour 
 {
-	new HingeJoint2D _hingeJoint;
+	HingeJoint2D _hingeJoint;
 	JointMotor2D _jointMotor;
 	ConfigVO _config;
 	bool _updatedMotorSettings;
