@@ -70,7 +70,7 @@ public static class Utils
             }
             
             //Make sure it's in bounds
-            thisID = Mathf.Clamp(thisID, 1, 5);
+            thisID = Mathf.Clamp(thisID, 1, numMaterials);
 
             iconID = thisID.ToString();
         }
