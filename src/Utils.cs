@@ -275,8 +275,8 @@ public static class Utils
 
         // n vertex pairs give 2n − 2 triangles, one for each vertex except the last two, each
         // taking three indices.
-        int vertexCount = (finalPointCount - 2) * 3;
-        int[] tris = new int[vertexCount];
+        int indexCount = (finalPointCount - 2) * 3;
+        int[] tris = new int[indexCount];
         int nextFreeIndex = 0;
 
         for (int i = 0; i < finalPointCount - 2; i++)
