@@ -144,15 +144,15 @@ public class TutorialFingerDisplay : MonoBehaviour
 
         _fingerSprite.position = bottomLeft;
 
-        var threePointArray = new List<Vector3>();
-        threePointArray.Add(bottomLeft);
-        threePointArray.Add(bottomRight);
-        threePointArray.Add(topRight);
-        threePointArray.Add(topLeft);
-        threePointArray.Add(bottomLeft);
+        var pathPoints = new List<Vector3>();
+        pathPoints.Add(bottomLeft);
+        pathPoints.Add(bottomRight);
+        pathPoints.Add(topRight);
+        pathPoints.Add(topLeft);
+        pathPoints.Add(bottomLeft);
 
         _tutorialFingerSequence.Append(HOTween.To(_finger, 0.25f, new TweenParms().Prop("color", _color).Ease(EaseType.Linear)));
-        _tutorialFingerSequence.Append(HOTween.To(_fingerSprite, TimeForMovement, new TweenParms().Prop("localPosition", new PlugVector3Path(threePointArray.ToArray(), EaseType.EaseInOutQuad, PathType.Curved))));
+        _tutorialFingerSequence.Append(HOTween.To(_fingerSprite, TimeForMovement, new TweenParms().Prop("localPosition", new PlugVector3Path(pathPoints.ToArray(), EaseType.EaseInOutQuad, PathType.Curved))));
         _tutorialFingerSequence.Append(HOTween.To(_finger, 0.25f, new TweenParms().Prop("color", _clearColor).Ease(EaseType.Linear)));
         _tutorialFingerSequence.AppendInterval(1.0f);
         _tutorialFingerSequence.loops = -1;
