@@ -57,7 +57,7 @@ public class TutorialFingerDisplay : MonoBehaviour
         }
 
         RegisterObjects();
-        GetComponents();
+        SetupPlayerColor();
 
         _clearColor = _color;
         _clearColor.a = 0;
@@ -109,7 +109,7 @@ public class TutorialFingerDisplay : MonoBehaviour
         }
     }
 
-    private void GetComponents()
+    private void SetupPlayerColor()
     {
         var racingTrackEngine = FindObjectOfType<GameEngine>();
         var drawingModel = FindObjectOfType<DrawingModel>();
