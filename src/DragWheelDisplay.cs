@@ -311,8 +311,7 @@ public class DragWheelDisplay : MonoBehaviour
 	public void ScaleFromDistance(float dist, bool clamp = true)
 	{
 		float diff = dist - _distance;
-		float size = diff;
-		_radius = Vector3.Distance(CalculateNewScale(_mesh.vertices[1], size), Vector3.zero);
+		_radius = Vector3.Distance(CalculateNewScale(_mesh.vertices[1], diff), Vector3.zero);
 		ScaleFromRadius(_radius, clamp);		
 
 		for (int i = 0, il = _scaleImages.Count; i < il; i++) 
@@ -336,9 +335,8 @@ public class DragWheelDisplay : MonoBehaviour
 		{
 			if (i % 2 != 0) 
 			{
-				Vector3 oldScale = CaluclateDirection(v[i], Vector3.zero);
-				float tempScale = rad;
-				v[i] = oldScale * tempScale;
+				Vector3 direction = CalculateDirection(v[i], Vector3.zero);
+				v[i] = direction * rad;
 				if (clamp) {
 					v[i] = Clamp(v[i]);
 				}
@@ -346,9 +344,8 @@ public class DragWheelDisplay : MonoBehaviour
 		}
 		for (int i = 0, il = v2.Length; i < il; i++) 
 		{
-			Vector2 oldScale = CaluclateDirection(v2[i], Vector3.zero);
-			float tempScale = rad;
-			v2[i] = oldScale * tempScale;
+			Vector2 direction = CalculateDirection(v2[i], Vector3.zero);
+			v2[i] = direction * rad;
 			if (clamp) {
 				v2[i] = Clamp(v2[i]);
 			}
@@ -403,9 +400,9 @@ public class DragWheelDisplay : MonoBehaviour
 	Vector2 Clamp(Vector2 point)
 	{
 		if (_radius < _config.lowerWheelScaleLimit) {
-			point = CaluclateDirection(point, Vector2.zero) * _config.lowerWheelScaleLimit;
+			point = CalculateDirection(point, Vector2.zero) * _config.lowerWheelScaleLimit;
 		}else if (_radius > _config.upperWheelScaleLimit) {
-			point = CaluclateDirection(point, Vector2.zero) * _config.upperWheelScaleLimit;
+			point = CalculateDirection(point, Vector2.zero) * _config.upperWheelScaleLimit;
 		}
 		return point;
 	}
@@ -413,11 +410,11 @@ public class DragWheelDisplay : MonoBehaviour
 
 	Vector2 CalculateNewScale(Vector2 vert, float scale)
 	{
-		Vector2 direction = CaluclateDirection(vert, Vector2.zero);
+		Vector2 direction = CalculateDirection(vert, Vector2.zero);
 		return vert + direction * scale;
 	}
 	
-	Vector2 CaluclateDirection(Vector2 start, Vector2 end) 
+	Vector2 CalculateDirection(Vector2 start, Vector2 end) 
 	{
 		return (start - end).normalized;
 	}

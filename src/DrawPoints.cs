@@ -155,7 +155,7 @@ public class DrawPoints : MonoBehaviour
     public void ReceivedData(string message)
     {
         string[] splitData = message.Split('|');
-        List<Vector2> testPoints = new List<Vector2>();
+        List<Vector2> receivedPoints = new List<Vector2>();
         
         foreach (string split in splitData)
         {
@@ -171,7 +171,7 @@ public class DrawPoints : MonoBehaviour
             float yValue = 0;
             float.TryParse(array[1], out yValue);
             
-            testPoints.Add(new Vector2(xValue, yValue));
+            receivedPoints.Add(new Vector2(xValue, yValue));
         }
 
         if (_lastCreatedShape != null)
@@ -183,7 +183,7 @@ public class DrawPoints : MonoBehaviour
         {
             Color c = penColour;
             c.a = 0.5f;
-            MeshBuilder.Instance.BuildMesh2D(testPoints, ShapeCreated, c);
+            MeshBuilder.Instance.BuildMesh2D(receivedPoints, ShapeCreated, c);
         }
         catch 
         {
@@ -257,7 +257,7 @@ public class DrawPoints : MonoBehaviour
         AddPhysicsToShape(shape);
         _lastCreatedShape = shape;
 
-        _view.ChasisDrawn(obj);
+        _view.ChassisDrawn(obj);
         AddToUndo(obj);
 
         VehicleOutline outline=obj.AddComponent<VehicleOutline>();
@@ -293,23 +293,23 @@ public class DrawPoints : MonoBehaviour
             float side2 = Vector3.Distance(p1, p2);
             float side3 = Vector3.Distance(p2, p0);
             
-            // perimeter holds the semi-perimeter s, and area is Heron's product s(s-a)(s-b)(s-c)
+            // semiPerimeter holds s, and squaredArea is Heron's product s(s-a)(s-b)(s-c)
             // without the square root, i.e. the squared area. A 3-4-5 triangle gives 6*3*2*1 = 36
             // (area 6) and is kept; below 10, an area under about 3.16, a triangle gets no inner
             // lines.
-            float perimeter = (side1 + side2 + side3)/2;
-            float area = perimeter * (perimeter - side1) * (perimeter - side2) * (perimeter - side3);
+            float semiPerimeter = (side1 + side2 + side3)/2;
+            float squaredArea = semiPerimeter * (semiPerimeter - side1) * (semiPerimeter - side2) * (semiPerimeter - side3);
             
-            if(area < 10)
+            if(squaredArea < 10)
             {
                 continue;
             }
             
             // The two longer sides of each triangle are drawn and the shortest is skipped; FindAll
             // stops an edge shared by two triangles, in either direction, from being drawn twice.
-            List<bool> shortestSides = FindShortestSide(p0, p1, p2);
+            List<bool> sidesToDraw = FindShortestSide(p0, p1, p2);
             
-            if(shortestSides[0] == true)
+            if(sidesToDraw[0] == true)
             {
                 if(FindAll(newPoints, p0, p1))
                 {
@@ -318,7 +318,7 @@ public class DrawPoints : MonoBehaviour
                     outline.AddSegment(p0, p1, false, false);
                 }
             }
-            if(shortestSides[1] == true)
+            if(sidesToDraw[1] == true)
             {
                 if(FindAll(newPoints, p1, p2))
                 {
@@ -327,7 +327,7 @@ public class DrawPoints : MonoBehaviour
                     outline.AddSegment(p1, p2, false, false);
                 }
             }
-            if(shortestSides[2] == true)
+            if(sidesToDraw[2] == true)
             {
                 if(FindAll(newPoints, p2, p0))
                 {

@@ -70,7 +70,7 @@ public static class Utils
             }
             
             //Make sure it's in bounds
-            thisID = Mathf.Clamp(thisID, 1, 5);
+            thisID = Mathf.Clamp(thisID, 1, numMaterials);
 
             iconID = thisID.ToString();
         }
@@ -275,8 +275,8 @@ public static class Utils
 
         // n vertex pairs give 2n − 2 triangles, one for each vertex except the last two, each
         // taking three indices.
-        int vertexCount = (finalPointCount - 2) * 3;
-        int[] tris = new int[vertexCount];
+        int indexCount = (finalPointCount - 2) * 3;
+        int[] tris = new int[indexCount];
         int nextFreeIndex = 0;
 
         for (int i = 0; i < finalPointCount - 2; i++)

@@ -75,7 +75,7 @@ public class VehicleOutline : MonoBehaviour
     /// Depth for the next inner-edge object; it grows by 0.004 per AddSegment call so every edge
     /// sits at its own z.
     /// </summary>
-    private float am;
+    private float _innerLineDepth;
 
     public void Setup()
     {
@@ -92,7 +92,7 @@ public class VehicleOutline : MonoBehaviour
         // Requires a MeshRenderer on this object; the Inspector value of material is replaced by
         // that renderer's shared material before any child uses it.
         material = this.gameObject.GetComponent<MeshRenderer>().sharedMaterial;
-        MeshRenderer meshRenderer = (MeshRenderer)_outline.AddComponent<MeshRenderer>();
+        MeshRenderer meshRenderer = _outline.AddComponent<MeshRenderer>();
         meshRenderer.material = material;
 
         _vertices = new List<Vector3>();
@@ -108,11 +108,11 @@ public class VehicleOutline : MonoBehaviour
         _outerLineMesh2 = new Mesh();
 
         _line2 = new GameObject();
-        MeshFilter filter4 = _line2.AddComponent<MeshFilter>();
-        filter4.mesh = _lineMesh2;
+        MeshFilter lineFilter2 = _line2.AddComponent<MeshFilter>();
+        lineFilter2.mesh = _lineMesh2;
 
-        MeshRenderer renderer2 = _line2.AddComponent<MeshRenderer>();
-        renderer2.material = material;
+        MeshRenderer lineRenderer2 = _line2.AddComponent<MeshRenderer>();
+        lineRenderer2.material = material;
 
         // World position is set before parenting, and Unity keeps the world position when
         // parenting by default; Update overwrites the local position each frame anyway.
@@ -137,8 +137,8 @@ public class VehicleOutline : MonoBehaviour
         MeshFilter fadeFilter1 = _glowTop.AddComponent<MeshFilter>();
         fadeFilter1.mesh = _fadeMesh1;
 
-        MeshRenderer fadeRednerer1 = _glowTop.AddComponent<MeshRenderer>();
-        fadeRednerer1.material = material;
+        MeshRenderer fadeRenderer1 = _glowTop.AddComponent<MeshRenderer>();
+        fadeRenderer1.material = material;
 
         _glowTop.transform.position = new Vector3(0, 0, 2000);
         _glowTop.transform.parent = this.transform;
@@ -148,8 +148,8 @@ public class VehicleOutline : MonoBehaviour
         MeshFilter fadeFilter2 = _glowBottom.AddComponent<MeshFilter>();
         fadeFilter2.mesh = _fadeMesh2;
 
-        MeshRenderer fadeRendewrer2 = _glowBottom.AddComponent<MeshRenderer>();
-        fadeRendewrer2.material = material;
+        MeshRenderer fadeRenderer2 = _glowBottom.AddComponent<MeshRenderer>();
+        fadeRenderer2.material = material;
 
         _glowBottom.transform.position = new Vector3(0, 0, 2000);
         _glowBottom.transform.parent = this.transform;
@@ -445,14 +445,14 @@ public class VehicleOutline : MonoBehaviour
         MeshRenderer innerLineMeshRenderer = innerLine.AddComponent<MeshRenderer>();
         innerLineMeshRenderer.material = material;
 
-        // Of the two parent assignments only _innerLine remains; the stagger by am is applied
+        // Of the two parent assignments only _innerLine remains; the stagger by _innerLineDepth is applied
         // after parenting, in _innerLine's space, wherever the body stands.
         innerLine.transform.parent = this.transform;
         innerLine.name = "_innerLine";
         innerLine.transform.parent = _innerLine.transform;
-        innerLine.transform.localPosition = new Vector3(0, 0, am);
+        innerLine.transform.localPosition = new Vector3(0, 0, _innerLineDepth);
         innerLine.transform.localRotation = Quaternion.identity;
-        am += 0.004f;
+        _innerLineDepth += 0.004f;
 
         // Vertices go in before triangles because Unity rejects triangle indices beyond the
         // current vertex count.
