@@ -78,7 +78,7 @@ public abstract class AbstractPowerup : MonoBehaviour {
 		_buttonLocked = true;
 		float startTime = Time.time;
 		while (Time.time < startTime + duration) {
-			CreatePercentBar(CalcualtePercentat(startTime, duration));
+			CreatePercentBar(CalculatePercent(startTime, duration));
 			yield return new WaitForEndOfFrame();
 		}
 
@@ -86,7 +86,7 @@ public abstract class AbstractPowerup : MonoBehaviour {
 		UnlockButton();
 	}
 
-	private float CalcualtePercentat(float startTime, float duration) {
+	private float CalculatePercent(float startTime, float duration) {
 		return (Time.time - startTime - duration) / 100f / (duration / 100f) * 100f + 100f;
 	}
 
