@@ -560,7 +560,7 @@ public class CarController : MonoBehaviour
     private void RemoveCar()
     {
         if(_useCallback)
-            FindObjectOfType<GameEngine>().CarFinshedRemoving(_playerID);
+            FindObjectOfType<GameEngine>().CarFinishedRemoving(_playerID);
         Destroy(_deathEffect);
         //Finally blow up the whole game object
         Destroy(gameObject);

@@ -161,7 +161,7 @@ public class GameEngine : MonoBehaviour
 		}
 	}
 
-	private void FinsihedRemovingPreviousCar( CarVO car )
+	private void FinishedRemovingPreviousCar( CarVO car )
 	{
 		Debug.Log( "Finished removing" );
 		AddNewCar( car );
@@ -327,7 +327,7 @@ public class GameEngine : MonoBehaviour
 		RemoveCarForPlayerImmediate( playerID );
 	}
 
-	public void CarFinshedRemoving( string playerID )
+	public void CarFinishedRemoving( string playerID )
 	{
 		if( _allDeadCars.ContainsKey( playerID ) )
 		{
