@@ -256,10 +256,9 @@ public class GameEngine : MonoBehaviour
 				{
 					var key = servicedPlayers[ 0 ];
 					var carData = _queuedMobilePlayers[ key ];
-					var data = carData;
 
 					// Issue new car
-					if( EventBuildNextCar != null ) EventBuildNextCar( data );
+					if( EventBuildNextCar != null ) EventBuildNextCar( carData );
 					
 					if( PlatformProxy.IsMode( Mode.MuseumProjector ) )
 					{
