@@ -521,7 +521,7 @@ public class GameEngine : MonoBehaviour
 	private void LateUpdate()
 	{		
 		UpdateTerrainPositions();
-		GetLeadCar();
+		UpdateLeadCar();
 	}
 
 	private int GetNetworkIDForPlayer( string playerID )
@@ -718,7 +718,7 @@ public class GameEngine : MonoBehaviour
 		if( EventResetPositions != null ) EventResetPositions( amount );
 	}
 
-	void GetLeadCar()
+	void UpdateLeadCar()
 	{
 		float distance = 0.0f;
 		try
