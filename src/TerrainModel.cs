@@ -17,7 +17,7 @@ public class TerrainModel : MonoBehaviour
 	{
 		_json = new Dictionary<int, string>();
 		_network = FindObjectOfType(typeof(SmartFoxConnection)) as SmartFoxConnection;
-		_network.EventMessage += HandleNetworkMessageRecieved;
+		_network.EventMessage += HandleNetworkMessageReceived;
 		_network.EventMessageData += HandleEventMessageData;
 		Setup ();
 	}
@@ -32,7 +32,7 @@ public class TerrainModel : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		_network.EventMessage -= HandleNetworkMessageRecieved;
+		_network.EventMessage -= HandleNetworkMessageReceived;
 		_network.EventMessageData -= HandleEventMessageData;
 	}
 	
@@ -60,7 +60,7 @@ public class TerrainModel : MonoBehaviour
 		if(EventCarCreated != null)EventCarCreated(car);
 	}
 
-	private void HandleNetworkMessageRecieved (string message, int senderID)
+	private void HandleNetworkMessageReceived (string message, int senderID)
 	{
 		if(message.Equals ("MessageLaunched"))
 		{
