@@ -100,8 +100,8 @@ public class CarFactory : MonoBehaviour
 		                        float radius = float.Parse(circleTest[0].ToString());
 
                                 CircleBuilder.Instance.VertexColor = color;
-		                        Shape cirlce = CircleBuilder.Instance.BuildCircle2D(radius, false);
-								HandleWheelLoaded(cirlce);	
+		                        Shape circle = CircleBuilder.Instance.BuildCircle2D(radius, false);
+								HandleWheelLoaded(circle);	
 		                    }
 		                    else
 		                    {
