@@ -181,21 +181,21 @@ public class CarFactory : MonoBehaviour
 				continue;
 			}
 			
-			if(FindAll(points, p0, p1))
+			if(IsNewSegment(points, p0, p1))
 			{
 				points.Add(p0);
 				points.Add(p1);
 				vo.AddSegment(p0, p1, false, PlatformProxy.IsMode(Mode.MuseumProjector), true);
 			}
 
-			if(FindAll(points, p1, p2))
+			if(IsNewSegment(points, p1, p2))
 			{
 				points.Add(p1);
 				points.Add(p2);
 				vo.AddSegment(p1, p2, false, PlatformProxy.IsMode(Mode.MuseumProjector), true);
 			}
 			
-			if(FindAll(points, p2, p0))
+			if(IsNewSegment(points, p2, p0))
 			{
 				points.Add(p2);
 				points.Add(p0);
@@ -215,7 +215,7 @@ public class CarFactory : MonoBehaviour
         }
     }
 	
-	bool FindAll(List<Vector3> points, Vector3 p, Vector3 p1)
+	bool IsNewSegment(List<Vector3> points, Vector3 p, Vector3 p1)
 	{
 		for(int i = 0, count = points.Count; i < count; i+=2)
 		{
