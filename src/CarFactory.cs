@@ -120,8 +120,7 @@ public class CarFactory : MonoBehaviour
 
     Dictionary<string, object> DeserializePoints(string data)
     {
-        Dictionary<string, object> result = Json.Deserialize(data) as Dictionary<string, object>;       
-        return result;        
+        return Json.Deserialize(data) as Dictionary<string, object>;
     }
 
     List<Vector2> ConvertObjectToVectorList(object obj)
