@@ -54,8 +54,7 @@ public class CarFactory : MonoBehaviour
 
             string data = _currentCar.json;
 
-            Dictionary<string, object> points;
-            points = DeserializePoints(data);
+            Dictionary<string, object> points = DeserializePoints(data);
 
             _wheelPositions = new List<Vector2>();
             _lastCar = new GameObject();			
@@ -129,8 +128,7 @@ public class CarFactory : MonoBehaviour
         List<Vector2> vPoints = new List<Vector2>();
         for (int i = 0, count = points.Count; i < count; i += 2)
         {
-            Vector2 point;
-            point = new Vector2();
+            Vector2 point = new Vector2();
             point.x = float.Parse(points [i].ToString());
             point.y = float.Parse(points [i + 1].ToString());
             vPoints.Add(point);
