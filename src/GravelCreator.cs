@@ -207,7 +207,7 @@ public class GravelCreator : MonoBehaviour
 				// vertex sits at 306. Sin for x and cos for y start at the top and go clockwise.
 				var angle = (360 / l) * j;
 				var r = radius + UnityEngine.Random.Range (0f, radius);
-				var point = new Vector2 ((transform.position.x + (r * Mathf.Sin (angle * 0.0174532924f))), (transform.position.y + (r * Mathf.Cos (angle * 0.0174532924f))));
+				var point = new Vector2 ((transform.position.x + (r * Mathf.Sin (angle * Mathf.Deg2Rad))), (transform.position.y + (r * Mathf.Cos (angle * Mathf.Deg2Rad))));
 
 				points.Add (point);
 			}
