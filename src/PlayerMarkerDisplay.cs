@@ -7,7 +7,7 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 	public Transform target;
 
 	private Camera _UICamera;
-	private Camera _meshCamera;
+	private Camera _terrainCamera;
 
 	private float _cachedYPos;
 	private bool _cachedOnScreen;
@@ -37,7 +37,7 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 			return;
 		}
 
-		_meshCamera = GameObject.Find("TerrainCamera").camera;
+		_terrainCamera = GameObject.Find("TerrainCamera").camera;
 		_UICamera = GameObject.Find("UICamera").camera;
 
 		_bg = transform.FindChild<tk2dSlicedSprite>("BG");
@@ -94,7 +94,7 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 	{
 		if(!_destroying)
 		{
-			Vector3 newPos = _meshCamera.WorldToScreenPoint(target.position + Vector3.up * carData.carShapeData.UVBounds.y);
+			Vector3 newPos = _terrainCamera.WorldToScreenPoint(target.position + Vector3.up * carData.carShapeData.UVBounds.y);
 			newPos = _UICamera.ScreenToWorldPoint(newPos);
 			newPos.z = target.position.z * 500;
 			
