@@ -75,8 +75,8 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 		transform.rotation = _lastRot;
 
 		int dist = Mathf.RoundToInt(carData.distance);
-		string offset = dist >= 0 ? "00000" : "0000";
-		_distance.text = dist.ToString(offset);
+		string format = dist >= 0 ? "00000" : "0000";
+		_distance.text = dist.ToString(format);
 
 
 		if(carData.GotHighscore && !_gotHighscore)
