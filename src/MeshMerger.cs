@@ -54,7 +54,7 @@ public class MeshMerger : MonoBehaviour {
 		Matrix4x4[] bindPoses = new Matrix4x4[meshFilters.Length];
 
 		// One bone weight per combined vertex, filled in the copy loop below.
-		BoneWeight[] weights = new BoneWeight[((vertices.Length))];
+		BoneWeight[] weights = new BoneWeight[vertices.Length];
 		int[] tris = new int[numTriangles];
 		Vector2[] uvs = new Vector2[numUVs];
 
