@@ -85,9 +85,9 @@ public class LevelSequencer : MonoBehaviour
 				if (PlatformProxy.IsMode (Mode.SinglePlayer)) {
 						foreach (GameObject go in _trackSegments) {
 								if (go.transform.position.x > -100 && go.transform.position.x < 100) {
-										(go.renderer).enabled = true;
+										go.renderer.enabled = true;
 								} else {
-										(go.renderer).enabled = false;
+										go.renderer.enabled = false;
 								}
 						}
 				}
