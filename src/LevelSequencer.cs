@@ -15,7 +15,7 @@ public class LevelSequencer : MonoBehaviour
 		private int _lastLevel;
 		private Transform _lastTrackSegmentPosition;
 		private List<GameObject> _trackSegments;
-		private System.Random _randomValue;
+		private System.Random _random;
 		private int _tracksCreated;
 		private GameEngine _gameEngine;
 
@@ -66,7 +66,7 @@ public class LevelSequencer : MonoBehaviour
 		{
 				string seedWord = "SPATIALLY AWARE OTTERS";
 				int hash = seedWord.GetHashCode ();
-				_randomValue = new System.Random (hash);
+				_random = new System.Random (hash);
 		}
 	
 		void Update ()
@@ -95,9 +95,9 @@ public class LevelSequencer : MonoBehaviour
 
 		private void BuildNextTrackSegment ()
 		{
-				int nextLevel = _randomValue.Next (0, _chunks.Length);
+				int nextLevel = _random.Next (0, _chunks.Length);
 				while (nextLevel == _lastLevel && _chunks.Length > 1) {
-						nextLevel = _randomValue.Next (0, _chunks.Length);
+						nextLevel = _random.Next (0, _chunks.Length);
 				}
 
 				_currentLevel.Add (nextLevel);
