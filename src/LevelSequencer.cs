@@ -56,9 +56,9 @@ public class LevelSequencer : MonoBehaviour
 		void HandleEventResetPositions (float val)
 		{
 				for (int i = 0, len = _trackSegments.Count; i < len; i++) {
-						Vector3 _pos = _trackSegments [i].transform.position;
-						_pos.x -= val;
-						_trackSegments [i].transform.position = _pos;
+						Vector3 pos = _trackSegments [i].transform.position;
+						pos.x -= val;
+						_trackSegments [i].transform.position = pos;
 				}
 		}
 	
@@ -145,19 +145,19 @@ public class LevelSequencer : MonoBehaviour
 		private void CreateGravelForChunk (LevelChunkVO chunk, Transform obj)
 		{
 				foreach (GravelAreaVO gravelArea in chunk.GravelAreas) {
-						List<Vector3> _gravelPositions = new List<Vector3> ();
+						List<Vector3> gravelPositions = new List<Vector3> ();
 						float hPos = -gravelArea.horizontalDistance;
 						for (int i = 0, len = (int)(gravelArea.horizontalDistance * 10) / 2; i < len; i++) {
 								float vPos = -gravelArea.verticalDistance;
 								for (int j = 0, jen = (int)(gravelArea.verticalDistance * 10); j < jen; j++) {
-										Vector3 _pos = new Vector3 (gravelArea.position.x + hPos, gravelArea.position.y + vPos, 0);
-										_pos.x += obj.position.x;
-										_gravelPositions.Add (_pos);
+										Vector3 pos = new Vector3 (gravelArea.position.x + hPos, gravelArea.position.y + vPos, 0);
+										pos.x += obj.position.x;
+										gravelPositions.Add (pos);
 										vPos += gravelArea.segments * 3;
 								}
 								hPos += gravelArea.segments * 3;
 						}
-						_gravelCreator.CreateGravel (_gravelPositions);
+						_gravelCreator.CreateGravel (gravelPositions);
 				}
 		}
 	
