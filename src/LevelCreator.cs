@@ -80,13 +80,13 @@ public class LevelCreator : MonoBehaviour {
 				}
 			}
 		
-			Vector3 mouse = Camera.main.ScreenToWorldPoint (new Vector3 (SegmentWidth, SafeHeight));
+			Vector3 corner = Camera.main.ScreenToWorldPoint (new Vector3 (SegmentWidth, SafeHeight));
 
 			Vector2[] tempPoints = new Vector2[LevelPoint.Count];
 			LevelPoint.CopyTo (tempPoints);
 			List<Vector2> loopPoints = new List<Vector2> (tempPoints);
-			loopPoints.Add (new Vector2 (mouse.x, -mouse.y));
-			loopPoints.Add (new Vector2 (-mouse.x, -mouse.y));
+			loopPoints.Add (new Vector2 (corner.x, -corner.y));
+			loopPoints.Add (new Vector2 (-corner.x, -corner.y));
 			loopPoints.Add (loopPoints [0]);
 			
 			_loopPoints = loopPoints;
