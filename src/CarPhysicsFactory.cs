@@ -101,27 +101,27 @@ public class CarPhysicsFactory : MonoBehaviour
 		int l = allTrans.Length;
 		while(i < l)
 		{
-			Transform y = allTrans[i].transform;
+			Transform child = allTrans[i].transform;
 
-			if(y == chasis.transform)
+			if(child == chasis.transform)
 			{
 				i++;
 				continue;
 
 			}
-			if(!y.name.Contains("Circle"))
+			if(!child.name.Contains("Circle"))
 			{
 				i++;
 				continue;
 			}
 
-			if(y.name.Contains("Outline") || y.name.Contains("Inner") || y.name.Contains("Outer"))
+			if(child.name.Contains("Outline") || child.name.Contains("Inner") || child.name.Contains("Outer"))
 			{
 				i++;
 				continue;
 			}
 
-			SetupNewWheel(y);
+			SetupNewWheel(child);
 
 			i++;
 		}
