@@ -55,14 +55,14 @@ public class CPUPlayer : MonoBehaviour {
 			}
 		}
 
-		TextAsset[] _carJsons = Resources.LoadAll<TextAsset>("CPUVehicles");
+		TextAsset[] carJsons = Resources.LoadAll<TextAsset>("CPUVehicles");
 
-		_cars = new string[_carJsons.Length];
+		_cars = new string[carJsons.Length];
 		int count = 0;
 		_gameEngine = GameObject.FindObjectOfType(typeof(GameEngine)) as GameEngine;
 		_gameEngine.EventCarRemoved += CreateNewCar;
 		_playerID = _gameEngine.RegisterNewMobilePlayer(playerID);
-		foreach (TextAsset textAsset in _carJsons) {
+		foreach (TextAsset textAsset in carJsons) {
 			string s = textAsset.text;
 			if (s.Contains("PlayerSurface"))
 			{
