@@ -18,10 +18,10 @@ public class triggerGeneric : MonoBehaviour
 	
 	}
 
-	void trigger(string i)
+	void trigger(string args)
 	{
-		string[] j = i.Split(' ');
-		objects[Convert.ToInt32(j[0])].animation.Play(animations[Convert.ToInt32(j[1])].name);
-		objects[Convert.ToInt32(j[0])].animation.Rewind(animations[Convert.ToInt32(j[1])].name);		
+		string[] indices = args.Split(' ');
+		objects[Convert.ToInt32(indices[0])].animation.Play(animations[Convert.ToInt32(indices[1])].name);
+		objects[Convert.ToInt32(indices[0])].animation.Rewind(animations[Convert.ToInt32(indices[1])].name);		
 	}
 }
