@@ -54,8 +54,7 @@ public class CarFactory : MonoBehaviour
 
             string data = _currentCar.json;
 
-            Dictionary<string, object> points;
-            points = DeserializePoints(data);
+            Dictionary<string, object> points = DeserializePoints(data);
 
             _wheelPositions = new List<Vector2>();
             _lastCar = new GameObject();			
@@ -100,8 +99,8 @@ public class CarFactory : MonoBehaviour
 		                        float radius = float.Parse(circleTest[0].ToString());
 
                                 CircleBuilder.Instance.VertexColor = color;
-		                        Shape cirlce = CircleBuilder.Instance.BuildCircle2D(radius, false);
-								HandleWheelLoaded(cirlce);	
+		                        Shape circle = CircleBuilder.Instance.BuildCircle2D(radius, false);
+								HandleWheelLoaded(circle);	
 		                    }
 		                    else
 		                    {
@@ -120,8 +119,7 @@ public class CarFactory : MonoBehaviour
 
     Dictionary<string, object> DeserializePoints(string data)
     {
-        Dictionary<string, object> result = Json.Deserialize(data) as Dictionary<string, object>;       
-        return result;        
+        return Json.Deserialize(data) as Dictionary<string, object>;
     }
 
     List<Vector2> ConvertObjectToVectorList(object obj)
@@ -130,8 +128,7 @@ public class CarFactory : MonoBehaviour
         List<Vector2> vPoints = new List<Vector2>();
         for (int i = 0, count = points.Count; i < count; i += 2)
         {
-            Vector2 point;
-            point = new Vector2();
+            Vector2 point = new Vector2();
             point.x = float.Parse(points [i].ToString());
             point.y = float.Parse(points [i + 1].ToString());
             vPoints.Add(point);
@@ -181,21 +178,21 @@ public class CarFactory : MonoBehaviour
 				continue;
 			}
 			
-			if(FindAll(points, p0, p1))
+			if(IsNewSegment(points, p0, p1))
 			{
 				points.Add(p0);
 				points.Add(p1);
 				vo.AddSegment(p0, p1, false, PlatformProxy.IsMode(Mode.MuseumProjector), true);
 			}
 
-			if(FindAll(points, p1, p2))
+			if(IsNewSegment(points, p1, p2))
 			{
 				points.Add(p1);
 				points.Add(p2);
 				vo.AddSegment(p1, p2, false, PlatformProxy.IsMode(Mode.MuseumProjector), true);
 			}
 			
-			if(FindAll(points, p2, p0))
+			if(IsNewSegment(points, p2, p0))
 			{
 				points.Add(p2);
 				points.Add(p0);
@@ -215,7 +212,7 @@ public class CarFactory : MonoBehaviour
         }
     }
 	
-	bool FindAll(List<Vector3> points, Vector3 p, Vector3 p1)
+	bool IsNewSegment(List<Vector3> points, Vector3 p, Vector3 p1)
 	{
 		for(int i = 0, count = points.Count; i < count; i+=2)
 		{

@@ -161,7 +161,7 @@ public class GameEngine : MonoBehaviour
 		}
 	}
 
-	private void FinsihedRemovingPreviousCar( CarVO car )
+	private void FinishedRemovingPreviousCar( CarVO car )
 	{
 		Debug.Log( "Finished removing" );
 		AddNewCar( car );
@@ -256,10 +256,9 @@ public class GameEngine : MonoBehaviour
 				{
 					var key = servicedPlayers[ 0 ];
 					var carData = _queuedMobilePlayers[ key ];
-					var data = carData;
 
 					// Issue new car
-					if( EventBuildNextCar != null ) EventBuildNextCar( data );
+					if( EventBuildNextCar != null ) EventBuildNextCar( carData );
 					
 					if( PlatformProxy.IsMode( Mode.MuseumProjector ) )
 					{
@@ -327,7 +326,7 @@ public class GameEngine : MonoBehaviour
 		RemoveCarForPlayerImmediate( playerID );
 	}
 
-	public void CarFinshedRemoving( string playerID )
+	public void CarFinishedRemoving( string playerID )
 	{
 		if( _allDeadCars.ContainsKey( playerID ) )
 		{
@@ -522,7 +521,7 @@ public class GameEngine : MonoBehaviour
 	private void LateUpdate()
 	{		
 		UpdateTerrainPositions();
-		GetLeadCar();
+		UpdateLeadCar();
 	}
 
 	private int GetNetworkIDForPlayer( string playerID )
@@ -719,7 +718,7 @@ public class GameEngine : MonoBehaviour
 		if( EventResetPositions != null ) EventResetPositions( amount );
 	}
 
-	void GetLeadCar()
+	void UpdateLeadCar()
 	{
 		float distance = 0.0f;
 		try

@@ -15,7 +15,7 @@ public class LevelSequencer : MonoBehaviour
 		private int _lastLevel;
 		private Transform _lastTrackSegmentPosition;
 		private List<GameObject> _trackSegments;
-		private System.Random _randomValue;
+		private System.Random _random;
 		private int _tracksCreated;
 		private GameEngine _gameEngine;
 
@@ -56,9 +56,9 @@ public class LevelSequencer : MonoBehaviour
 		void HandleEventResetPositions (float val)
 		{
 				for (int i = 0, len = _trackSegments.Count; i < len; i++) {
-						Vector3 _pos = _trackSegments [i].transform.position;
-						_pos.x -= val;
-						_trackSegments [i].transform.position = _pos;
+						Vector3 pos = _trackSegments [i].transform.position;
+						pos.x -= val;
+						_trackSegments [i].transform.position = pos;
 				}
 		}
 	
@@ -66,7 +66,7 @@ public class LevelSequencer : MonoBehaviour
 		{
 				string seedWord = "SPATIALLY AWARE OTTERS";
 				int hash = seedWord.GetHashCode ();
-				_randomValue = new System.Random (hash);
+				_random = new System.Random (hash);
 		}
 	
 		void Update ()
@@ -85,9 +85,9 @@ public class LevelSequencer : MonoBehaviour
 				if (PlatformProxy.IsMode (Mode.SinglePlayer)) {
 						foreach (GameObject go in _trackSegments) {
 								if (go.transform.position.x > -100 && go.transform.position.x < 100) {
-										(go.renderer).enabled = true;
+										go.renderer.enabled = true;
 								} else {
-										(go.renderer).enabled = false;
+										go.renderer.enabled = false;
 								}
 						}
 				}
@@ -95,9 +95,9 @@ public class LevelSequencer : MonoBehaviour
 
 		private void BuildNextTrackSegment ()
 		{
-				int nextLevel = _randomValue.Next (0, _chunks.Length);
+				int nextLevel = _random.Next (0, _chunks.Length);
 				while (nextLevel == _lastLevel && _chunks.Length > 1) {
-						nextLevel = _randomValue.Next (0, _chunks.Length);
+						nextLevel = _random.Next (0, _chunks.Length);
 				}
 
 				_currentLevel.Add (nextLevel);
@@ -145,19 +145,19 @@ public class LevelSequencer : MonoBehaviour
 		private void CreateGravelForChunk (LevelChunkVO chunk, Transform obj)
 		{
 				foreach (GravelAreaVO gravelArea in chunk.GravelAreas) {
-						List<Vector3> _gravelPositions = new List<Vector3> ();
+						List<Vector3> gravelPositions = new List<Vector3> ();
 						float hPos = -gravelArea.horizontalDistance;
 						for (int i = 0, len = (int)(gravelArea.horizontalDistance * 10) / 2; i < len; i++) {
 								float vPos = -gravelArea.verticalDistance;
 								for (int j = 0, jen = (int)(gravelArea.verticalDistance * 10); j < jen; j++) {
-										Vector3 _pos = new Vector3 (gravelArea.position.x + hPos, gravelArea.position.y + vPos, 0);
-										_pos.x += obj.position.x;
-										_gravelPositions.Add (_pos);
+										Vector3 pos = new Vector3 (gravelArea.position.x + hPos, gravelArea.position.y + vPos, 0);
+										pos.x += obj.position.x;
+										gravelPositions.Add (pos);
 										vPos += gravelArea.segments * 3;
 								}
 								hPos += gravelArea.segments * 3;
 						}
-						_gravelCreator.CreateGravel (_gravelPositions);
+						_gravelCreator.CreateGravel (gravelPositions);
 				}
 		}
 	

@@ -7,7 +7,7 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 	public Transform target;
 
 	private Camera _UICamera;
-	private Camera _meshCamera;
+	private Camera _terrainCamera;
 
 	private float _cachedYPos;
 	private bool _cachedOnScreen;
@@ -37,7 +37,7 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 			return;
 		}
 
-		_meshCamera = GameObject.Find("TerrainCamera").camera;
+		_terrainCamera = GameObject.Find("TerrainCamera").camera;
 		_UICamera = GameObject.Find("UICamera").camera;
 
 		_bg = transform.FindChild<tk2dSlicedSprite>("BG");
@@ -75,8 +75,8 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 		transform.rotation = _lastRot;
 
 		int dist = Mathf.RoundToInt(carData.distance);
-		string offset = dist >= 0 ? "00000" : "0000";
-		_distance.text = dist.ToString(offset);
+		string format = dist >= 0 ? "00000" : "0000";
+		_distance.text = dist.ToString(format);
 
 
 		if(carData.GotHighscore && !_gotHighscore)
@@ -94,7 +94,7 @@ public class PlayerMarkerDisplay : MonoBehaviour {
 	{
 		if(!_destroying)
 		{
-			Vector3 newPos = _meshCamera.WorldToScreenPoint(target.position + Vector3.up * carData.carShapeData.UVBounds.y);
+			Vector3 newPos = _terrainCamera.WorldToScreenPoint(target.position + Vector3.up * carData.carShapeData.UVBounds.y);
 			newPos = _UICamera.ScreenToWorldPoint(newPos);
 			newPos.z = target.position.z * 500;
 			
