@@ -84,10 +84,10 @@ public class SmartFoxConnection : MonoBehaviour
 		_previouslyRegisteredSurfacePlayers = new List<string>();
 		HostIndex = -1;
 		_lastMessage = new List<NetworkMessageVO>();
-		LinkStreamingFolder();
+		StartConnection();
 	}
 	
-	private void LinkStreamingFolder(){
+	private void StartConnection(){
 		if (PlatformProxy.IsAnyMode(Mode.MuseumTablet, Mode.MuseumProjector, Mode.SinglePlayerMuseum)) {
 			if (_server == null) {
 				SetUpServer();
