@@ -255,7 +255,7 @@ public class CooldownView : AbstractView
 		}
 		
 		//DIRTY! to handle messages which came in before we were showing
-		List<NetworkMessageVO> messages = _network.GetLastMessage();
+		List<NetworkMessageVO> messages = _network.GetReceivedMessages();
 		for(int i=0;i<messages.Count;i++)
 		{
 			NetworkMessageVO message = messages[i];

@@ -32,7 +32,7 @@ public class SmartFoxConnection : MonoBehaviour
 	private List<string> _previouslyRegisteredSurfacePlayers;
 	public int HostIndex = -1;
 	public string _internalSurfaceIP;
-	private List<NetworkMessageVO> _lastMessage;
+	private List<NetworkMessageVO> _receivedMessages;
 	private bool _useLiveSFS = true;
 
 	public event ConnectionEvent	EventConnected;
@@ -62,15 +62,15 @@ public class SmartFoxConnection : MonoBehaviour
 		_useLiveSFS = !_useLiveSFS;
 	}
 
-	public List<NetworkMessageVO> GetLastMessage() {
-		return _lastMessage;
+	public List<NetworkMessageVO> GetReceivedMessages() {
+		return _receivedMessages;
 	}
 	
 	public void ClearMessages() {
-		for (int i = 0, len = _lastMessage.Count; i < len; i++) {
-			_lastMessage[i] = null;
+		for (int i = 0, len = _receivedMessages.Count; i < len; i++) {
+			_receivedMessages[i] = null;
 		}
-		_lastMessage = new List<NetworkMessageVO>();
+		_receivedMessages = new List<NetworkMessageVO>();
 	}
 
 	void Start ()
@@ -83,7 +83,7 @@ public class SmartFoxConnection : MonoBehaviour
 		_viewManager = FindObjectOfType<ViewManager>() as ViewManager;
 		_previouslyRegisteredSurfacePlayers = new List<string>();
 		HostIndex = -1;
-		_lastMessage = new List<NetworkMessageVO>();
+		_receivedMessages = new List<NetworkMessageVO>();
 		StartConnection();
 	}
 	
@@ -487,7 +487,7 @@ void OnApplicationQuit ()
 					netData.Message = _currMessage;
 					netData.ID = sender.Id;
 					netData.Data = string.Empty;
-					 _lastMessage.Add(netData);
+					 _receivedMessages.Add(netData);
 				}
 			} else {
 
@@ -501,7 +501,7 @@ void OnApplicationQuit ()
 					 netData.Message = _currMessage;
 					 netData.ID = sender.Id;
 					 netData.Data = obj.GetUtfString ("message");
-					 _lastMessage.Add(netData);
+					 _receivedMessages.Add(netData);
 				}
 			}
         }
