@@ -340,7 +340,7 @@ public class CoolDownAnimation : MonoBehaviour
 	
 	public void StartInvokeForBackButton()
 	{
-		Invoke( "CoolDownFinished", (float)CMSProxy.Instance.GetConfigVO().defaultCooldownTime );
+		Invoke( "CoolDownFinished", CMSProxy.Instance.GetConfigVO().defaultCooldownTime );
 	}
 	
 	void CoolDownFinished()

@@ -80,7 +80,7 @@ public class SmartFoxConnection : MonoBehaviour
 
 	public void Setup ()
 	{
-		_viewManager = FindObjectOfType<ViewManager>() as ViewManager;
+		_viewManager = FindObjectOfType<ViewManager>();
 		_previouslyRegisteredSurfacePlayers = new List<string>();
 		HostIndex = -1;
 		_receivedMessages = new List<NetworkMessageVO>();
