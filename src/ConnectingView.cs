@@ -15,7 +15,7 @@ public class ConnectingView: AbstractView
 		private tk2dTextMesh _titleText;
 		private InputManager _inputManager;
 		private GameObject _spinner;
-		private SSIDProxy _gpsProxy;
+		private SSIDProxy _ssidProxy;
 		private bool _destryoServerOnClose;
 		private Type _destination;
 
@@ -28,7 +28,7 @@ public class ConnectingView: AbstractView
 				base.Setup(manager);
 				
 				_network = FindObjectOfType ( typeof(SmartFoxConnection)) as SmartFoxConnection;
-				_gpsProxy = base.gameObject.GetReference ( typeof(SSIDProxy)) as SSIDProxy;
+				_ssidProxy = base.gameObject.GetReference ( typeof(SSIDProxy)) as SSIDProxy;
 
 				_bodyText = transform.FindChild <tk2dTextMesh>("BodyTXT");
 				_bodyText.maxChars = _bodyText.text.Length;
@@ -49,7 +49,7 @@ public class ConnectingView: AbstractView
 		{
 				base.OnShowStart (data);
 
-				if (_gpsProxy.IsWithinRange ()) {
+				if (_ssidProxy.IsWithinRange ()) {
 						if (data.GetBool ("IsError")) {	
 								SetDestination(data.GetType("Destination"));
 								SetupScreenForError ();
