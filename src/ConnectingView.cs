@@ -16,7 +16,7 @@ public class ConnectingView: AbstractView
 		private InputManager _inputManager;
 		private GameObject _spinner;
 		private SSIDProxy _ssidProxy;
-		private bool _destryoServerOnClose;
+		private bool _destroyServerOnClose;
 		private Type _destination;
 
 		public ConnectingView()
@@ -79,18 +79,18 @@ public class ConnectingView: AbstractView
 		
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_screen_back);
 				_spinner.SetActive (true);
-				_destryoServerOnClose = true;
+				_destroyServerOnClose = true;
 
 				if (PlatformProxy.IsMode (Mode.SinglePlayerMuseum)) {
-						StartCoroutine (StartConnectiingTimeout ());
+						StartCoroutine (StartConnectingTimeout ());
 				}
 		}
 	
-		IEnumerator StartConnectiingTimeout ()
+		IEnumerator StartConnectingTimeout ()
 		{
 				yield return new WaitForSeconds (5);
 				SetupScreenForError ();
-				_destryoServerOnClose = true;
+				_destroyServerOnClose = true;
 		}
 
 		void SetupScreenForInstructions ()
@@ -104,7 +104,7 @@ public class ConnectingView: AbstractView
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_instruction_back);
 				_backButton.gameObject.SetActive (true);
 				_spinner.SetActive (false);
-				_destryoServerOnClose = true;
+				_destroyServerOnClose = true;
 		}
 	
 		public void SetupScreenForError ()
@@ -118,7 +118,7 @@ public class ConnectingView: AbstractView
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_instruction_back);
 				_backButton.gameObject.SetActive (true);
 				_spinner.SetActive (false);
-				_destryoServerOnClose = false;
+				_destroyServerOnClose = false;
 		}
 
 		public void SetDestination(Type type){
@@ -141,7 +141,7 @@ public class ConnectingView: AbstractView
 
 		void HandleBackButtonPressed ()
 		{
-				if (_destryoServerOnClose) {
+				if (_destroyServerOnClose) {
 						_network.Disconnect ();
 				} else {
 						_network.RestartConnection ();
