@@ -15,7 +15,7 @@ public class CoolDownAnimation : MonoBehaviour
 	tk2dTextMesh _orderInQueue;
     Transform _waitingText;
     Transform _roverBox;
-    Transform _playerMaker;
+    Transform _playerMarker;
     Transform _arrows;
     DrawingBackground _drawingBackground;
 	private Transform _arrow1;
@@ -41,7 +41,7 @@ public class CoolDownAnimation : MonoBehaviour
 		_waitingText = transform.FindChild("GatheringResources");
         _roverBox = transform.FindChild("RoverBox");
         _orderInQueue = transform.FindChild<tk2dTextMesh>("OrderQueue");
-        _playerMaker = transform.FindChild("playerMarkerCurrent");
+        _playerMarker = transform.FindChild("playerMarkerCurrent");
         _arrows = transform.FindChild("Arrows");
         _drawingBackground = GetComponent<DrawingBackground>();
         _topBarColor = _drawingBackground.topBarColor;
@@ -129,7 +129,7 @@ public class CoolDownAnimation : MonoBehaviour
 		
 		foreach ( tk2dCameraAnchor anchor in anchors )
 		{
-            if (anchor.transform == _playerMaker.transform)
+            if (anchor.transform == _playerMarker.transform)
             {
                 anchor.AnchorOffsetPixels = new Vector2(800, 0);
             }
@@ -157,7 +157,7 @@ public class CoolDownAnimation : MonoBehaviour
 
         foreach (tk2dCameraAnchor anchor in anchors)
         {
-            if (anchor.transform == _playerMaker.transform)
+            if (anchor.transform == _playerMarker.transform)
             {
                 HOTween.Kill(anchor);
                 anchor.AnchorOffsetPixels = new Vector2(1150, 320);
@@ -203,7 +203,7 @@ public class CoolDownAnimation : MonoBehaviour
 		
 		foreach ( tk2dCameraAnchor anchor in anchors )
 		{
-            if (anchor.transform == _playerMaker.transform)
+            if (anchor.transform == _playerMarker.transform)
             {
                 HOTween.Kill(anchor);
                 anchor.AnchorOffsetPixels = new Vector2(1150, 320);
@@ -308,7 +308,7 @@ public class CoolDownAnimation : MonoBehaviour
 				HOTween.To( anchor, 0.1f, new TweenParms().Prop("AnchorOffsetPixels", new Vector2(0, 400) ).Ease( EaseType.EaseInQuad ) );
 			}
 			
-	        if (anchor.transform == _playerMaker.transform)
+	        if (anchor.transform == _playerMarker.transform)
 	        {
                 HOTween.Kill(anchor);
                 HOTween.To(anchor, 0.1f, new TweenParms().Prop("AnchorOffsetPixels", new Vector2(240, 670)).Ease(EaseType.EaseInQuad));

@@ -29,13 +29,13 @@ public class HighScoreModel : MonoBehaviour
 
 	#region Singleton
 	private static HighScoreModel instance;
-	private static bool _isQutting;
+	private static bool _isQuitting;
 	
 	public static HighScoreModel Instance
 	{
 		get
 		{
-			if (instance == null && _isQutting == false) 
+			if (instance == null && _isQuitting == false) 
 			{
 				instance = FindObjectOfType(typeof(HighScoreModel)) as HighScoreModel;
 			}
@@ -98,7 +98,7 @@ public class HighScoreModel : MonoBehaviour
 
 	private IEnumerator KeepUpdatingHighscore ()
 	{
-		while(!_isQutting)
+		while(!_isQuitting)
 		{
 			StartCoroutine(PullExistingHighscoreFromServer());
 			yield return new WaitForSeconds(5);
@@ -115,7 +115,7 @@ public class HighScoreModel : MonoBehaviour
 	private void OnApplicationQuit ()
 	{
 		SaveData ();
-		_isQutting = true;
+		_isQuitting = true;
 	}
 	private void OnApplicationPause (bool pause)
 	{

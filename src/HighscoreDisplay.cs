@@ -12,7 +12,7 @@ public class HighscoreDisplay : MonoBehaviour {
 	private HighScoreModel _highscoreModel;
 	private GameEngine _gameEngine;
 	private Vector3 _highscoreTextPosition;
-	private int _previosHighScore;
+	private int _previousHighScore;
 	private bool _destroying;
 	
 	void Start () {
@@ -45,7 +45,7 @@ public class HighscoreDisplay : MonoBehaviour {
 			sprite.color = playerID == String.Empty?Color.white : _gameEngine.GetColorForPlayerID(playerID)[1];
 		}
 		
-		if (_previosHighScore != highscore) {
+		if (_previousHighScore != highscore) {
 			_highscoreText.transform.localPosition = _highscoreTextPosition;
 			Vector3 toPos = _highscoreTextPosition;
 			toPos.y += 30;
@@ -56,7 +56,7 @@ public class HighscoreDisplay : MonoBehaviour {
 		if (_carFactory!=null) {
 			BuildCar();
 		}
-		_previosHighScore = highscore;
+		_previousHighScore = highscore;
 	}
 	
 	private void BuildCar() {

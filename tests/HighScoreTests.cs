@@ -11,7 +11,7 @@ public class HighScoreTests : IDisposable
     // As in a new process: a quit in an earlier test leaves HighScoreModel's static quit flag set (no more saves).
     public HighScoreTests()
     {
-        typeof(HighScoreModel).GetField("_isQutting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        typeof(HighScoreModel).GetField("_isQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
     }
 
     // Leaves no saved best behind for the tests that follow.
