@@ -65,7 +65,7 @@ public class HighScoreModel : MonoBehaviour
 			_vo.IsHighscoreLocal = Storage.Instance.GetInt (HIGHSCORE_IS_LOCAL, 0) == 1 ? true : false;
 			_vo.DateTime = Storage.Instance.GetInt(DATE_KEY, 0);
 
-			if(!CheckIfDayHasChanged())
+			if(!IsSavedDayToday())
 			{
 				ResetToDefaults();
 				SaveLocalData();
@@ -86,7 +86,7 @@ public class HighScoreModel : MonoBehaviour
 		StartCoroutine(PullExistingHighscoreFromServer());
 	}
 
-	private bool CheckIfDayHasChanged()
+	private bool IsSavedDayToday()
 	{
 		return _vo.DateTime == DateTime.Today.DayOfYear;
 	}
