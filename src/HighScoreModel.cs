@@ -266,8 +266,8 @@ public class HighScoreModel : MonoBehaviour
 						{
 							_vo.LastKnownHighscore = score;
 							_vo.LastKnownCarJson = pd["data"].ToString ();
-							var data2 = MiniJSON.Json.Deserialize(_vo.LastKnownCarJson) as Dictionary<string, object>;
-							_vo.LastKnownPlayerID = Utils.ConvertObjectToString( data2 ["PlayerID"] );
+							var carData = MiniJSON.Json.Deserialize(_vo.LastKnownCarJson) as Dictionary<string, object>;
+							_vo.LastKnownPlayerID = Utils.ConvertObjectToString( carData ["PlayerID"] );
 							_vo.IsHighscoreLocal = false;
 							Storage.Instance.SetInt(HIGHSCORE_IS_LOCAL, 0);
 						}
