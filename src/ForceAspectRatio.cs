@@ -12,8 +12,8 @@ public class ForceAspectRatio : MonoBehaviour
 		{
 			if (GetComponent<tk2dCamera>())
 			{
-				tk2dCamera ngui_cam = GetComponent<tk2dCamera>();
-				ngui_cam.CameraSettings.rect = new Rect(0, 0, 1, .9f);
+				tk2dCamera tk2dCam = GetComponent<tk2dCamera>();
+				tk2dCam.CameraSettings.rect = new Rect(0, 0, 1, .9f);
 			}
 			else
 				GetComponent<Camera>().rect = new Rect(0, 0, 1, .9f);
