@@ -81,7 +81,7 @@ public class NetworkConnectionTest : MonoBehaviour {
 		_server.AddEventListener( Sfs2X.Core.SFSEvent.LOGIN_ERROR, OnLoginError );
 
 		// Register callback delegate for public message event
-		_server.AddEventListener( Sfs2X.Core.SFSEvent.PUBLIC_MESSAGE, OnPrivateMessage );
+		_server.AddEventListener( Sfs2X.Core.SFSEvent.PUBLIC_MESSAGE, OnPublicMessage );
 
 		_server.AddEventListener( Sfs2X.Core.SFSEvent.ROOM_JOIN, OnRoomJoined );
 	}
@@ -94,7 +94,7 @@ public class NetworkConnectionTest : MonoBehaviour {
 			_server.RemoveEventListener( Sfs2X.Core.SFSEvent.CONNECTION_LOST, OnConnectionLost );
 			_server.RemoveEventListener( Sfs2X.Core.SFSEvent.LOGIN,OnLogin );
 			_server.RemoveEventListener( Sfs2X.Core.SFSEvent.LOGIN_ERROR, OnLoginError );
-			_server.RemoveEventListener( Sfs2X.Core.SFSEvent.PUBLIC_MESSAGE, OnPrivateMessage );
+			_server.RemoveEventListener( Sfs2X.Core.SFSEvent.PUBLIC_MESSAGE, OnPublicMessage );
 			_server.RemoveEventListener( Sfs2X.Core.SFSEvent.ROOM_JOIN, OnRoomJoined );
 			_server.Disconnect();
 			_server = null;
@@ -184,7 +184,7 @@ public class NetworkConnectionTest : MonoBehaviour {
 	/// <summary>
 	/// Receive the echoed ping message sent by this client
 	/// </summary>
-	public void OnPrivateMessage(Sfs2X.Core.BaseEvent evt)
+	public void OnPublicMessage(Sfs2X.Core.BaseEvent evt)
 	{
 		Sfs2X.Entities.User sender 	= evt.Params["sender"] as Sfs2X.Entities.User;
 		
