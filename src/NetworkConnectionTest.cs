@@ -192,9 +192,9 @@ public class NetworkConnectionTest : MonoBehaviour {
 		{
 			_currMessage = evt.Params["message"].ToString();
 
-			float currentTimeStamp = Time.time - _timeStamp;
-			_averagePingTime += currentTimeStamp;
-			_connectionStatus += _currMessage + " Ping ---- " + currentTimeStamp + "\n"; 
+			float pingTime = Time.time - _timeStamp;
+			_averagePingTime += pingTime;
+			_connectionStatus += _currMessage + " Ping ---- " + pingTime + "\n"; 
 			KeepConnectionAlive();
 		}
 	}
