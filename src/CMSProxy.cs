@@ -359,9 +359,7 @@ public class CMSProxy : MonoBehaviour
 
 	T LoadFromJSON<T>(string jsonData) where T : new()
     {
-        T objList = LoadListFromJSON<T>(jsonData)[0];
-
-        return objList;
+        return LoadListFromJSON<T>(jsonData)[0];
     }
 
     List<T> LoadListFromJSON<T>(string jsonData) where T : new()

@@ -79,8 +79,7 @@ public class GameHelpDisplay : MonoBehaviour
 
 		string key = "attractor_tip_" + (index + 1);
 		_toolTipTitle.text = "TIP:";
-		CMSConstants.ContentKey ckey = (CMSConstants.ContentKey)Enum.Parse(typeof(CMSConstants.ContentKey), key, true);
-		_lastTooltipKey = ckey;
+		_lastTooltipKey = (CMSConstants.ContentKey)Enum.Parse(typeof(CMSConstants.ContentKey), key, true);
 
 		_targetText = CMSProxy.Instance.GetLocalisedString (_lastTooltipKey);
 		_toolTipBody.maxChars = _targetText.Length;
