@@ -370,15 +370,15 @@ public class CMSProxy : MonoBehaviour
 
         foreach (Dictionary<string, object> obj in list)
         {
-            T type = default(T);
+            T item = default(T);
 
-            if (type != null)
+            if (item != null)
             {
-                type = default(T);
+                item = default(T);
             }
             else
             {
-                type = new T();
+                item = new T();
             }
 
             foreach (KeyValuePair<string, object> field in obj)
@@ -395,7 +395,7 @@ public class CMSProxy : MonoBehaviour
                     key = key.Substring(0, startIndex);
                 }
 
-                FieldInfo fieldInfo = type.GetType().GetField(key);
+                FieldInfo fieldInfo = item.GetType().GetField(key);
                 if (fieldInfo != null)
                 {
                     Type t = fieldInfo.FieldType;
@@ -419,16 +419,16 @@ public class CMSProxy : MonoBehaviour
                                               : Convert.ChangeType(value, subTypeValue);
 
                         MethodInfo addInfo = t.GetMethod("Add");
-                        addInfo.Invoke(fieldInfo.GetValue(type), new object[] {dicKey, dicValue});
+                        addInfo.Invoke(fieldInfo.GetValue(item), new object[] {dicKey, dicValue});
                     }
                     else
                     {
                         bool valueIsEnum = t.IsEnum;
-                        fieldInfo.SetValue(type, valueIsEnum ? Enum.Parse(t, value.ToString()) : Convert.ChangeType(value, t));
+                        fieldInfo.SetValue(item, valueIsEnum ? Enum.Parse(t, value.ToString()) : Convert.ChangeType(value, t));
                     }
                 }            
             }
-            outList.Add(type);
+            outList.Add(item);
         }
         return outList;
     }
