@@ -64,8 +64,8 @@ public static class CMSLoader
         foreach (KeyValuePair<string, object> outerField in data)
         {
             languages.Add(outerField.Key);
-            Dictionary<string, object> left = outerField.Value as Dictionary<string, object>;
-            foreach (KeyValuePair<string, object> innerField in left)
+            Dictionary<string, object> entries = outerField.Value as Dictionary<string, object>;
+            foreach (KeyValuePair<string, object> innerField in entries)
             {
                 if (!keys.Contains(innerField.Key))
                 {
@@ -76,8 +76,8 @@ public static class CMSLoader
 
         foreach (KeyValuePair<string, object> outerField in sheetsData)
         {
-            List<object> left = outerField.Value as List<object>;
-            foreach (object innerField in left)
+            List<object> sheets = outerField.Value as List<object>;
+            foreach (object innerField in sheets)
             {
                 worksheets.Add(innerField as string);
             }
