@@ -121,18 +121,18 @@ public class FadeOutOverlay : AbstractView
 	{
 		tk2dTextMesh[] texts = transform.GetComponentsInChildren<tk2dTextMesh>();
 		
-		foreach ( tk2dTextMesh _text in texts )
+		foreach ( tk2dTextMesh text in texts )
 		{
-			HOTween.Kill( _text );
+			HOTween.Kill( text );
 			
-			Color c = _text.color;
+			Color c = text.color;
 			// The start alpha is the opposite of the target: a target of 1 starts from 0, and a
 			// target of 0 starts from 1.
 			c.a = Mathf.Abs( alpha - 1.0F );
-			_text.color = c;
+			text.color = c;
 			
 			c.a = alpha;
-			HOTween.To( _text, FadeOutTime, new TweenParms().Prop( "color", c ) );
+			HOTween.To( text, FadeOutTime, new TweenParms().Prop( "color", c ) );
 		}
 	}
 	
@@ -142,16 +142,16 @@ public class FadeOutOverlay : AbstractView
 	{
 		tk2dSprite[] sprites = transform.GetComponentsInChildren<tk2dSprite>();
 		
-		foreach ( tk2dSprite _sprite in sprites )
+		foreach ( tk2dSprite sprite in sprites )
 		{
-			HOTween.Kill( _sprite );
+			HOTween.Kill( sprite );
 			
-			Color c = _sprite.color;
+			Color c = sprite.color;
 			c.a = Mathf.Abs( alpha - 1.0F );
-			_sprite.color = c;
+			sprite.color = c;
 			
 			c.a = alpha;
-			HOTween.To( _sprite, FadeOutTime, new TweenParms().Prop( "color", c ) );
+			HOTween.To( sprite, FadeOutTime, new TweenParms().Prop( "color", c ) );
 		}
 	}
 	
