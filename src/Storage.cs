@@ -43,11 +43,11 @@ public class Storage : MonoBehaviour {
 	public void Load()
 	{
 		_saveFile = new Dictionary<string, object>();
-		string encryptedFile = string.Empty;
+		string savedJson = string.Empty;
 		
-		encryptedFile = PlayerPrefs.GetString(PRELOADED_GENERIC_SAVE_KEY, string.Empty); 
+		savedJson = PlayerPrefs.GetString(PRELOADED_GENERIC_SAVE_KEY, string.Empty); 
 		
-		FinishedLoadingFile (encryptedFile);
+		FinishedLoadingFile (savedJson);
 	}
 
 	void FinishedLoadingFile (string message)
