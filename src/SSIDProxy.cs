@@ -19,8 +19,8 @@ public class SSIDProxy : MonoBehaviour {
 			return false;
 		}
 
-		foreach(string counter in ALLOWED_SSIDS) {
-			if (counter == _ssid) {
+		foreach(string allowedSsid in ALLOWED_SSIDS) {
+			if (allowedSsid == _ssid) {
 				return true;
 			}
 		}
