@@ -327,7 +327,7 @@ public class SoundProxy : MonoBehaviour
     }
     
     
-    private static void PlayMusic(AudioVO clip){
+    private static void PlayMusic(AudioVO vo){
         
         AudioSource[] sources = _musicSources;
         
@@ -337,24 +337,24 @@ public class SoundProxy : MonoBehaviour
             
             if(source.isPlaying) continue;
             
-            source.clip = clip.clip;
-            source.volume = clip.volume;
-            if(clip.targetVolume != 0) {
+            source.clip = vo.clip;
+            source.volume = vo.volume;
+            if(vo.targetVolume != 0) {
                 HOTween.Kill(source);
                 HOTween.To(source, 2.0f, new TweenParms().
-                        Prop("volume", (clip.targetVolume) * _musicVolume));
+                        Prop("volume", (vo.targetVolume) * _musicVolume));
             }
-            source.mute = clip.mute;
-            source.loop = clip.loop;
-            source.time = clip.timeStamp;
-            source.PlayDelayed(clip.delay);
+            source.mute = vo.mute;
+            source.loop = vo.loop;
+            source.time = vo.timeStamp;
+            source.PlayDelayed(vo.delay);
             
             break;
         }
         
     }
     
-    private static void PlaySound(AudioVO clip){
+    private static void PlaySound(AudioVO vo){
         
         AudioSource[] sources = _SFXSources;
         
@@ -364,16 +364,16 @@ public class SoundProxy : MonoBehaviour
             
             if(source.isPlaying) continue;
             
-            source.clip = clip.clip;
-            source.volume = clip.volume * _sfxVolume;
-            if(clip.targetVolume != 0) {
+            source.clip = vo.clip;
+            source.volume = vo.volume * _sfxVolume;
+            if(vo.targetVolume != 0) {
                 HOTween.Kill(source);
                 HOTween.To(source, 2.0f, new TweenParms().
-                        Prop("volume", clip.targetVolume));
+                        Prop("volume", vo.targetVolume));
             }
-            source.mute = clip.mute;
-            source.loop = clip.loop;
-            source.PlayDelayed(clip.delay);
+            source.mute = vo.mute;
+            source.loop = vo.loop;
+            source.PlayDelayed(vo.delay);
             
             break; 
         } 
