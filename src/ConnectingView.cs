@@ -28,7 +28,7 @@ public class ConnectingView: AbstractView
 				base.Setup(manager);
 				
 				_network = FindObjectOfType ( typeof(SmartFoxConnection)) as SmartFoxConnection;
-				_ssidProxy = base.gameObject.GetReference ( typeof(SSIDProxy)) as SSIDProxy;
+				_ssidProxy = gameObject.GetReference ( typeof(SSIDProxy)) as SSIDProxy;
 
 				_bodyText = transform.FindChild <tk2dTextMesh>("BodyTXT");
 				_bodyText.maxChars = _bodyText.text.Length;
@@ -36,7 +36,7 @@ public class ConnectingView: AbstractView
 				_titleText = transform.FindChild <tk2dTextMesh>("Title");
 				_titleText.maxChars = _titleText.text.Length;
 
-				_inputManager = base.gameObject.GetReference (typeof(InputManager)) as InputManager;
+				_inputManager = gameObject.GetReference (typeof(InputManager)) as InputManager;
 
 				_backButton = GetButtonForName ("Button");
 				_backButton.AddButtonPressedHandlerNoButton (HandleBackButtonPressed);
