@@ -56,25 +56,25 @@ public class AppController : MonoBehaviour
     }
     private void TrackSessionLength(int tMins) {
         
-        int startTime = 0; int endTime = 5; int i = 5;
-        bool b = false;
+        int startTime = 0; int endTime = 5; int interval = 5;
+        bool tracked = false;
 
         for(int l = 0; l < 24; l++){
 
             if(tMins >= startTime && tMins < endTime){
 
                 Analytics.gua.sendEventHit("BasicEvent", "SessionLength" + PlatformProxy.CurrentDevice, "DurationInMinutes " + startTime + "-" + endTime + " mins", -1);
-                b = true;
+                tracked = true;
                 break;
             }
             
-            startTime += i;
-            endTime += i;
+            startTime += interval;
+            endTime += interval;
             
             
             
         }
-        if(!b) {
+        if(!tracked) {
             Analytics.gua.sendEventHit("BasicEvent", "SessionLength" + PlatformProxy.CurrentDevice, "DurationInMinutes >" + startTime+ " mins", -1);
             
         }
