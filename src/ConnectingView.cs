@@ -15,8 +15,8 @@ public class ConnectingView: AbstractView
 		private tk2dTextMesh _titleText;
 		private InputManager _inputManager;
 		private GameObject _spinner;
-		private SSIDProxy _gpsProxy;
-		private bool _destryoServerOnClose;
+		private SSIDProxy _ssidProxy;
+		private bool _destroyServerOnClose;
 		private Type _destination;
 
 		public ConnectingView()
@@ -28,7 +28,7 @@ public class ConnectingView: AbstractView
 				base.Setup(manager);
 				
 				_network = FindObjectOfType ( typeof(SmartFoxConnection)) as SmartFoxConnection;
-				_gpsProxy = base.gameObject.GetReference ( typeof(SSIDProxy)) as SSIDProxy;
+				_ssidProxy = gameObject.GetReference ( typeof(SSIDProxy)) as SSIDProxy;
 
 				_bodyText = transform.FindChild <tk2dTextMesh>("BodyTXT");
 				_bodyText.maxChars = _bodyText.text.Length;
@@ -36,7 +36,7 @@ public class ConnectingView: AbstractView
 				_titleText = transform.FindChild <tk2dTextMesh>("Title");
 				_titleText.maxChars = _titleText.text.Length;
 
-				_inputManager = base.gameObject.GetReference (typeof(InputManager)) as InputManager;
+				_inputManager = gameObject.GetReference (typeof(InputManager)) as InputManager;
 
 				_backButton = GetButtonForName ("Button");
 				_backButton.AddButtonPressedHandlerNoButton (HandleBackButtonPressed);
@@ -49,7 +49,7 @@ public class ConnectingView: AbstractView
 		{
 				base.OnShowStart (data);
 
-				if (_gpsProxy.IsWithinRange ()) {
+				if (_ssidProxy.IsWithinRange ()) {
 						if (data.GetBool ("IsError")) {	
 								SetDestination(data.GetType("Destination"));
 								SetupScreenForError ();
@@ -79,18 +79,18 @@ public class ConnectingView: AbstractView
 		
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_screen_back);
 				_spinner.SetActive (true);
-				_destryoServerOnClose = true;
+				_destroyServerOnClose = true;
 
 				if (PlatformProxy.IsMode (Mode.SinglePlayerMuseum)) {
-						StartCoroutine (StartConnectiingTimeout ());
+						StartCoroutine (StartConnectingTimeout ());
 				}
 		}
 	
-		IEnumerator StartConnectiingTimeout ()
+		IEnumerator StartConnectingTimeout ()
 		{
 				yield return new WaitForSeconds (5);
 				SetupScreenForError ();
-				_destryoServerOnClose = true;
+				_destroyServerOnClose = true;
 		}
 
 		void SetupScreenForInstructions ()
@@ -104,7 +104,7 @@ public class ConnectingView: AbstractView
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_instruction_back);
 				_backButton.gameObject.SetActive (true);
 				_spinner.SetActive (false);
-				_destryoServerOnClose = true;
+				_destroyServerOnClose = true;
 		}
 	
 		public void SetupScreenForError ()
@@ -118,7 +118,7 @@ public class ConnectingView: AbstractView
 				_backButtonTextMesh.text = CMSProxy.Instance.GetLocalisedString (CMSConstants.ContentKey.button_connecting_instruction_back);
 				_backButton.gameObject.SetActive (true);
 				_spinner.SetActive (false);
-				_destryoServerOnClose = false;
+				_destroyServerOnClose = false;
 		}
 
 		public void SetDestination(Type type){
@@ -141,7 +141,7 @@ public class ConnectingView: AbstractView
 
 		void HandleBackButtonPressed ()
 		{
-				if (_destryoServerOnClose) {
+				if (_destroyServerOnClose) {
 						_network.Disconnect ();
 				} else {
 						_network.RestartConnection ();

@@ -29,13 +29,13 @@ public class HighScoreModel : MonoBehaviour
 
 	#region Singleton
 	private static HighScoreModel instance;
-	private static bool _isQutting;
+	private static bool _isQuitting;
 	
 	public static HighScoreModel Instance
 	{
 		get
 		{
-			if (instance == null && _isQutting == false) 
+			if (instance == null && _isQuitting == false) 
 			{
 				instance = FindObjectOfType(typeof(HighScoreModel)) as HighScoreModel;
 			}
@@ -65,7 +65,7 @@ public class HighScoreModel : MonoBehaviour
 			_vo.IsHighscoreLocal = Storage.Instance.GetInt (HIGHSCORE_IS_LOCAL, 0) == 1 ? true : false;
 			_vo.DateTime = Storage.Instance.GetInt(DATE_KEY, 0);
 
-			if(!CheckIfDayHasChanged())
+			if(!IsSavedDayToday())
 			{
 				ResetToDefaults();
 				SaveLocalData();
@@ -86,7 +86,7 @@ public class HighScoreModel : MonoBehaviour
 		StartCoroutine(PullExistingHighscoreFromServer());
 	}
 
-	private bool CheckIfDayHasChanged()
+	private bool IsSavedDayToday()
 	{
 		return _vo.DateTime == DateTime.Today.DayOfYear;
 	}
@@ -98,7 +98,7 @@ public class HighScoreModel : MonoBehaviour
 
 	private IEnumerator KeepUpdatingHighscore ()
 	{
-		while(!_isQutting)
+		while(!_isQuitting)
 		{
 			StartCoroutine(PullExistingHighscoreFromServer());
 			yield return new WaitForSeconds(5);
@@ -115,7 +115,7 @@ public class HighScoreModel : MonoBehaviour
 	private void OnApplicationQuit ()
 	{
 		SaveData ();
-		_isQutting = true;
+		_isQuitting = true;
 	}
 	private void OnApplicationPause (bool pause)
 	{
@@ -266,8 +266,8 @@ public class HighScoreModel : MonoBehaviour
 						{
 							_vo.LastKnownHighscore = score;
 							_vo.LastKnownCarJson = pd["data"].ToString ();
-							var data2 = MiniJSON.Json.Deserialize(_vo.LastKnownCarJson) as Dictionary<string, object>;
-							_vo.LastKnownPlayerID = Utils.ConvertObjectToString( data2 ["PlayerID"] );
+							var carData = MiniJSON.Json.Deserialize(_vo.LastKnownCarJson) as Dictionary<string, object>;
+							_vo.LastKnownPlayerID = Utils.ConvertObjectToString( carData ["PlayerID"] );
 							_vo.IsHighscoreLocal = false;
 							Storage.Instance.SetInt(HIGHSCORE_IS_LOCAL, 0);
 						}
