@@ -305,13 +305,13 @@ public class DrawPoints : MonoBehaviour
                 continue;
             }
             
-            // The two longer sides of each triangle are drawn and the shortest is skipped; FindAll
+            // The two longer sides of each triangle are drawn and the shortest is skipped; IsNewSegment
             // stops an edge shared by two triangles, in either direction, from being drawn twice.
             List<bool> sidesToDraw = FindShortestSide(p0, p1, p2);
             
             if(sidesToDraw[0] == true)
             {
-                if(FindAll(newPoints, p0, p1))
+                if(IsNewSegment(newPoints, p0, p1))
                 {
                     newPoints.Add(p0);
                     newPoints.Add(p1);
@@ -320,7 +320,7 @@ public class DrawPoints : MonoBehaviour
             }
             if(sidesToDraw[1] == true)
             {
-                if(FindAll(newPoints, p1, p2))
+                if(IsNewSegment(newPoints, p1, p2))
                 {
                     newPoints.Add(p1);
                     newPoints.Add(p2);
@@ -329,7 +329,7 @@ public class DrawPoints : MonoBehaviour
             }
             if(sidesToDraw[2] == true)
             {
-                if(FindAll(newPoints, p2, p0))
+                if(IsNewSegment(newPoints, p2, p0))
                 {
                     newPoints.Add(p2);
                     newPoints.Add(p0);
@@ -392,7 +392,7 @@ public class DrawPoints : MonoBehaviour
     /// outline starts the scan at 1), and returns false when an entry and the next one equal p and
     /// p1 in either order, true otherwise.
     /// </summary>
-    private bool FindAll(List<Vector3> points, Vector3 p, Vector3 p1)
+    private bool IsNewSegment(List<Vector3> points, Vector3 p, Vector3 p1)
     {
         for(int i = points.Count % 2, count = points.Count; i < count; i+=2)
         {
