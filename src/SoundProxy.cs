@@ -136,13 +136,8 @@ public class SoundProxy : MonoBehaviour
     
     public static void PlaySFXOnce(string name, float volume = 1.0f, float delay = 0, bool loop = false){
         
-        for(int i = 0, ii = _SFXSources.Length; i < ii; i ++){
-            
-            AudioSource source = _SFXSources[i];
-            if(source.isPlaying && source.clip.name == name) {
-                return;
-            }
-            
+        if(IsSFXPlaying(name)) {
+            return;
         }
         PlaySFX(name, volume, delay, loop);
         
